@@ -1,0 +1,36 @@
+using System.IO;
+using UnityEngine;
+using ProtoBuf;
+using DalraDor.Status;
+
+namespace DalraDor.Motion
+{
+	/// <summary>
+	/// 拡大率変化 - 終了コマンド無し
+	/// </summary>
+	[ProtoContract]
+	[ProtoInclude(364, typeof(Motion_m2ascalesfp))]
+	public class Motion_ascalesfp : Motion_ascalesf
+	{
+		public Motion_ascalesfp()
+		{
+		}
+
+		public Motion_ascalesfp(CommonVisualStatusSet status, string[] param)
+			: base(status, param)
+		{
+			// Keeps the motion alive after EndTime instead of terminating.
+			TerminateOnEndPoint = false;
+		}
+
+		protected override void Serialize(Stream stream)
+		{
+			Serializer.Serialize(stream, this);
+		}
+
+		protected override CsMotion Deserialize(Stream stream)
+		{
+			return Serializer.Deserialize<Motion_ascalesfp>(stream);
+		}
+	}
+}

@@ -1,0 +1,36 @@
+using ProtoBuf;
+using System;
+using System.IO;
+using DalraDor.Motion;
+using DalraDor.Status;
+using UnityEngine;
+
+namespace DalraDor.Motion
+{
+	/// <summary>
+	/// Looping form of Motion_amovefsp.
+	/// </summary>
+	[ProtoContract]
+	public class Motion_m2amovefsp : Motion_amovefsp
+	{
+		public Motion_m2amovefsp() : base()
+		{
+		}
+
+		public Motion_m2amovefsp( CommonVisualStatusSet status, string[] param ) : base( status, param )
+		{
+			// Continue marks this motion as looping.
+			Type = MotionType.Continue;
+		}
+
+		protected override void Serialize( Stream stream )
+		{
+			Serializer.Serialize( stream, this );
+		}
+
+		protected override CsMotion Deserialize( Stream stream )
+		{
+			return Serializer.Deserialize<Motion_m2amovefsp>( stream );
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using DalraDor.File;
+
+namespace DalraDor
+{
+	/// <summary>
+	/// No members yet.
+	/// </summary>
+	public class ObjectManager : SingletonClass<ObjectManager>
+	{
+	}
+}
