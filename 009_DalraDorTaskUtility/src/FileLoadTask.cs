@@ -137,7 +137,7 @@ namespace DalraDor.TaskUtility
 			object item = default;
 			while ( true )
 			{
-				if ( !LoadingBridgeBuffer.TryPeek( ref item ) )
+				if ( !LoadingBridgeBuffer.TryPeek( out item ) )
 				{
 					break;
 				}
@@ -232,7 +232,7 @@ namespace DalraDor.TaskUtility
 			// Cancelling stops before the next file; the rest stay queued without a state change.
 			while ( !expandingCancelToken.IsCancellationRequested )
 			{
-				if ( !ExpandingBridgeBuffer.TryPeek( ref item ) )
+				if ( !ExpandingBridgeBuffer.TryPeek( out item ) )
 				{
 					return;
 				}
