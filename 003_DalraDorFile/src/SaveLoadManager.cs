@@ -140,11 +140,11 @@ namespace DalraDor.File
                 return null;
             }
 
+            // ヘッダ部分を差し込む (created first: it sets the version that OnSave packs with)
+            var headerData = SaveLoadManager.Instance.CreateSaveFormatVersion(SaveFormat.Ver_1_10);
             var data = saveLoad.OnSave();
             using (var ms = new MemoryStream())
             {
-                // ヘッダ部分を差し込む
-                var headerData = SaveLoadManager.Instance.CreateSaveFormatVersion(SaveFormat.Ver_1_10);
                 ms.Write(headerData, 0, headerData.Length);
 
                 ms.Write(data, 0, data.Length);

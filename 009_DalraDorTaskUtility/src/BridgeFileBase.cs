@@ -22,7 +22,7 @@ namespace DalraDor.TaskUtility
 			Error,
 			WaitForLoad,
 			Loading,
-			Loaded,
+			FileLoaded,
 			WaitForExpand,
 			Expanding,
             WaitForMainThreadProcess,

@@ -165,7 +165,7 @@ namespace DalraDor.TaskUtility
 						continue;
 					}
 
-					if ( file.State == BridgeFileBase.States.Loaded )
+					if ( file.State == BridgeFileBase.States.FileLoaded )
 					{
 						if ( !file.IsNeedExpand )
 						{

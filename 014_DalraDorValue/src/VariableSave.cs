@@ -1,5 +1,6 @@
 using ProtoBuf;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace DalraDor.Value
 {
@@ -25,6 +26,8 @@ namespace DalraDor.Value
 
         /// <summary>
         /// Stores references, not copies, so the table must not change while it is being written.
+        /// The string list is the exception: protobuf-net refuses null elements, and unset slots
+        /// are null, so it is copied with null as "".
         /// </summary>
         public void CopyFromVariableSet(VariableSet variableSet)
         {
@@ -32,7 +35,7 @@ namespace DalraDor.Value
             IntMemoryValue = variableSet.IntVariable.memoryValue;
             IntKeyValue = variableSet.IntVariable.keyValue;
             StrListCapacity = variableSet.StrVariable.Capacity;
-            StrMemoryValue = variableSet.StrVariable.memoryValue;
+            StrMemoryValue = variableSet.StrVariable.memoryValue.Select(s => s ?? "").ToList();
             StrKeyValue = variableSet.StrVariable.keyValue;
         }
 
