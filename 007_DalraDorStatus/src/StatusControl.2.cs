@@ -8,7 +8,7 @@ namespace DalraDor.Status
 	/// Base for one animated value. Time is the duration, and IsRelative adds the value to the
 	/// current one instead of replacing it.
 	/// </summary>
-	public class StatusControl
+	public partial class StatusControl
 	{
 		public float Time = 0;
 		public bool IsRelative = false;

@@ -103,7 +103,7 @@ namespace DalraDor.Text
 		
 		private void _LogOutput(string path)
 		{
-			using (StreamWriter writer = File.CreateText(path))
+			using (StreamWriter writer = System.IO.File.CreateText(path))
 			{
 				foreach (string str in logTexts)
 				{
@@ -731,6 +731,7 @@ namespace DalraDor.Text
 					return;
 				}
 			}
+			this.textSeparator.Convert();
 			var separatedTexts = this.textSeparator.SeparatedTexts;
 			
 			TextSeparated(separatedTexts);

@@ -100,12 +100,13 @@ namespace DalraDor.Text
 
 		public void AddAfter(SeparateBase separator)
 		{
-			
+			Texts.AddAfter(currentNode, separator);
 		}
 
 		public void AddAfter(IReadOnlyList<SeparateBase> separatorList)
 		{
-			
+			// Added back to front after the current node, so the list keeps its order.
+			for (int i = separatorList.Count - 1; i >= 0; i--) AddAfter(separatorList[i]);
 		}
 	}
 
@@ -532,6 +533,19 @@ namespace DalraDor.Text
         	FontSize_L,
         	FontSize_LL,
         	
+			CommandOnly,
+
+			// Names the CS2 escape table sets; the layout reads the values under the names above.
+			NewLine = LineFeed,
+			PageLeft = AlignLeft,
+			PageCenter = AlignCenter,
+			PageRight = AlignRight,
+			FontSize = FontSize_N,
+			FontSizeSmall = FontSize_S,
+			FontSizeSmaller = FontSize_SS,
+			FontSizeLarge = FontSize_L,
+			FontSizeLarger = FontSize_LL,
+
         	CustomType = 100,
 		}
 
@@ -545,6 +559,11 @@ namespace DalraDor.Text
 		{
 			this.Type = SeparateType.Escape;
 			EscapeString = new StringBuilder();
+		}
+
+		public override SeparateBase CreateNewObject()
+		{
+			return new SeparateEscape();
 		}
 		
 		public override bool IsFirstChar(string str)

@@ -178,11 +178,13 @@ namespace DalraDor.Text
 				List<SeparateBase> separatedList = null;
 				foreach (TextConverterBase c in convertList)
 				{
-					// Only the first converter that returns a list applies to each piece; the list
-					// is not used further here.
+					// Only the first converter that returns a list applies to each piece; the
+					// list's pieces take its place.
 					separatedList = c.Convert(s);
 					if (separatedList != null)
 					{
+						separateEnumerator.AddAfter(separatedList);
+						separateEnumerator.RemoveCurrent();
 						break;
 					}
 				}

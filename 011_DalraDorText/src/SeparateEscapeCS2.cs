@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DalraDor.Language;
 using static DalraDor.Text.SeparateEscape;
 
 namespace DalraDor.Text

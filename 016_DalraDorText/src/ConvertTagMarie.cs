@@ -52,7 +52,7 @@ namespace DalraDor.Text
 
             // ruby style, like </rb text>
             SeparateRubi rubi = new SeparateRubi();
-            rubi.SetMode(SeparateRubi.ModeType.Ruby);
+            rubi.SetMode(SeparateRubi.ModeType.Rubi);
             rubi.Add(tag.ToText());
             // Body text becomes the base and the tag text its ruby reading.
             rubi.RubiAdd(tag.TagText);

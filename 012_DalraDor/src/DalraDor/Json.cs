@@ -100,6 +100,12 @@ namespace DalraDor
       return outvalue;
     }
 
+    /// <summary>JSON テキストを JsonObject にする。書式エラーやルートがオブジェクトでない場合は null</summary>
+    public static JsonDictionary.JsonObject ParseJson(string text)
+    {
+      return JsonDictionary.JsonReader.Read(text) as JsonDictionary.JsonObject;
+    }
+
     /// <summary>序列化前</summary>
     static void BeforeSerialize<T>(T obj)
     {
