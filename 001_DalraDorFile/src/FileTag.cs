@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 namespace DalraDor.File
@@ -56,7 +57,12 @@ namespace DalraDor.File
         {
             ChildFolder = 0x_0001,
             Directory = 0x_0002,
-            DontSort = 0x_0004
+            DontSort = 0x_0004,
+            // 拡張子を除いた名前で列挙する（同名は一つ）
+            NoExtensionFile = 0x_0008,
+            // フラグなし：直下のファイルのみ
+            TopOnly = 0,
+            Exist = 0,
         }
         Search currentSearchState = 0;
         List<string> fileList = null;
@@ -189,6 +195,10 @@ namespace DalraDor.File
                 files = PackageManager.Instance.GetDirectoryList( path, childFolder );
             }
 
+            if (state.HasFlag(Search.NoExtensionFile))
+            {
+                files = files.Select(f => Path.ChangeExtension(f, null)).Distinct().Where(f => !list.Contains(f)).ToList();
+            }
             list.AddRange(files);
         }
 

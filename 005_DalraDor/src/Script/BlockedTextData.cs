@@ -240,7 +240,7 @@ namespace DalraDor.Script
             if (!Seek(0))
                 return;
 
-            using (StreamWriter Sw = File.CreateText(fileName))
+            using (StreamWriter Sw = System.IO.File.CreateText(fileName))
             {
                 while(true)
                 {

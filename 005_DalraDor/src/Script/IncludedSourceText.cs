@@ -124,10 +124,10 @@ namespace DalraDor.Script
                 {
                     textBlocks.Insert(CurrentBlockIndex, Block1);
                 }
-                else if (CurrentBlockLine < textBlocks[CurrentBlockIndex].TextCount - 1)
+                else
                 {
-                    textBlocks.Insert(CurrentBlockIndex, Block1);
-                    ++CurrentBlockIndex;
+                    // At the last line it goes after the block and becomes current.
+                    textBlocks.Insert(++CurrentBlockIndex, Block1);
                 }
             }
             else

@@ -34,12 +34,12 @@ namespace DalraDor.Script {
 
         public LabelInfo FindSubLabel (IEnumerator<string> labelNames) {
             // The enumerator must already be on the first name; on the last match this returns
-            // this node, not the child that was found.
+            // the child that was found.
             if (subLabels.TryGetValue (labelNames.Current, out LabelInfo labelInfo)) {
                 if (labelNames.MoveNext()) {
                     return labelInfo.FindSubLabel (labelNames);
                 } else {
-                    return this;
+                    return labelInfo;
                 }
             }
             return null;

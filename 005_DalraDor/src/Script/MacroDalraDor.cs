@@ -347,6 +347,8 @@ namespace DalraDor.Script
 				{
 					if (!MacroSetParam(line))
 					{
+						// エラー行は読み飛ばす（同じ行を読み続けない）
+						SourceText.StepLine();
 						continue;
 					}
 

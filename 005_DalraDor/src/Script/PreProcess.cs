@@ -104,7 +104,7 @@ namespace DalraDor.Script
 				return null;
 			}
 
-			return param[1];
+			return param[1].Trim('"');
 		}
 
 		/// <summary>

@@ -5,14 +5,6 @@ using DalraDor.Value;
 
 namespace DalraDor.Script
 {
-	public interface IScriptTask
-	{
-		/// <summary>
-		/// 実行終了しているか
-		/// </summary>
-		bool IsEnd { get; }
-	}
-
 	/// <summary>
 	/// One running script in a model. It holds a block position, its own variables and links to a
 	/// parent and child tasks.

@@ -118,12 +118,15 @@ namespace DalraDor.Script
 
 		string DeleteComment(string text)
 		{
+			string head = "";
 			if (inMultiComment == false)
 			{
 				int multiStart = text.IndexOf("/*");
 				if (multiStart >= 0)
 				{
-					text = text.Substring(0, multiStart);
+					// The end mark is searched after "/*", so a comment closed on the same line ends here.
+					head = text.Substring(0, multiStart);
+					text = text.Substring(multiStart + 2);
 					inMultiComment = true;
 				}
 			}
@@ -134,12 +137,12 @@ namespace DalraDor.Script
 				if (multiEnd >= 0)
 				{
 					multiEnd += 2;
-					text = text.Substring(multiEnd, text.Length - multiEnd);
+					text = head + text.Substring(multiEnd, text.Length - multiEnd);
 					inMultiComment = false;
 				}
 				else
 				{
-					return "";
+					return head;
 				}
 			}
 

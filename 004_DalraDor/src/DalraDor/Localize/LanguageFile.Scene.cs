@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using DalraDor.File;
-using DalraDor.FileUtility;
 using DalraDor.Utility;
 
 namespace DalraDor.Localize
@@ -132,8 +131,8 @@ namespace DalraDor.Localize
             while (!reader.IsEnd)
             {
                 // Indentation must be read before SkipSpace consumes it, since it decides name
-                // versus text.
-                var isSpace = reader.IsSpace;
+                // versus text; on a step's first line the loop above has already skipped it.
+                var isSpace = reader.IsSpace || reader.CurrentColumn > 0;
                 // A blank line ends the current step.
                 if (reader.SkipSpace() == false) break;
 

@@ -11,6 +11,7 @@ namespace DalraDor.Localize
         EN,
         CN,   // 簡体字
         TW,   // 繁体字
+        Envea,  // 文字コードなし（ToText は null）、パス表・シーンテキストの対象外
     }
 
     public static class LanguageTypeExtension

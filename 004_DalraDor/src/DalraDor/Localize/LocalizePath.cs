@@ -82,8 +82,8 @@ namespace DalraDor.Localize
                 var andOtherPath = otherPaths.ElementAtOrDefault(index);
                 if (andThisPath == andOtherPath)
                 {
-                    // 同じならそのまま終了
-                    if (path.Value == other.ConvertPaths[andThisPath]) continue;
+                    // 同じならそのまま終了（比較対象キーも進める）
+                    if (path.Value == other.ConvertPaths[andThisPath]) { index++; continue; }
 
                     // キーが同じでも検索結果が異なっていたら、比較対象キーをスキップ（リソース側ですでに更新されている。オーバーライドの解除など）
                     index++;

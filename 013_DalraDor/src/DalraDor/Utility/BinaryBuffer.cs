@@ -18,6 +18,8 @@ namespace DalraDor.Utility
         {
             Raw = 0,
             zlib = 1,
+            // zlib の実体は Deflate（ヘッダなし）なので同じ値
+            Deflate = zlib,
         }
 
         // 書き込み終了後のデータ

@@ -7,6 +7,8 @@ namespace System.Runtime.CompilerServices
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.ReturnValue | AttributeTargets.Parameter | AttributeTargets.Property | AttributeTargets.Event | AttributeTargets.Class | AttributeTargets.GenericParameter, AllowMultiple = false, Inherited = false)]
     sealed partial class NullableAttribute : Attribute
     {
+        public readonly byte[] NullableFlags;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="NullableAttribute"/> class.
         /// </summary>
@@ -29,6 +31,8 @@ namespace System.Runtime.CompilerServices
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Delegate | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Struct, AllowMultiple = false, Inherited = false)]
     sealed partial class NullableContextAttribute : Attribute
     {
+        public readonly byte Flag;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="NullableContextAttribute"/> class.
         /// </summary>
