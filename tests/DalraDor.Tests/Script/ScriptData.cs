@@ -15,9 +15,9 @@ namespace DalraDor.Tests.Script
 	{
 		public readonly string Dir;
 
-		public ScriptData(DataRoot root)
+		public ScriptData(DataRoot root, string name = null)
 		{
-			var name = "st" + Guid.NewGuid().ToString("N")[..8];
+			name ??= "st" + Guid.NewGuid().ToString("N")[..8];
 			Dir = Path.Combine(root.Root, name);
 			var types = new[] { ("SCENE", "txt", "scene"), ("FESCRIPT", "fes", "fes"), ("LOCALIZE", "txt", "loc"), ("", "txt", "etc") }
 				.Select(t => $"{{\"tag\":\"{t.Item1}\",\"ext\":\"{t.Item2}\",\"sub\":[{{\"prefix\":\"\",\"path\":\"{name}/{t.Item3}\"}}]}}");

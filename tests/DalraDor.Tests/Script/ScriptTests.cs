@@ -17,14 +17,15 @@ namespace DalraDor.Tests.Script
 		readonly DataRoot root;
 		public ScriptTests(DataRoot root) { this.root = root; }
 
-		// Each model registers its name once per process.
+		// Each model registers its name once per process, and its file tag keeps the folder of the
+		// table read before it was made, so every test of a model uses the same folder name.
 		static ScriptModelCs2Scene Cs2 => (ScriptModelManager.Instance[ScriptModelCs2Scene.ScriptModelName] as ScriptModelCs2Scene) ?? new ScriptModelCs2Scene();
 		static ScriptModelFeScript Fes => (ScriptModelManager.Instance[ScriptModelFeScript.ScriptModelName] as ScriptModelFeScript) ?? new ScriptModelFeScript();
 
 		[Fact]
 		public void Cs2SceneLoadsFromLabelWithMacroIncludeAndLabelCache()
 		{
-			using var d = new ScriptData(root);
+			using var d = new ScriptData(root, "stcs2");
 			d.Write("scene/&macro.txt", "%bg name pos\n\tbg %name %pos[center]\n\tfade 10\n");
 			// The include is on the last line, with no line end after it.
 			d.Write("scene/s01.txt", "#s01\n太郎 こんにちは\n\t%bg(room,)\n\n\tそれから\n#s01.sub\n\t%bg(yard, left)\n次郎 やあ\\@\n\tまた\n#include \"common\"");
@@ -62,7 +63,7 @@ namespace DalraDor.Tests.Script
 		[Fact]
 		public void Cs2SceneErrorsForMissingLabelUnknownIncludeAndBadMacroCall()
 		{
-			using var d = new ScriptData(root);
+			using var d = new ScriptData(root, "stcs2");
 			d.Write("scene/badinc.txt", "#bi\n#include \"nothere\"\n");
 			d.Write("scene/badmacro.txt", "#bm\n\t%bg(room\n\tあ\n");
 			var model = Cs2;
