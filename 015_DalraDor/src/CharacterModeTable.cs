@@ -18,7 +18,7 @@ namespace DalraDor
 
 		public bool LoadTable(string tableFile)
 		{
-			string textData = SingletonClass<DalraDor.File.FileManager>.Instance.ReadString("TABLE", tableFile);
+			string textData = SingletonClass<global::DalraDor.File.FileManager>.Instance.ReadString("TABLE", tableFile);
 			if(textData == null){
 				return false;
 			}

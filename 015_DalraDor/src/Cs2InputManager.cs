@@ -8,7 +8,6 @@ using UnityEngine.InputSystem.XInput;
 using DalraDor.Input;
 using DalraDor.Utility;
 using DalraDor.Script;
-using DalraDor.UnityUtility;
 using DalraDor.Config;
 
 namespace DalraDor

@@ -160,7 +160,7 @@ namespace DalraDor
 			}
 		}
 
-		public void SetTexture(RenderMode mode, CsGraphicRenderTexture texture, Texture2D mask)
+		public void SetTexture(RenderMode mode, CsGraphicRenderTexture texture, Texture2D mask = null)
 		{
 			if (PlaneCaptureGameObject != null)
 			{

@@ -391,7 +391,7 @@ namespace DalraDor
         {
             base.TemporaryHide(hide);
 
-            VisualStatus status = Status as VisualStatus;
+            CommonVisualStatus status = Status as CommonVisualStatus;
             if (PlaneEfkGameObject != null)
             {
                 if (!hide)
@@ -456,7 +456,7 @@ namespace DalraDor
         {
             base.OnDebugData(saveBuffer, text);
 
-            VisualStatus status = newVisualStatus;
+            CommonVisualStatus status = newVisualStatus;
             text.Add("[EfkPlane]");
 
             string effect = saveBuffer.GetString(strEffectName);

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.Rendering;
 
 using DalraDor.Status;
-using Extension.Common;
 
 namespace DalraDor
 {

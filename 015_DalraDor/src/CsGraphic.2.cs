@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using DalraDor.Config;
 using DalraDor.File;
 using DalraDor.Status;
-using DalraDor.Audio;
 
 #pragma warning disable 0414
 

@@ -52,7 +52,7 @@ namespace DalraDor
 
 		public CsGraphic()
 		{
-			LayerType = DalraDor.LayerType.Graphic;
+			LayerType = global::DalraDor.LayerType.Graphic;
 			VisualStatusSet = new Status.GraphicVisualStatusSet();
 			LayerId = new CsLayerId(this, -1);
 			Initialize();

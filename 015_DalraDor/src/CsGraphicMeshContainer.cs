@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using DalraDor.File;
-using DalraDor.ImagePattern;
 using DalraDor.Status;
 
 namespace DalraDor

@@ -66,7 +66,7 @@ namespace DalraDor
 			}
 		}
 
-		public override void Invalidate (DalraDor.Status.CommonVisualStatus visualStatus)
+		public override void Invalidate (global::DalraDor.Status.CommonVisualStatus visualStatus)
 		{
 			base.Invalidate (visualStatus);
 			updateMesh = true;

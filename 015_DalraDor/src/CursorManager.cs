@@ -160,7 +160,7 @@ public class CursorManager : SingletonClass<CursorManager>
 		{
 			XmlReader reader = new XmlReader(xml, "document");
 			
-			string[] tags = reader.GetChildTag("");
+			var tags = reader.GetChildTag("");
 			
 			foreach ( string tag in tags )
 			{

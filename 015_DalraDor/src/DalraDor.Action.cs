@@ -57,31 +57,8 @@ namespace DalraDor
 		Vram,
 
 		Camera,
-	}
 
-	public enum SoundType
-	{
-		Bgm,
-		Se,
-		Pcm,
-	}
-
-	/// <summary>
-	/// Values 0 to 9 are sequential; Cam is pinned at 10 so it stays fixed if entries are added.
-	/// </summary>
-	public enum GraphicType
-	{
-		Bg = 0,
-		Cg,
-		Eg,
-		Fg,
-		Fw,
-		Pl,
-		Md,
-		Mpl,
-		Fmpl,
-		Epl,
-
-		Cam = 10,
+		Mask,
+		Model,
 	}
 }

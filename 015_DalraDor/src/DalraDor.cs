@@ -16,7 +16,6 @@ using DalraDor.Video;
 using DalraDor.Utility;
 using DalraDor.Config;
 using DalraDor.Value;
-using DalraDor.Image;
 using DalraDor.Emote;
 using UnityEngine.UI;
 

@@ -6,6 +6,7 @@ using System.Threading;
 using ProtoBuf;
 
 using DalraDor.Develop;
+using DalraDor.Script;
 using DalraDor.Status;
 
 namespace DalraDor

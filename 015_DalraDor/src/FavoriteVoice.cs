@@ -154,7 +154,7 @@ namespace DalraDor
 					return null;
 				}
 			}
-			var config = SingletonClass<DalraDor.Config.ConfigData>.Instance;
+			var config = SingletonClass<global::DalraDor.Config.ConfigData>.Instance;
 			var w = (float) config.SaveInfo.ThumbnailWidth;
 			var h = (float) config.SaveInfo.ThumbnailHeight;
 			var rect = new UnityEngine.Rect(0, 0, w, h);
@@ -188,7 +188,7 @@ namespace DalraDor
 
 		private string GetFavoriteVoiceFilePath(int no)
 		{
-			var config = SingletonClass<DalraDor.Config.ConfigData>.Instance;
+			var config = SingletonClass<global::DalraDor.Config.ConfigData>.Instance;
 			var base_path = config.SaveFolder + "/";
 			// D4 zero-pads the slot number, so slot 7 becomes "favoritevoice0007.dat".
 			var path = string.Format("{0}favoritevoice{1:D4}.dat", base_path, no);

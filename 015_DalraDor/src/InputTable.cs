@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using DalraDor.File;
 
 namespace DalraDor
@@ -13,14 +14,18 @@ namespace DalraDor
         /// <summary>
         /// 入力割り当てテーブル.
         /// </summary>
-        private Dictionary<string, KEY> KeyNameTable;
+        private Dictionary<string, KEY> KeyNameTable = System.Enum.GetValues<KEY>().ToDictionary(key => key.ToString());
 
-        private Dictionary<string, object> AssignNameTable;
+        /// <summary>
+        /// "型名.値名" (Key.Enter, InputMouseButton.Left, InputGamepadButton.South, InputGesture.MoveUp) から割り当てへ.
+        /// </summary>
+        private Dictionary<string, object> AssignNameTable = new[] { typeof(UnityEngine.InputSystem.Key), typeof(Input.InputMouseButton), typeof(Input.InputGamepadButton), typeof(Input.InputGesture) }
+            .SelectMany(type => System.Enum.GetNames(type).Select(name => (type.Name + "." + name, System.Enum.Parse(type, name)))).ToDictionary(pair => pair.Item1, pair => pair.Item2);
 
         /// <summary>
         /// KEY に対応する Assign 一覧
         /// </summary>
-        public Dictionary<KEY, List<object>> KeyAssigns { get; private set; }
+        public Dictionary<KEY, List<object>> KeyAssigns { get; private set; } = new Dictionary<KEY, List<object>>();
 
         /// <summary>
         /// 設定ファイルからのロード.

@@ -3,13 +3,11 @@
 using UnityEngine;
 using DalraDor;
 using DalraDor.File;
-using DalraDor.Yaml;
-using DalraDor.ImagePattern;
 using DalraDor.Develop;
 using DalraDor.Script;
 using DalraDor.Utility;
-using DalraDor.Module.ModuleDalraDor2;
-using DalraDor.Module.ModuleFeScript;
+using static DalraDor.Module.ModuleDalraDor2;
+using static DalraDor.Module.ModuleFeScript;
 using DalraDor.Module.FeScript;
 using DalraDor.Module.DalraDor2;
 

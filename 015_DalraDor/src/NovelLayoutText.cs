@@ -7,10 +7,10 @@ namespace DalraDor
     /// Lays out novel text as one font object per character, taken from the emoji or TextMeshPro
     /// pools and returned to them on Clear.
     /// </summary>
-    public class NovelLayoutText : DalraDor.Text.LayoutTextRect
+    public class NovelLayoutText : global::DalraDor.Text.LayoutTextRect
     {
         private NovelLayer OwnerLayer;
-        private List<DalraDor.Text.IFontText> TextObjects;
+        private List<global::DalraDor.Text.IFontText> TextObjects;
         private float BaseWaitTime;
         private float extraFontSize;
 
@@ -20,8 +20,17 @@ namespace DalraDor
 		UnityEngine.Color32 OutlineColor;
 		List<char> ControlIndentList;
 		List<char> IndentTargetList;
-		DalraDor.Text.TextMeshProFont TextFont;
-		DalraDor.Text.TextMeshProFont RubiFont;
+		global::DalraDor.Text.TextMeshProFont TextFont;
+		global::DalraDor.Text.TextMeshProFont RubiFont;
+
+		public NovelLayoutText(NovelLayer ownerLayer)
+		{
+			OwnerLayer = ownerLayer;
+			TextObjects = new List<global::DalraDor.Text.IFontText>();
+			ControlIndentList = new List<char>();
+			IndentTargetList = new List<char>();
+			Initialize();
+		}
 
 		public override void Dispose()
 		{
@@ -41,7 +50,7 @@ namespace DalraDor
 		/// Negative indexes count from the end: with 5 objects, -1 gives index 4 and -6 gives null.
 		/// Out-of-range and empty lists give null instead of throwing.
 		/// </summary>
-		public DalraDor.Text.IFontText this[int index]
+		public global::DalraDor.Text.IFontText this[int index]
 		{
 			get
 			{
@@ -73,21 +82,21 @@ namespace DalraDor
 		public bool IsAnimate { get; private set; }
 		public bool IsAutoLineFeed { get; set; }
 
-		protected override DalraDor.Text.TextSeparator GetDefaultTextSeparator()
+		protected override global::DalraDor.Text.TextSeparator GetDefaultTextSeparator()
 		{
-			return new DalraDor.Text.TextSeparatorCS2();
+			return new global::DalraDor.Text.TextSeparatorCS2();
 		}
 
-		protected override DalraDor.Text.LayoutFontSize GetDefaultLayoutFontSize()
+		protected override global::DalraDor.Text.LayoutFontSize GetDefaultLayoutFontSize()
 		{
-			return new DalraDor.Text.LayoutFontSizeDalraDor();
+			return new global::DalraDor.Text.LayoutFontSizeDalraDor();
 		}
 
 		void Initialize()
 		{
 			this.EmojiManager = EmojiManager.Instance;
 			this.TextManager = new TextMeshProTextManager();
-			this.textSeparator = new DalraDor.Text.TextSeparatorCS2();
+			this.textSeparator = new global::DalraDor.Text.TextSeparatorCS2();
 
 			var tmproManager = TextMeshProFontManager.Instance;
 			TextFont = tmproManager.DefaultFont;
@@ -96,7 +105,7 @@ namespace DalraDor
 
 		public void SetFont(string fontKeyName)
 		{
-			var tmproManager = DalraDor.TextMeshProFontManager.Instance;
+			var tmproManager = global::DalraDor.TextMeshProFontManager.Instance;
 			var fontSet = tmproManager[fontKeyName];
 			if (null != fontSet)
 			{
@@ -109,9 +118,9 @@ namespace DalraDor
 		/// Text the emoji manager knows becomes an emoji object and anything else a TextMeshPro
 		/// object. Either way it is tracked in TextObjects so Clear can release it.
 		/// </summary>
-		DalraDor.Text.IFontText AllocText(string text)
+		global::DalraDor.Text.IFontText AllocText(string text)
 		{
-			DalraDor.Text.IFontText textObject;
+			global::DalraDor.Text.IFontText textObject;
 			if (this.EmojiManager.Exist(text)) {
 				textObject = this.EmojiManager.AllocText();
 			} else {
@@ -127,11 +136,11 @@ namespace DalraDor
 		/// Returns the object to the pool it came from. A type matching neither pool is dropped
 		/// without release.
 		/// </summary>
-		void ReleaseText(DalraDor.Text.IFontText textObject)
+		void ReleaseText(global::DalraDor.Text.IFontText textObject)
 		{
-			if (textObject is DalraDor.Text.FontTextEmoji emoji) {
+			if (textObject is global::DalraDor.Text.FontTextEmoji emoji) {
 				this.EmojiManager.ReleaseText(emoji);
-			} else if (textObject is DalraDor.Text.TextMeshProText tmproText) {
+			} else if (textObject is global::DalraDor.Text.TextMeshProText tmproText) {
 				this.TextManager.ReleaseText(tmproText);
 			}
         }
@@ -262,7 +271,7 @@ namespace DalraDor
 			BaseWaitTime = CurrentTime;
 		}
 
-		protected override DalraDor.Text.LayoutTextChar CreateTextChar(string text, float fontSize)
+		protected override global::DalraDor.Text.LayoutTextChar CreateTextChar(string text, float fontSize)
         {
             var layoutChar = new NovelLayoutChar(text, fontSize, this.TextFont.Asset);
             layoutChar.SetColor(Color);
@@ -270,7 +279,7 @@ namespace DalraDor
             return layoutChar;
 		}
 
-		protected override DalraDor.Text.LayoutTextChar CreateRubiChar(string text, float fontSize)
+		protected override global::DalraDor.Text.LayoutTextChar CreateRubiChar(string text, float fontSize)
 		{
             // Ruby characters are built without the text font asset.
             var layoutChar = new NovelLayoutChar(text, fontSize);
@@ -316,12 +325,12 @@ namespace DalraDor
 		/// A trailing "@" or "n" escape suppresses the automatic line feed. Otherwise
 		/// IsAutoLineFeed decides.
 		/// </summary>
-		protected override bool IsTextEndFeed(LinkedList<DalraDor.Text.SeparateBase> separatedTexts)
+		protected override bool IsTextEndFeed(LinkedList<global::DalraDor.Text.SeparateBase> separatedTexts)
 		{
 			var node = separatedTexts.Last;
 			if (node != null)
 			{
-				if (node.Value is DalraDor.Text.SeparateEscape escape)
+				if (node.Value is global::DalraDor.Text.SeparateEscape escape)
 				{
 					var text = escape.EscapeText;
 					if (text == "@")
@@ -338,7 +347,7 @@ namespace DalraDor
 		/// Runs once for each laid-out line and creates the display objects for it. Characters
 		/// positioned past Width (vertical) or Height (horizontal) are made but hidden.
 		/// </summary>
-		protected override void AfterNormalizePosition(DalraDor.Text.LayoutTextLine textLine, bool isRubi = false)
+		protected override void AfterNormalizePosition(global::DalraDor.Text.LayoutTextLine textLine, bool isRubi = false)
 		{
 			float maxSize = this.IsVertical ? Width : Height;
 
@@ -350,7 +359,7 @@ namespace DalraDor
 				var ch = layoutChar.Text;
 
 				var textObject = AllocText(ch);
-				if (textObject is DalraDor.Text.TextMeshProText tmproText)
+				if (textObject is global::DalraDor.Text.TextMeshProText tmproText)
 				{
 					tmproText.SetFont(isRubi ? RubiFont : TextFont);
 				}

@@ -93,7 +93,7 @@ namespace DalraDor
 
 			// Any earlier content and mask objects were torn down by ClearObject above, so a
 			// failed load leaves the object empty.
-			var fm = SingletonClass<DalraDor.File.FileManager>.Instance;
+			var fm = SingletonClass<global::DalraDor.File.FileManager>.Instance;
 			//フルネームからベースネームを抜き取り
 			var baseName = GetBaseName(dif);
 			if (baseName == null)

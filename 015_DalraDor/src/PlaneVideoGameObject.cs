@@ -310,7 +310,7 @@ namespace DalraDor
         public void SetVolume(float vol)
         {
 
-            float bgmVol = SingletonClass<DalraDor.Config.ConfigData>.Instance.Sound.GetFinalVolume(mixerID);
+            float bgmVol = SingletonClass<global::DalraDor.Config.ConfigData>.Instance.Sound.GetFinalVolume(mixerID);
             bgmVol *= 0.5f;
 
             vol *= bgmVol;

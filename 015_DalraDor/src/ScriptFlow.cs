@@ -8,7 +8,7 @@ using DalraDor.Develop;
 using DalraDor.Script;
 using DalraDor.Utility;
 using DalraDor.Value;
-using DalraDor.Module.ModuleDalraDor2;
+using static DalraDor.Module.ModuleDalraDor2;
 using DalraDor.Module.FeScript;
 using DalraDor.Module.DalraDor2;
 

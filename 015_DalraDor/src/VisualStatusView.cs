@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.InputSystem;
 using DalraDor.UnityUI;
-using DalraDor.UnityUtility;
 using DalraDor.Input;
 using DalraDor.Status;
 using DalraDor.Module;
@@ -22,12 +21,12 @@ namespace DalraDor
         /// Indexed by VisualStatusType, so element order must match that enum.
         /// </summary>
         public InputVector[] children = default;
-        public Text ViewText = default;
-        public Text ViewFile = default;
-        public Text ViewColor = default;
-        public Text ViewTone = default;
-        public Text ViewDisplay = default;
-        public Text ViewTarget = default;
+        public UnityEngine.UI.Text ViewText = default;
+        public UnityEngine.UI.Text ViewFile = default;
+        public UnityEngine.UI.Text ViewColor = default;
+        public UnityEngine.UI.Text ViewTone = default;
+        public UnityEngine.UI.Text ViewDisplay = default;
+        public UnityEngine.UI.Text ViewTarget = default;
 
         private Dictionary<int, int> selectedBanks = new();
         /// <summary>

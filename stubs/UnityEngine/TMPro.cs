@@ -1,4 +1,4 @@
-// Plain stand-in for the Unity engine API (which cannot run here): TextMeshPro font data and UnityEngine.TextCore glyph metrics.
+// Plain stand-in for the Unity engine API (which cannot run here): TextMeshPro font data, the text mesh component and UnityEngine.TextCore glyph metrics.
 using System.Collections.Generic;
 using UnityEngine.TextCore;
 
@@ -48,6 +48,16 @@ namespace TMPro
 	{
 		public TMP_Character() { }
 		public TMP_Character(uint unicode, Glyph glyph) { this.unicode = unicode; this.glyph = glyph; }
+	}
+
+	/// <summary>A text mesh in the scene: its text, font, size and colours (nothing is drawn).</summary>
+	public class TextMeshPro : UnityEngine.MonoBehaviour
+	{
+		public string text { get; set; }
+		public TMP_FontAsset font { get; set; }
+		public float fontSize { get; set; }
+		public UnityEngine.Color color { get; set; } = UnityEngine.Color.white;
+		public UnityEngine.Color32 outlineColor { get; set; }
 	}
 
 	/// <summary>A font's face data and its characters by code point (filled by whoever builds the font).</summary>

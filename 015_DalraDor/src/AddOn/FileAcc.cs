@@ -16,7 +16,7 @@ namespace DalraDor.AddOn
             String path = Path.Combine(SingletonMonoBehaviour<DalraDor>.Instance.GetCurrentDataPath(), file);
             try {
                 byte[] bytes = null;
-                using (FileStream fs = File.OpenRead(path)) {
+                using (FileStream fs = System.IO.File.OpenRead(path)) {
                     bytes = new Byte[fs.Length];
                     fs.Read(bytes, 0, bytes.Length);
                 }
@@ -31,7 +31,7 @@ namespace DalraDor.AddOn
         {
             String path = Path.Combine(SingletonMonoBehaviour<DalraDor>.Instance.GetCurrentDataPath(), file);
             try {
-                using (FileStream fs = File.OpenWrite(path)) {
+                using (FileStream fs = System.IO.File.OpenWrite(path)) {
                     // OpenWrite does not truncate, so the length is reset first to drop old
                     // trailing content.
                     fs.SetLength(0);
@@ -66,7 +66,7 @@ namespace DalraDor.AddOn
         {
             String path = Path.Combine(SingletonMonoBehaviour<DalraDor>.Instance.GetCurrentDataPath(), file);
             try {
-                return File.OpenRead(path);
+                return System.IO.File.OpenRead(path);
             }
             catch {
                 return null;

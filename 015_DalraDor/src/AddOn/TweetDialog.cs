@@ -73,7 +73,7 @@ namespace DalraDor.AddOn {
 		AccessToken accessToken = null;
 
 		void Start() {
-			saveFolder = SingletonClass<DalraDor.Config.ConfigData>.Instance.SaveFolder;
+			saveFolder = SingletonClass<global::DalraDor.Config.ConfigData>.Instance.SaveFolder;
 		}
 		
 
@@ -321,8 +321,8 @@ namespace DalraDor.AddOn {
 		void GetAccessToken() {
 			if(accessToken == null) {
 				string fileName = saveFolder + "/twitter.json";
-				if (File.Exists(fileName)) {
-					string json = File.ReadAllText(fileName);
+				if (System.IO.File.Exists(fileName)) {
+					string json = System.IO.File.ReadAllText(fileName);
 					accessToken = JsonUtility.FromJson<AccessToken>(json);
 				}
 			}
@@ -342,7 +342,7 @@ namespace DalraDor.AddOn {
 				return;
 			}
 			string json = JsonUtility.ToJson(accessToken);
-			File.WriteAllText(saveFolder + "/twitter.json", json);
+			System.IO.File.WriteAllText(saveFolder + "/twitter.json", json);
 		}
 
 		string GetPin() {
@@ -454,7 +454,7 @@ namespace DalraDor.AddOn {
 		public void ValueChangeCheck() {
 			Transform tf = EditDialog.transform.Find("Remain");
 			if (tf != null) {
-				Text text = tf.gameObject.GetComponent<Text>();
+				UnityEngine.UI.Text text = tf.gameObject.GetComponent<UnityEngine.UI.Text>();
 				if (text != null) {
 					int remain = GetRemain();
 					text.text = string.Format("残り {0} 文字", remain);
@@ -503,7 +503,7 @@ namespace DalraDor.AddOn {
 
 			Transform tf = Error.transform.Find("ErrorText");
 			if (tf != null) {
-				Text text = tf.gameObject.GetComponent<Text>();
+				UnityEngine.UI.Text text = tf.gameObject.GetComponent<UnityEngine.UI.Text>();
 				if (text != null) {
 					text.text = errorMessage;
 				}

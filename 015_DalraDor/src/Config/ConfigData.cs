@@ -425,7 +425,7 @@ namespace DalraDor.Config
 				Graphic.WindowSize = size;
 			}
 
-			using (var io = DalraDor.Save.SaveIO.Create(SaveIO.GetSystemSettingName(), SaveIO.AccessMode.Write))
+			using (var io = global::DalraDor.Save.SaveIO.Create(SaveIO.GetSystemSettingName(), SaveIO.AccessMode.Write))
 			{
 				this.SaveGraphic(io);
 

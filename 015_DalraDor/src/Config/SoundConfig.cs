@@ -167,7 +167,7 @@ namespace DalraDor.Config
 			return result.mixer;
 		}
 
-		public string SearchFileTagFromLabel(string label, string name)
+		public string SearchFileTagFromLabel(string label, string name = null)
 		{
             if (DefaultSoundConfigInfo == null)
             {
@@ -216,7 +216,7 @@ namespace DalraDor.Config
 		}
 
 
-		public float GetVolume(string label, string filename)
+		public float GetVolume(string label, string filename = null)
 		{
             SoundConfigInfo.InfoTreeNode result = this.SoundConfigInfo.SearchFromFilename(label, filename);
             if (result == null)
@@ -255,7 +255,7 @@ namespace DalraDor.Config
             }
         }
 
-		public float GetFinalVolume(string label, string filename)
+		public float GetFinalVolume(string label, string filename = null)
 		{
             float volume = 1.0f;
             // Multiplies volumes up to the root, and any muted node on the way gives 0. A child at
@@ -275,7 +275,7 @@ namespace DalraDor.Config
 		}
 
 
-		public bool GetMute(string label, string filename)
+		public bool GetMute(string label, string filename = null)
 		{
             SoundConfigInfo.InfoTreeNode result = this.SoundConfigInfo.SearchFromFilename(label, filename);
             if (result == null)
@@ -470,7 +470,7 @@ namespace DalraDor.Config
 
 		//-------------------------
 		// ツリーノードからの取得
-		public SoundConfigInfo.InfoTreeNode SearchNode(string label, string filename)
+		public SoundConfigInfo.InfoTreeNode SearchNode(string label, string filename = null)
 		{
 			return this.SoundConfigInfo.SearchFromFilename( label, filename);
 		}

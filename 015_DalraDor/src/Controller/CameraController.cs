@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DalraDor;
-using DalraDor.Draw;
 using DalraDor.File;
 using DalraDor.Utility;
 

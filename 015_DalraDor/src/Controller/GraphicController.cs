@@ -214,7 +214,7 @@ namespace DalraDor.Controller
 		/// </summary>
 		public void ChangeLanguage()
 		{
-			DalraDor.Config.Language lang = SingletonClass<DalraDor.Config.ConfigData>.Instance.Language;
+			global::DalraDor.Config.Language lang = SingletonClass<global::DalraDor.Config.ConfigData>.Instance.Language;
 			foreach (CsGraphic graph in graphicManager.Values)
 			{
 				string key = graph.GetFilename();

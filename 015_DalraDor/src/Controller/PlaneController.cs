@@ -764,7 +764,7 @@ namespace DalraDor.Controller
 			}
 
 			// 動画ファイルを指定しておく
-			if (!SingletonClass<DalraDor.Config.ConfigData>.Instance.Effect.SkipScreenEffect)
+			if (!SingletonClass<global::DalraDor.Config.ConfigData>.Instance.Effect.SkipScreenEffect)
 			{
 				// When screen effects are skipped, no video is set and no mixer is attached, so
 				// the plane shows nothing; IsVideoLoaded and IsVideoPlay still look at it.

@@ -1,4 +1,3 @@
-using DalraDor.Relative;
 
 namespace DalraDor.Controller
 {

@@ -1,7 +1,7 @@
 using DalraDor.Sound;
 using DalraDor.Config;
 using DalraDor.File;
-using DalraDor.Platform;
+using static DalraDor.Platform;
 
 namespace DalraDor.Controller
 {

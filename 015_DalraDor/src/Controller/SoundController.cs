@@ -2,7 +2,7 @@ using UnityEngine;
 using DalraDor.Sound;
 using DalraDor.Config;
 using DalraDor.File;
-using DalraDor.Platform;
+using static DalraDor.Platform;
 
 namespace DalraDor.Controller
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using DalraDor.File;
 using DalraDor.Utility;
-using DalraDor.ImagePattern;
 
 namespace DalraDor.Develop
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DalraDor.Script;
 using DalraDor.Config;
-using DalraDor.FileCache;
 using DalraDor.Module.DalraDor2;
 using DalraDor.Module.Setting;
 

@@ -14,11 +14,11 @@ namespace DalraDor.Motion
     [ProtoInclude(405, typeof(Motion_mcpend))]
     [ProtoInclude(406, typeof(Motion_mccfade))]
     [ProtoInclude(407, typeof(Motion_mcfade))]
-    [ProtoInclude(410, typeof(Motion_quake))]
-    [ProtoInclude(411, typeof(Motion_shake))]
-    [ProtoInclude(412, typeof(Motion_spline))]
-    [ProtoInclude(413, typeof(Motion_spline_r))]
-    [ProtoInclude(414, typeof(Motion_spline_s))]
+    [ProtoInclude(410, typeof(Motion_mcquake))]
+    [ProtoInclude(411, typeof(Motion_mcshake))]
+    [ProtoInclude(412, typeof(Motion_mcspline))]
+    [ProtoInclude(413, typeof(Motion_mcspline_r))]
+    [ProtoInclude(414, typeof(Motion_mcspline_s))]
     public class CsMotionLoop : CsMotion
     {
         /// <summary>

@@ -202,7 +202,7 @@ namespace DalraDor.Motion
 
 			foreach (CsMotion motion in MotionList)
 			{
-				if (motion.Type == CsMotion.MotionType.Fix || motion.Type == CsMotion.MotionType.Oneshot) motion.Terminate();
+				if (motion.Type == CsMotion.MotionType.Fix || motion.Type == CsMotion.MotionType.OneShot) motion.Terminate();
 			}
 		}
 
@@ -225,7 +225,7 @@ namespace DalraDor.Motion
 		{
 			foreach (CsMotion motion in MotionList)
 			{
-				if (motion.Type == CsMotion.MotionType.Fix || motion.Type == CsMotion.MotionType.Oneshot)
+				if (motion.Type == CsMotion.MotionType.Fix || motion.Type == CsMotion.MotionType.OneShot)
 				{
 					if (!motion.IsTerminate) return false;
 				}

@@ -177,7 +177,7 @@ namespace DalraDor.Motion
 		/// Field order here must match Deserialize and DebugDeserialize exactly; Anchor is not
 		/// written to this buffer.
 		/// </summary>
-		protected override void Serialize(DalraDor.File.SerializeBuffer buffer)
+		protected override void Serialize(global::DalraDor.File.SerializeBuffer buffer)
 		{
 			base.Serialize(buffer);
 
@@ -190,7 +190,7 @@ namespace DalraDor.Motion
 			buffer.Write(EndScale);
 		}
 
-		protected override void Deserialize(DalraDor.File.SerializeBuffer buffer)
+		protected override void Deserialize(global::DalraDor.File.SerializeBuffer buffer)
 		{
 			base.Deserialize(buffer);
 
@@ -203,7 +203,7 @@ namespace DalraDor.Motion
 			EndScale = buffer.Read<float>();
 		}
 
-		protected override void DebugDeserialize(DalraDor.File.SerializeBuffer buffer, DalraDor.File.SaveDebugText text)
+		protected override void DebugDeserialize(global::DalraDor.File.SerializeBuffer buffer, global::DalraDor.File.SaveDebugText text)
 		{
 			base.DebugDeserialize(buffer, text);
 

@@ -74,7 +74,7 @@ namespace DalraDor.Motion
 		/// Field order must match Deserialize and DebugDeserialize; colours are stored as byte
 		/// arrays.
 		/// </summary>
-		protected override void Serialize(DalraDor.File.SerializeBuffer buffer)
+		protected override void Serialize(global::DalraDor.File.SerializeBuffer buffer)
 		{
 			base.Serialize(buffer);
 
@@ -82,7 +82,7 @@ namespace DalraDor.Motion
 			buffer.Write(EndColor.ToArray());
 		}
 
-		protected override void Deserialize(DalraDor.File.SerializeBuffer buffer)
+		protected override void Deserialize(global::DalraDor.File.SerializeBuffer buffer)
 		{
 			base.Deserialize(buffer);
 
@@ -90,7 +90,7 @@ namespace DalraDor.Motion
 			EndColor = default(Color32).FromArray(buffer.Read<byte[]>());
 		}
 
-		protected override void DebugDeserialize(DalraDor.File.SerializeBuffer buffer, DalraDor.File.SaveDebugText text)
+		protected override void DebugDeserialize(global::DalraDor.File.SerializeBuffer buffer, global::DalraDor.File.SaveDebugText text)
 		{
 			base.DebugDeserialize(buffer, text);
 

@@ -89,7 +89,7 @@ namespace DalraDor.Motion
 		/// <summary>
 		/// Writes only the two alpha bytes after the base; the read order must match.
 		/// </summary>
-		protected override void Serialize(DalraDor.File.SerializeBuffer buffer)
+		protected override void Serialize(global::DalraDor.File.SerializeBuffer buffer)
 		{
 			base.Serialize(buffer);
 
@@ -97,7 +97,7 @@ namespace DalraDor.Motion
 			buffer.Write(EndAlpha);
 		}
 
-		protected override void Deserialize(DalraDor.File.SerializeBuffer buffer)
+		protected override void Deserialize(global::DalraDor.File.SerializeBuffer buffer)
 		{
 			base.Deserialize(buffer);
 
@@ -105,7 +105,7 @@ namespace DalraDor.Motion
 			EndAlpha = buffer.Read<byte>();
 		}
 
-		protected override void DebugDeserialize(DalraDor.File.SerializeBuffer buffer, DalraDor.File.SaveDebugText text)
+		protected override void DebugDeserialize(global::DalraDor.File.SerializeBuffer buffer, global::DalraDor.File.SaveDebugText text)
 		{
 			base.DebugDeserialize(buffer, text);
 

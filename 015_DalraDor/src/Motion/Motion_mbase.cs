@@ -89,7 +89,7 @@ namespace DalraDor.Motion
 		/// The write order here is Start, End, Delta, unlike the protobuf member order; Deserialize
 		/// and DebugDeserialize must follow this order.
 		/// </summary>
-		protected override void Serialize(DalraDor.File.SerializeBuffer buffer)
+		protected override void Serialize(global::DalraDor.File.SerializeBuffer buffer)
 		{
 			base.Serialize(buffer);
 
@@ -98,7 +98,7 @@ namespace DalraDor.Motion
 			buffer.Write(DeltaPosition.ToArray());
 		}
 
-		protected override void Deserialize(DalraDor.File.SerializeBuffer buffer)
+		protected override void Deserialize(global::DalraDor.File.SerializeBuffer buffer)
 		{
 			base.Deserialize(buffer);
 
@@ -107,7 +107,7 @@ namespace DalraDor.Motion
 			DeltaPosition = default(Vector3).FromArray(buffer.Read<float[]>());
 		}
 
-		protected override void DebugDeserialize(DalraDor.File.SerializeBuffer buffer, DalraDor.File.SaveDebugText text)
+		protected override void DebugDeserialize(global::DalraDor.File.SerializeBuffer buffer, global::DalraDor.File.SaveDebugText text)
 		{
 			base.DebugDeserialize(buffer, text);
 

@@ -1,8 +1,8 @@
 namespace DalraDor.Motion
 {
 	using ProtoBuf;
-	using DalraDor.File;
-	using DalraDor.Status;
+	using global::DalraDor.File;
+	using global::DalraDor.Status;
 	using System;
 	using UnityEngine;
 

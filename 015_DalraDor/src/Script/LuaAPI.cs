@@ -8,7 +8,7 @@ using MoonSharp.Interpreter;
 
 namespace DalraDor.Script
 {
-	using DalraDor.Input;
+	using global::DalraDor.Input;
 	using Config;
 
 	#region LuaAPI

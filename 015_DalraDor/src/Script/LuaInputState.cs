@@ -6,7 +6,7 @@ using MoonSharp.Interpreter;
 
 namespace DalraDor.Script
 {
-	using DalraDor.Input;
+	using global::DalraDor.Input;
 
 	[MoonSharpUserData]
 	public class LuaInputState

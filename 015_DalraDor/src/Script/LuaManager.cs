@@ -6,7 +6,6 @@ using System.Collections.Generic;
 
 using DalraDor;
 using DalraDor.Input;
-using DalraDor.Flow;
 using MoonSharp.Interpreter;
 using MoonSharp.Interpreter.Interop.LuaStateInterop;
 

@@ -11,7 +11,6 @@ using DalraDor;
 using DalraDor.File;
 using DalraDor.Input;
 using DalraDor.Sound;
-using DalraDor.Flow;
 
 namespace DalraDor.Script
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using DalraDor.File;
 using DalraDor.Status;
-using DalraDor.UnityUtility;
 using UnityEngine;
 
 namespace DalraDor.Sound

@@ -1,7 +1,5 @@
-using DalraDor.Application;
 using DalraDor.Config;
 using DalraDor.File;
-using DalraDor.UnityUtility;
 using UnityEngine;
 
 namespace DalraDor.Sound

@@ -111,7 +111,7 @@ namespace DalraDor.Sound
                 bool isPause = tag.IsPause;
                 // The order is load, volume, then play. Pause and fade come last so they act on a
                 // playing channel.
-                cmd.CommandLoad(key, file, loop);
+                cmd.CommandLoad(key, file, loop, true);
                 cmd.CommandVol(key, volume);
                 cmd.CommandPlay(key);
                 if (isPause == true)
@@ -120,7 +120,7 @@ namespace DalraDor.Sound
                 }
                 if (isEndFlag == true)
                 {
-                    cmd.CommandFade(key, endFlag);
+                    cmd.CommandFade(key, endFlag, 0, 0);
                 }
             }
 

@@ -1,10 +1,8 @@
 using DalraDor.Script;
-using DalraDor.Touch;
 using UnityEngine;
 using MoonSharp.Interpreter;
 using DalraDor.Sound;
 using DalraDor.Utility;
-using DalraDor.Event;
 
 namespace DalraDor.UI
 {

@@ -1,4 +1,3 @@
-using DalraDor.Grayscale;
 using UnityEngine;
 
 namespace DalraDor.UI

@@ -1,4 +1,3 @@
-using DalraDor.Grayscale;
 using DalraDor.Script;
 using DalraDor.Status;
 using MoonSharp.Interpreter;

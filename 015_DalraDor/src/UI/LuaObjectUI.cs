@@ -1,5 +1,4 @@
 using DalraDor;
-using DalraDor.Resource;
 using DalraDor.Script;
 using DalraDor.Status;
 using MoonSharp.Interpreter;

@@ -1,6 +1,4 @@
 using UnityEngine;
-using DalraDor.Resource;
-using DalraDor.Core;
 using DalraDor.Script;
 using DalraDor.Status;
 

@@ -1,4 +1,3 @@
-using DalraDor.Resource;
 using DalraDor.Status;
 using System;
 using System.Collections.Generic;

@@ -81,9 +81,9 @@ namespace DalraDor.UI
 			// タッチの状態を確認
 			isOldTouch = isNewTouch;
 			isNewTouch = inputMgr.IsPress;
-			// New is this frame's press and Old is the previous frame's. Down, Up and Press are
+			// Now is this frame's press and Old is the previous frame's. Down, Up and Press are
 			// read from these two bits.
-			touchState = (isNewTouch ? InputButtonState.New : 0) | (isOldTouch ? InputButtonState.Old : 0);
+			touchState = (isNewTouch ? InputButtonState.Now : 0) | (isOldTouch ? InputButtonState.Old : 0);
 		}
 
 		/// <summary>

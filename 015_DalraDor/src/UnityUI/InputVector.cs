@@ -21,9 +21,9 @@ namespace DalraDor.UnityUI
         /// </summary>
         public bool isFocused {
             get {
-                foreach (var field in children)
+                foreach (var @field in children)
                 {
-                    if (field?.isFocused ?? false)
+                    if (@field?.isFocused ?? false)
                         return true;
                 }
                 return false;

@@ -311,7 +311,7 @@ namespace DalraDor.Video
 		private bool ReadVideo(VideoPlayer videoPlayer)
 		{
 			Log("ReadVideo : " + VideoFileName);
-			if (SingletonClass<DalraDor.File.FileManager>.Instance.ReadVideo("MOVIE", VideoFileName, videoPlayer))
+			if (SingletonClass<global::DalraDor.File.FileManager>.Instance.ReadVideo("MOVIE", VideoFileName, videoPlayer))
 			{
 				// Pause before Prepare so preparing does not start playback; the mesh is flagged
 				// for a rebuild for the new video.

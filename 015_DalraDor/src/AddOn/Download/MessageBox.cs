@@ -24,7 +24,7 @@ namespace DalraDor.AddOn.Download
 			{	//	タイトル
 				// The references are looked up on every call, so a missing child keeps the one
 				// found earlier.
-				Title = obj.gameObject.GetComponent<Text>();
+				Title = obj.gameObject.GetComponent<UnityEngine.UI.Text>();
 			}
 			if( Title != null )
 			{
@@ -33,7 +33,7 @@ namespace DalraDor.AddOn.Download
 			obj = parent.Find( "Message" );
 			if( obj != null )
 			{	//	メッセージ
-				Message = obj.gameObject.GetComponent<Text>();
+				Message = obj.gameObject.GetComponent<UnityEngine.UI.Text>();
 			}
 			if( Message != null )
 			{
@@ -47,9 +47,9 @@ namespace DalraDor.AddOn.Download
 			this.gameObject.SetActive( false );
 		}
 		//	メッセージ
-		Text	Message;
+		UnityEngine.UI.Text	Message;
 
 		//	タイトル
-		Text	Title;
+		UnityEngine.UI.Text	Title;
 	}
 }

@@ -483,11 +483,11 @@ namespace DalraDor.AddOn.MiniGameLP02 {
 		void LoadStageTable() {
 
 			if (scriptParam.isChangeStageTable) {
-				using (DalraDor.File.File f = SingletonClass<DalraDor.File.PackageManager>.Instance.SearchFile("table/" + scriptParam.stageTable, true)) {
+				using (global::DalraDor.File.File f = SingletonClass<global::DalraDor.File.PackageManager>.Instance.SearchFile("table/" + scriptParam.stageTable, true)) {
 					if (f != null) {
 						string json = f.ReadString();
 						if(json != null) {
-							stageTable = JsonUtility.FromJson<DalraDor.AddOn.MiniGameLP02.StageSetting>(json);
+							stageTable = JsonUtility.FromJson<global::DalraDor.AddOn.MiniGameLP02.StageSetting>(json);
 						}
 					}
 				}                

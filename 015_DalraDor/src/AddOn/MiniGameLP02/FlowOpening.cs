@@ -1,7 +1,7 @@
 namespace DalraDor.AddOn.MiniGameLP02
 {
 	using UnityEngine;
-	using DalraDor;
+	using global::DalraDor;
 
 	/////////////////////////////////////////////////////////////////////////////
 	//

@@ -1,8 +1,8 @@
 namespace DalraDor.AddOn.MiniGameLP02
 {
 	using UnityEngine;
-	using DalraDor;
-	using DalraDor.Script;
+	using global::DalraDor;
+	using global::DalraDor.Script;
 
 	/////////////////////////////////////////////////////////////////////////////
 	//

@@ -5,8 +5,8 @@ namespace DalraDor.AddOn.MiniGameLP02
 	using System.Runtime.Serialization.Json;
 	using UnityEngine;
 
-	using DalraDor;
-	using DalraDor.Script;
+	using global::DalraDor;
+	using global::DalraDor.Script;
 
 
 	/// <summary>

@@ -2,8 +2,8 @@ namespace DalraDor.AddOn.MiniGameLP02
 {
 	using UnityEngine;
 	
-	using DalraDor;
-	using DalraDor.Status;
+	using global::DalraDor;
+	using global::DalraDor.Status;
 
 	/////////////////////////////////////////////////////////////////////////////
 	//

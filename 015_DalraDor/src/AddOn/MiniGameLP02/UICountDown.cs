@@ -1,5 +1,4 @@
 using UnityEngine;
-using DalraDor.Resource.Information;
 using DalraDor.Status;
 
 namespace DalraDor.AddOn.MiniGameLP02 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using DalraDor.Resource.Information;
 using DalraDor.Status;
 
 namespace DalraDor.AddOn.MiniGameLP02 {

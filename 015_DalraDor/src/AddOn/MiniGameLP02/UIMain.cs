@@ -1,7 +1,6 @@
 using DalraDor;
 using DalraDor.File;
-using DalraDor.Platform;
-using DalraDor.UnityUtility;
+using static DalraDor.Platform;
 using DalraDor.Utility;
 using UnityEngine;
 using UnityEngine.UI;

@@ -79,7 +79,7 @@ namespace DalraDor.AddOn.MiniGameLP02
 			imgMask.BaseGameObject.name = "Score Stencil";
 			imgMask.BaseGameObject.transform.SetParent(uiManager.mainGame.transform, false);
 
-			uiManager.imgPacking.AddMesh((long)UIManager.ImgID.Mission, (float)UIManager.ImgPri.Mission, imgBg);
+			uiManager.imgPacking.AddMesh((int)UIManager.ImgID.Mission, (float)UIManager.ImgPri.Mission, imgBg);
 
 			// barSize is the meter width. UpdateLevel uses it to slide the mask.
 			Vector2 size = uiManager.GetImageSize(UIManager.gauge3ImageName, (int)UIManager.ImgID.Mission + 10);

@@ -3,8 +3,8 @@ namespace DalraDor.AddOn.MiniGameLP02
 	using System;
 	using UnityEngine;
 	
-	using DalraDor;
-	using DalraDor.Status;
+	using global::DalraDor;
+	using global::DalraDor.Status;
 
 	/////////////////////////////////////////////////////////////////////////////
 	//

@@ -1,5 +1,5 @@
 using UnityEngine;
-using DalraDor.Platform;
+using static DalraDor.Platform;
 
 namespace DalraDor.AddOn.MiniGameLP02
 {

@@ -4,6 +4,7 @@ using DalraDor;
 using DalraDor.Config;
 using DalraDor.Controller;
 using DalraDor.File;
+using DalraDor.Module.Setting;
 using DalraDor.Script;
 using DalraDor.Sound;
 using DalraDor.Status;

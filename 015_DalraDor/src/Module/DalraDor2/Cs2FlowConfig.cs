@@ -1,9 +1,8 @@
 using DalraDor.Config;
 using DalraDor.Controller;
 using DalraDor.Module.FeScript;
-using DalraDor.Module.ModuleFeScript;
+using static DalraDor.Module.ModuleFeScript;
 using DalraDor.Script;
-using DalraDor.ScriptModels;
 using UnityEngine;
 
 namespace DalraDor.Module.DalraDor2;

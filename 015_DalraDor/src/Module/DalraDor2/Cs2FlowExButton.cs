@@ -1,7 +1,6 @@
 using UnityEngine;
 using DalraDor.Script;
 using DalraDor.File;
-using DalraDor.FileCache;
 using DalraDor.Sound;
 using DalraDor.Controller;
 using DalraDor.Config;

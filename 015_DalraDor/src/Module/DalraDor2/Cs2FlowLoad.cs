@@ -195,7 +195,7 @@ namespace DalraDor.Module.DalraDor2
             cs2Data.globalMotionManager.Terminate();
 
             // 先読みキャッシュと表示中メッセージ名をクリアしておく
-            global::SingletonClass<DalraDor.FileCacheManager>.Instance.ClearLookAhead(null);
+            global::SingletonClass<global::DalraDor.FileCacheManager>.Instance.ClearLookAhead(null);
             cs2Data.currentMessageName = null;
             
             bool load = ModuleDalraDor2.DalraDor2.LoadData(this.dataNo);
@@ -210,10 +210,10 @@ namespace DalraDor.Module.DalraDor2
             // Reset to fully opaque because OnAfterLoad or LoadData may have changed the mask; the
             // fade-in starts from 255.
             this.topMask.SetStatusColor(new Color32( 0, 0, 0, 255 ));
-            global::SingletonClass<DalraDor.Controller.PlaneController>.Instance.TemporaryHideAll(false);
-            global::SingletonClass<DalraDor.Controller.EplPlaneController>.Instance.TemporaryHideAll(false);
-            global::SingletonClass<DalraDor.Controller.GraphicController>.Instance.TemporaryHideAll(false);
-            global::SingletonClass<DalraDor.Controller.EmotePlaneController>.Instance.TemporaryHideAll(false);
+            global::SingletonClass<global::DalraDor.Controller.PlaneController>.Instance.TemporaryHideAll(false);
+            global::SingletonClass<global::DalraDor.Controller.EplPlaneController>.Instance.TemporaryHideAll(false);
+            global::SingletonClass<global::DalraDor.Controller.GraphicController>.Instance.TemporaryHideAll(false);
+            global::SingletonClass<global::DalraDor.Controller.EmotePlaneController>.Instance.TemporaryHideAll(false);
 
             // 音量の再設定
             AudioManager.Instance.ApplyConfigVolume();

@@ -1,8 +1,8 @@
 using DalraDor.Script;
-using DalraDor.Module.ModuleFeScript;
+using static DalraDor.Module.ModuleFeScript;
 using DalraDor.Module.FeScript;
 using DalraDor.Controller;
-using DalraDor.Module.Setting.WndInfo;
+using static DalraDor.Module.Setting.WndInfo;
 using DalraDor.Config;
 
 namespace DalraDor.Module.DalraDor2
@@ -223,18 +223,18 @@ namespace DalraDor.Module.DalraDor2
             this.cs2Player.CloseLogVoice();
 
             // 各コントローラをクリアしておく
-            DalraDor.Controller.RelativeStatusController.Instance.CommandClearAll();
-            DalraDor.Controller.GraphicController.Instance.CommandClearAll(GraphicType.Bg);
-            DalraDor.Controller.GraphicController.Instance.CommandClearAll(GraphicType.Cg);
-            DalraDor.Controller.GraphicController.Instance.CommandClearAll(GraphicType.Eg);
-            DalraDor.Controller.GraphicController.Instance.CommandClearAll(GraphicType.Fg);
-            DalraDor.Controller.GraphicController.Instance.CommandClearAll(GraphicType.Fw);
+            global::DalraDor.Controller.RelativeStatusController.Instance.CommandClearAll();
+            global::DalraDor.Controller.GraphicController.Instance.CommandClearAll(GraphicType.Bg);
+            global::DalraDor.Controller.GraphicController.Instance.CommandClearAll(GraphicType.Cg);
+            global::DalraDor.Controller.GraphicController.Instance.CommandClearAll(GraphicType.Eg);
+            global::DalraDor.Controller.GraphicController.Instance.CommandClearAll(GraphicType.Fg);
+            global::DalraDor.Controller.GraphicController.Instance.CommandClearAll(GraphicType.Fw);
             this.cs2Data.ResetPlane();
-            DalraDor.Controller.SoundController.Instance.CommandClearAll(SoundType.Bgm);
-            DalraDor.Controller.SoundController.Instance.CommandClearAll(SoundType.Se);
-            DalraDor.Controller.SoundController.Instance.CommandClearAll(SoundType.Pcm);
-            DalraDor.Controller.EmotePlaneController.Instance.CommandClearAll();
-            DalraDor.Controller.EplPlaneController.Instance.CommandClearAll();
+            global::DalraDor.Controller.SoundController.Instance.CommandClearAll(SoundType.Bgm);
+            global::DalraDor.Controller.SoundController.Instance.CommandClearAll(SoundType.Se);
+            global::DalraDor.Controller.SoundController.Instance.CommandClearAll(SoundType.Pcm);
+            global::DalraDor.Controller.EmotePlaneController.Instance.CommandClearAll();
+            global::DalraDor.Controller.EplPlaneController.Instance.CommandClearAll();
 
             Cs2InputManager.Instance.ResetVirtualCursorPosition();
         }

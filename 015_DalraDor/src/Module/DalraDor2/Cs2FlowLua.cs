@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using DalraDor.Module.ModuleNvsScript;
 using DalraDor.Controller;
 using DalraDor.UI;
 
@@ -122,10 +121,10 @@ namespace DalraDor.Module.DalraDor2
         {
             if (this.clearSceneGraphic)
             {
-                global::SingletonClass<DalraDor.Controller.PlaneController>.Instance.TemporaryHideAll(true);
-                global::SingletonClass<DalraDor.Controller.EplPlaneController>.Instance.TemporaryHideAll(true);
-                global::SingletonClass<DalraDor.Controller.GraphicController>.Instance.TemporaryHideAll(true);
-                global::SingletonClass<DalraDor.Controller.EmotePlaneController>.Instance.TemporaryHideAll(true);
+                global::SingletonClass<global::DalraDor.Controller.PlaneController>.Instance.TemporaryHideAll(true);
+                global::SingletonClass<global::DalraDor.Controller.EplPlaneController>.Instance.TemporaryHideAll(true);
+                global::SingletonClass<global::DalraDor.Controller.GraphicController>.Instance.TemporaryHideAll(true);
+                global::SingletonClass<global::DalraDor.Controller.EmotePlaneController>.Instance.TemporaryHideAll(true);
             }
             this.uiContainer = Script.ScriptManager.Instance.LoadUI("lua", this.cs2Data.playFesFileName) as LuaContainerUI;
             if (this.uiContainer != null)
@@ -178,10 +177,10 @@ namespace DalraDor.Module.DalraDor2
 
             if (this.clearSceneGraphic)
             {
-                global::SingletonClass<DalraDor.Controller.PlaneController>.Instance.TemporaryHideAll(false);
-                global::SingletonClass<DalraDor.Controller.EplPlaneController>.Instance.TemporaryHideAll(false);
-                global::SingletonClass<DalraDor.Controller.GraphicController>.Instance.TemporaryHideAll(false);
-                global::SingletonClass<DalraDor.Controller.EmotePlaneController>.Instance.TemporaryHideAll(false);
+                global::SingletonClass<global::DalraDor.Controller.PlaneController>.Instance.TemporaryHideAll(false);
+                global::SingletonClass<global::DalraDor.Controller.EplPlaneController>.Instance.TemporaryHideAll(false);
+                global::SingletonClass<global::DalraDor.Controller.GraphicController>.Instance.TemporaryHideAll(false);
+                global::SingletonClass<global::DalraDor.Controller.EmotePlaneController>.Instance.TemporaryHideAll(false);
             }
 
             Cs2InputManager.Instance.EnableSceneButton( true );

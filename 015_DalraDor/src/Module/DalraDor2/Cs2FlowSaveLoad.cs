@@ -3,9 +3,9 @@ using DalraDor.Controller;
 using DalraDor.Config;
 using DalraDor.Script;
 using DalraDor.Value;
-using DalraDor.Module.Setting.WndInfo;
+using static DalraDor.Module.Setting.WndInfo;
 using DalraDor.Module.FeScript;
-using DalraDor.Module.ModuleFeScript;
+using static DalraDor.Module.ModuleFeScript;
 using DalraDor.Module.DalraDor2;
 
 namespace DalraDor.Module.DalraDor2

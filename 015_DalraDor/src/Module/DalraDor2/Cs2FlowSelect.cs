@@ -1,10 +1,10 @@
 using DalraDor.Config;
 using DalraDor.Script;
 using DalraDor.Module.FeScript;
-using DalraDor.Module.ModuleDalraDor2;
-using DalraDor.Module.ModuleFeScript;
+using static DalraDor.Module.ModuleDalraDor2;
+using static DalraDor.Module.ModuleFeScript;
 using DalraDor.Controller;
-using DalraDor.Module.Setting.WndInfo;
+using static DalraDor.Module.Setting.WndInfo;
 
 namespace DalraDor.Module.DalraDor2
 {

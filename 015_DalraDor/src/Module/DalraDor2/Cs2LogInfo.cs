@@ -202,7 +202,7 @@ namespace DalraDor.Module.DalraDor2
             var local = SingletonClass<LocalizeSceneManager>.Instance;
             var isLocalize = local.Languages.Length != 0;
             // A language list that holds only Default counts as not localized.
-            if (local.Languages.Length == 1 && local.Languages[0] == Localize.LanguageInformation.LanguageCode.Default)
+            if (local.Languages.Length == 1 && local.Languages[0] == Localize.LanguageType.Default)
                 isLocalize = false;
             var defaultScene = local.CurrentSceneName;
             var defaultStep = local.CurrentStep;

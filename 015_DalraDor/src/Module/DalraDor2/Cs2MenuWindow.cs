@@ -1,5 +1,5 @@
 using DalraDor.Module.FeScript;
-using DalraDor.Module.Setting.WndInfo;
+using static DalraDor.Module.Setting.WndInfo;
 using UnityEngine;
 
 namespace DalraDor.Module.DalraDor2

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using DalraDor.Module.FeScript;
-using DalraDor.Module.Setting.WndInfo;
+using static DalraDor.Module.Setting.WndInfo;
 using UnityEngine;
 
 namespace DalraDor.Module.DalraDor2

@@ -1,8 +1,8 @@
 using DalraDor.File;
 using DalraDor.Script;
-using DalraDor.SystemData;
+using static DalraDor.SystemData;
 using DalraDor.Module.FeScript;
-using DalraDor.Module.ModuleFeScript;
+using static DalraDor.Module.ModuleFeScript;
 
 namespace DalraDor.Module.DalraDor2
 {

@@ -1,7 +1,7 @@
 namespace DalraDor.Module.DalraDor2
 {
     using System;
-    using DalraDor.Command;
+    using global::DalraDor.Command;
 
     /// <summary>
     /// Command step that runs an attached action when played; it always reports completion, so Play

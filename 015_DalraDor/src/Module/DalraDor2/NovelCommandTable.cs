@@ -1,9 +1,9 @@
 namespace DalraDor.Module.DalraDor2
 {
     using System.Collections.Generic;
-    using DalraDor.Command;
-    using DalraDor.Controller;
-    using DalraDor.Value;
+    using global::DalraDor.Command;
+    using global::DalraDor.Controller;
+    using global::DalraDor.Value;
 
     public class NovelCommandTable<T> where T : class, new()
     {
@@ -290,12 +290,12 @@ namespace DalraDor.Module.DalraDor2
             return false;
         }
 
-        protected DalraDor.PlaneManager planeManager = PlaneManager.Instance;
-        protected DalraDor.GraphicManager graphicManager = GraphicManager.Instance;
-        protected DalraDor.RelativeStatusManager relativeStatusManager = RelativeStatusManager.Instance;
-        protected DalraDor.CameraManager cameraManager = CameraManager.Instance;
-        protected DalraDor.EplPlaneManager efkPlaneManager = EplPlaneManager.Instance;
-        protected DalraDor.EmotePlaneManager emotePlaneManager = EmotePlaneManager.Instance;
+        protected global::DalraDor.PlaneManager planeManager = PlaneManager.Instance;
+        protected global::DalraDor.GraphicManager graphicManager = GraphicManager.Instance;
+        protected global::DalraDor.RelativeStatusManager relativeStatusManager = RelativeStatusManager.Instance;
+        protected global::DalraDor.CameraManager cameraManager = CameraManager.Instance;
+        protected global::DalraDor.EplPlaneManager efkPlaneManager = EplPlaneManager.Instance;
+        protected global::DalraDor.EmotePlaneManager emotePlaneManager = EmotePlaneManager.Instance;
 
         protected PlaneController planeController = PlaneController.Instance;
         protected GraphicController graphicController = GraphicController.Instance;

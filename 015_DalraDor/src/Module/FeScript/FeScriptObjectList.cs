@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using DalraDor.LayoutInfo;
+using static DalraDor.LayoutInfo;
 using DalraDor.Script;
 using UnityEngine;
 

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace DalraDor.Module.FeScript
 {
-    using LayoutFontSize = DalraDor.Text.LayoutFontSize;
+    using LayoutFontSize = global::DalraDor.Text.LayoutFontSize;
 
     internal class FeScriptObjectLogString : FeScriptObject
     {

@@ -1406,13 +1406,13 @@ namespace DalraDor.Module.FeScript
 
             if (p.Length >= 2)
             {
-                SingletonClass<DalraDor.Value.VariableData>.Instance.CalcExpression(p[1], out startpos);
-                SingletonClass<DalraDor.Value.VariableData>.Instance.ResultValue.GetInt(out val1);
+                SingletonClass<global::DalraDor.Value.VariableData>.Instance.CalcExpression(p[1], out startpos);
+                SingletonClass<global::DalraDor.Value.VariableData>.Instance.ResultValue.GetInt(out val1);
             }
             if (p.Length >= 3)
             {
-                SingletonClass<DalraDor.Value.VariableData>.Instance.CalcExpression(p[2], out startpos);
-                SingletonClass<DalraDor.Value.VariableData>.Instance.ResultValue.GetInt(out val2);
+                SingletonClass<global::DalraDor.Value.VariableData>.Instance.CalcExpression(p[2], out startpos);
+                SingletonClass<global::DalraDor.Value.VariableData>.Instance.ResultValue.GetInt(out val2);
             }
 
             switch (p[0])
@@ -1457,8 +1457,8 @@ namespace DalraDor.Module.FeScript
                 // NUMBER.
                 default:
                     prop.stype = SavePanelType.NUMBER;
-                    SingletonClass<DalraDor.Value.VariableData>.Instance.CalcExpression(p[0], out startpos);
-                    SingletonClass<DalraDor.Value.VariableData>.Instance.ResultValue.GetInt(out val2);
+                    SingletonClass<global::DalraDor.Value.VariableData>.Instance.CalcExpression(p[0], out startpos);
+                    SingletonClass<global::DalraDor.Value.VariableData>.Instance.ResultValue.GetInt(out val2);
                     prop.number = val2;
                     break;
             }

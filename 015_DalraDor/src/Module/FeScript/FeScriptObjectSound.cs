@@ -414,7 +414,7 @@ namespace DalraDor.Module.FeScript
                         // 独自のサウンドカテゴリ
                         else
                         {
-                                mixer = global::SingletonClass<DalraDor.Config.ConfigData>.Instance.Sound.SearchMixerFromFilename(groupName, file);
+                                mixer = global::SingletonClass<global::DalraDor.Config.ConfigData>.Instance.Sound.SearchMixerFromFilename(groupName, file);
                         }
 
                         if (string.IsNullOrEmpty(mixer))

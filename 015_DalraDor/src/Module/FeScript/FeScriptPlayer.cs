@@ -7,7 +7,7 @@ using DalraDor.AddOn;
 using DalraDor.Config;
 using DalraDor.Develop;
 using DalraDor.Module.DalraDor2;
-using DalraDor.Module.ModuleFeScript;
+using static DalraDor.Module.ModuleFeScript;
 using DalraDor.Script;
 using DalraDor.UI;
 using DalraDor.Value;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using DalraDor;
-using DalraDor.Module.ModuleFeScript;
+using static DalraDor.Module.ModuleFeScript;
 using UnityEngine;
 
 namespace DalraDor.Module.FeScript

@@ -4,7 +4,7 @@ using DalraDor;
 using DalraDor.Config;
 using DalraDor.Utility;
 using DalraDor.Module.DalraDor2;
-using DalraDor.Module.ModuleDalraDor2;
+using static DalraDor.Module.ModuleDalraDor2;
 using DalraDor.File;
 using DalraDor.Value;
 

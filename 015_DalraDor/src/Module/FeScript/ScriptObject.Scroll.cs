@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using JsonDictionary;
-using DalraDor.FileUtility;
-using DalraDor.TaskBridge;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -368,7 +368,7 @@ namespace DalraDor.Particle.Cs2Particle
 		{
 			var pkgType = File.Package.PackageType.HDD;
 			var image = FileManager.Instance.ReadTexture2D("PARTICLETEX", name, out pkgType);
-			if (pkgType == DalraDor.File.Package.PackageType.ZIP && image.format != TextureFormat.RGBA32)
+			if (pkgType == global::DalraDor.File.Package.PackageType.ZIP && image.format != TextureFormat.RGBA32)
 			{
 				destroyTexture = false;
 			}
@@ -388,7 +388,7 @@ namespace DalraDor.Particle.Cs2Particle
 			ptInitParam.param = param;
 			ptExecParam.param = param;
 
-			var pDispPos2D = SingletonMonoBehaviour<global::DalraDor>.Instance.MainCamera.transform.position;
+			var pDispPos2D = SingletonMonoBehaviour<global::DalraDor.DalraDor>.Instance.MainCamera.transform.position;
 			pDispPos2D.x += SystemData.Instance.ResolutionOffset.x;
 			pDispPos2D.y += SystemData.Instance.ResolutionOffset.y;
 			// Puts the effect in front of or behind other planes by its priority; see

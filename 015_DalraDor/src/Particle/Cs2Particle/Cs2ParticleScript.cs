@@ -1,5 +1,4 @@
 using UnityEngine;
-using DalraDor.UnityUtility;
 using DalraDor.Utility;
 
 namespace DalraDor.Particle.Cs2Particle

@@ -129,7 +129,7 @@ XmlReader LoadXml(string file)
 {
     XmlReader xml = null;
     // Both the main table and the per-pose offset tables are read from the EMOTIONTABLE store.
-    string buf = SingletonClass<DalraDor.File.FileManager>.Instance.ReadString("EMOTIONTABLE", file);
+    string buf = SingletonClass<global::DalraDor.File.FileManager>.Instance.ReadString("EMOTIONTABLE", file);
     if(buf != null)
     {
         xml = new XmlReader(buf, "document");

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using R2.Utils;
 
 namespace DalraDor.Particle.Cs2Particle {
 /// <summary>

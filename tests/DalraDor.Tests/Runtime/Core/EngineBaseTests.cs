@@ -1,0 +1,62 @@
+using System;
+using DalraDor.File;
+using UnityEngine;
+using Xunit;
+
+namespace DalraDor.Tests.Runtime.Core
+{
+	public class EngineBaseTests
+	{
+		// The managers derived from SingletonMonoBehaviour are looked up in the scene, made when absent, and made again once destroyed.
+		[Fact]
+		public void SingletonMonoBehaviourFindsMakesAndRemakes()
+		{
+			var scene = new GameObject("scene").AddComponent<MessageManager>();
+			Assert.Same(scene, MessageManager.Instance);
+			UnityEngine.Object.Destroy(scene.gameObject);
+			PlayerLoop.RunFrame();
+
+			var made = MessageManager.Instance;
+			Assert.NotSame(scene, made);
+			Assert.Equal("MessageManager", made.gameObject.name);
+			Assert.Same(made, SingletonMonoBehaviour<MessageManager>.Instance);
+			UnityEngine.Object.Destroy(made.gameObject);
+			PlayerLoop.RunFrame();
+		}
+
+		// The loader DalraDor registers decodes WebP (2x2 lossless: red green / blue half-white) top row up; other data goes on to LoadImage.
+		[Fact]
+		public void WebPLoaderDecodesAndLeavesOtherImagesToLoadImage()
+		{
+			DalraDor.File.File.RegistExpansionTextureLoader(new DalraDor.File.File.ExpansionTextureLoader(LoaderWebP.Loader));
+			var webp = Convert.FromBase64String("UklGRjAAAABXRUJQVlA4TCMAAAAvAUAAEB8gEEjeHzqN+RcQFPwfnYCg6LrlImYPwg0YIvofAgA=");
+			var tex = new FileMem("pic", webp).ReadTexture2D();
+			Assert.Equal((2, 2, "pic"), (tex.width, tex.height, tex.name));
+			Assert.Equal(new Color32[] { new(0, 0, 255, 255), new(255, 255, 255, 128), new(255, 0, 0, 255), new(0, 255, 0, 255) }, tex.GetPixels32());
+
+			Assert.Null(LoaderWebP.Loader("bad", webp[..30], true));
+			var png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAYAAABytg0kAAAAE0lEQVR42mP4z8DwHwyBNAgwAABIyQj4xTT9BQAAAABJRU5ErkJggg==");
+			Assert.Equal(2, new FileMem("png", png).ReadTexture2D().width);
+		}
+
+		// dic_reg marks an append only for a new entry; the global save keeps the table through Export/Import.
+		[Fact]
+		public void DictionaryAppendAndSaveRoundTrip()
+		{
+			var dic = new Cs2Dictionary("dic");
+			dic.Appear("Sakura", 2);
+			dic.Appear("Ume", 0);
+			Assert.True(dic.IsApend());
+			dic.ClearApend();
+			dic.Appear("Sakura\tzensen", 2);
+			Assert.False(dic.IsApend());
+
+			var loaded = new Cs2Dictionary("dic");
+			loaded.Import(dic.Export());
+			Assert.Equal("0\tUme\n2\tSakura\tzensen", loaded.Export());
+			Assert.False(loaded.IsApend());
+			loaded.Appear("Ume", 0);
+			Assert.False(loaded.IsApend());
+		}
+	}
+}

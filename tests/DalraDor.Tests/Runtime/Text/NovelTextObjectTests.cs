@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using System.Linq;
+using DalraDor.File;
+using DalraDor.Tests.FileSystem;
+using DalraDor.Text;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace DalraDor.Tests.Runtime.Text
+{
+	[Collection("PackageManager")]
+	public class NovelTextObjectTests
+	{
+		public NovelTextObjectTests(DataRoot data) { }
+
+		static TMP_FontAsset AddFont(string key, bool isRubi, int priority)
+		{
+			var font = new GameObject(key).AddComponent<TextMeshProFont>();
+			(font.DisplayName, font.FontKeyName, font.IsRubi, font.Priority, font.Asset) = (key, key, isRubi, priority, new TMP_FontAsset());
+			return font.Asset;
+		}
+
+		[Fact]
+		public void RubyLineAndEmojiBecomeTextObjectsUnderTheNovelLayer()
+		{
+			var body = AddFont("novel-body", false, -100);
+			var ruby = AddFont("novel-ruby", true, -100);
+			AddFont("novel-late", false, 5);
+			PlayerLoop.RunFrame();  // fonts register at Start; the lowest priority of each kind is the default
+			EmojiManager.Instance.Add("★", FileManager.Instance.ReadAtxImage("IMAGE", "ev01a"), "ev01,a,2", 1);
+
+			var layer = new NovelLayer();
+			layer.SetTextArea(new Vector2(0, 0), new Vector2(800, 300));
+			layer.SetText("[漢字/かんじ]と★");
+
+			var objects = new List<IFontText>();
+			for (IFontText o; (o = layer.GetTextObject(objects.Count)) != null;) objects.Add(o);
+			// The body line is made first, then its ruby line.
+			Assert.Equal("漢字と★かんじ", string.Concat(objects.Select(o => o.Text)));
+			Assert.IsType<FontTextEmoji>(objects[3]);
+			Assert.All(objects.Where((o, i) => i != 3), o => Assert.IsType<TextMeshProText>(o));
+			TMP_FontAsset FontOf(IFontText o) => ((TextMeshProText)o).BaseGameObject.GetComponent<TextMeshPro>().font;
+			Assert.Equal(new[] { body, body, body, ruby, ruby, ruby }, objects.Where((o, i) => i != 3).Select(FontOf));
+			Assert.Equal((26, 12), (objects[0].FontSize, objects[4].FontSize));
+
+			// Each follows the last along the line; the ruby sits above its base, centred over it.
+			Assert.True(objects[0].Position.x < objects[1].Position.x && objects[2].Position.x < objects[3].Position.x);
+			Assert.True(objects[4].Position.y < objects[0].Position.y);
+			Assert.Equal(objects[0].Position.x + objects[1].Position.x, objects[4].Position.x + objects[6].Position.x, 3);
+			Assert.Equal(objects[5].Position.x - objects[4].Position.x, objects[6].Position.x - objects[5].Position.x, 3);
+			// Text objects hang under the layer's game object; the y axis is flipped for the scene.
+			var tmp = (TextMeshProText)objects[1];
+			Assert.Same(layer.BaseGameObject.transform, tmp.BaseGameObject.transform.parent);
+			Assert.Equal(-objects[1].Position.y, tmp.BaseGameObject.transform.localPosition.y);
+		}
+	}
+}
