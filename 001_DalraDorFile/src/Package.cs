@@ -14,7 +14,9 @@ namespace DalraDor.File
 			Unknown,
 			RawFile,
 			Zip,
-			AssetBundle
+			AssetBundle,
+			Resources,
+			Addressable
 		}
 
 		public PackageType packageType { get; protected set; } = PackageType.Unknown;

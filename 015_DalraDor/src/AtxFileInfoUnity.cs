@@ -14,7 +14,7 @@ namespace DalraDor
         {
         }
 
-        public AtxFileInfoUnity(AtxImageBase atx, string filename, int id, ImageFlipAttribute flip, bool posMode = false) : base(atx, filename, id, flip, posMode)
+        public AtxFileInfoUnity(AtxImageBase atx, string filename, int id, ImageFlipAttribute flip = null, bool posMode = false) : base(atx, filename, id, flip, posMode)
         {
         }
 

@@ -325,7 +325,7 @@ namespace DalraDor
             //// アトリビュートの取得
             GetAttribute(atxFileInfo);
 
-            var flip = atxFileInfo.imageFlipAttribute;
+            var flip = atxFileInfo.imageFlipAttribute as ImageFlipAttribute;
 
             AtxMeshGroup.TextureSet[] textures = atxFileInfo.TextureSets;
 
@@ -509,7 +509,7 @@ namespace DalraDor
                 materials = this.materials;
             }
 
-            var flip = this.AtxFileInfo.imageFlipAttribute;
+            var flip = this.AtxFileInfo.imageFlipAttribute as ImageFlipAttribute;
             AtxMeshGroup.TextureSet[] textures = this.AtxFileInfo.TextureSets;
 
             //// マテリアルの構築
@@ -1476,7 +1476,7 @@ namespace DalraDor
             meshObject.transform.position = new Vector3(0, 0, pos.z);
 
             //// テクスチャ・マテリアルの作成
-            var flip = this.AtxFileInfo.imageFlipAttribute;
+            var flip = this.AtxFileInfo.imageFlipAttribute as ImageFlipAttribute;
             AtxMeshGroup.TextureSet[] textures = this.AtxFileInfo.TextureSets;
 
             // Overwrites the shared bounding box and rectangle list with the same file info values

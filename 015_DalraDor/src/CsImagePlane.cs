@@ -129,7 +129,7 @@ public class CsImagePlane : CsPlaneBase
 	/// Unlike the name-only overload, this one stores the file name, id and atlas even when loading
 	/// fails, after showing an error box. A save then records the name that failed.
 	/// </summary>
-	public bool ReadFile(AtxImage atx, string filename, int id)
+	public bool ReadFile(AtxImage atx, string filename, int id = -1)
 	{
 		if (PlaneImageGameObject == null)
 		{

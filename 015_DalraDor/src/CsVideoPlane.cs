@@ -136,7 +136,7 @@ namespace DalraDor
         /// <summary>
         /// 動画を読み込みを行う。
         /// </summary>
-        public bool ReadVideo(string fileName)
+        public bool ReadVideo(string fileName = null)
         {
             // A null name reuses the last FileName, so a stored video can be reloaded by calling
             // with null. With no name at all the call returns false.

@@ -117,6 +117,14 @@ namespace DalraDor
 
             vramView = new VramView();
 
+            // Sits on top of the system layers and lets the keys through to the layers below.
+            layerInput = new LayerInput(InputLayerType.System, 0);
+            layerInput.SetThrough(true);
+            foreach (var assign in KeyAssigns)
+            {
+                layerInput.Assign((int)assign.Key, assign.Value);
+            }
+
             var platform = Platform.Get();
             // Despite its name, WindowsInitialize runs on both Macintosh and Windows.
             if (platform == Platform.platform.Macintosh ||
@@ -133,10 +141,14 @@ namespace DalraDor
         /// </summary>
         private void WindowsInitialize()
         {
+            server = new DalraDorServer();
+            server.Start();
+            developClient = new DevelopClient("DalraDor");
         }
 
         public void End()
         {
+            developClient?.End();
             // The server is stopped before it is disposed, then cleared so a second End call does
             // nothing.
             if (server != null)
@@ -149,6 +161,26 @@ namespace DalraDor
 
         public void Update()
         {
+            if (layerInput[(int)KeyCode.SceneSelect].Down())
+            {
+                sceneSelectView?.DisplayToggle();
+            }
+            if (layerInput[(int)KeyCode.VisualStatus].Down())
+            {
+                visualStatusView?.ToggleView();
+            }
+            if (layerInput[(int)KeyCode.VramView].Down())
+            {
+                vramView.Flip();
+            }
+            if (layerInput[(int)KeyCode.ReloadLabel].Down())
+            {
+                ReloadLabel();
+            }
+            if (layerInput[(int)KeyCode.ClipCopy].Down())
+            {
+                SetDebugInfo();
+            }
         }
 
         /// <summary>
@@ -379,7 +411,7 @@ namespace DalraDor
 
         public void SyncGraphicStatus(PipedData data)
         {
-            SyncGraphicStatus(data, TargetGraphicType.SP);
+            SyncGraphicStatus(data, TargetGraphicType.cg);
         }
 
         private void SyncGraphicStatus(PipedData data, TargetGraphicType type)

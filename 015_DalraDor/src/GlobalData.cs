@@ -80,9 +80,9 @@ namespace DalraDor
             basePath += strs[0];
             for (int i = 1; i < strs.Length; ++i)
             {
-                // Each level is created in turn, joined with backslashes whatever separator the
-                // path used.
-                basePath += "\\" + strs[i];
+                // Each level is created in turn, joined with the platform's separator whatever
+                // separator the path used.
+                basePath += Path.DirectorySeparatorChar + strs[i];
                 if (!Directory.Exists(basePath))
                 {
                     Directory.CreateDirectory(basePath);

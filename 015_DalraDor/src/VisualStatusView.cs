@@ -337,7 +337,7 @@ namespace DalraDor
                     break;
                 
                 case 6://mpl
-                    key = emoteManager.GetKeyString(selectedBank, usePrefix: false);
+                    key = emoteManager.GetKeyString(selectedBank, false);
                     var emotePlane = emoteManager[key];
                     if (emotePlane == null)
                     {

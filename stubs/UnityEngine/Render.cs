@@ -164,10 +164,10 @@ namespace UnityEngine
 	{
 		Mesh m_mesh;
 		bool m_owned;
-		/// <summary>As in Unity, reading mesh gives this filter its own copy of a shared mesh.</summary>
+		/// <summary>As in Unity, reading mesh gives this filter its own copy of a shared mesh, or a new one when it has none.</summary>
 		public Mesh mesh
 		{
-			get { if (m_mesh != null && !m_owned) { m_mesh = Instantiate(m_mesh); m_owned = true; } return m_mesh; }
+			get { if (m_mesh == null || !m_owned) { m_mesh = m_mesh == null ? new Mesh() : Instantiate(m_mesh); m_owned = true; } return m_mesh; }
 			set { m_mesh = value; m_owned = true; }
 		}
 		public Mesh sharedMesh { get => m_mesh; set { m_mesh = value; m_owned = false; } }

@@ -5,7 +5,7 @@ namespace DalraDor
 	/// Holds flip, rotate and channel-mask options as one bit set, parsed from option strings such
 	/// as \lr or \r90.
 	/// </summary>
-	public class ImageFlipAttribute
+	public class ImageFlipAttribute : AtxFileInfo.ImageFlipAttribute
 	{
 		//反転属性や回転属性を持ったアップデートがでたときにこちらで定義する
 		[Flags]
@@ -25,6 +25,10 @@ namespace DalraDor
 			MaskG       = 0x200,
 			MaskB       = 0x400,
 			MaskA = 0x800,
+			// Names the image objects use for the same bits
+			VerticalFlip = FlipLR, HorizontalFlip = FlipUD, Rot90 = Rotate90, Rot180 = Rotate180, Rot270 = Rotate270,
+			Mask = MaskR, Mask1 = MaskG, Mask2 = MaskB, Mask3 = MaskA,
+			FlipX = FlipLR, FlipY = FlipUD, RotateCW90 = Rotate90, RotateCCW90 = Rotate270,
 		}
 
 		const string optionFlipLR = @"\lr";

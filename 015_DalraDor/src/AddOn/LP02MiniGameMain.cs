@@ -272,7 +272,7 @@ namespace DalraDor.AddOn
 			BgmID = SingletonMonoBehaviour<AudioManager>.Instance.Open("bgm", stageSetting.BGM, "bgmfes", true);
 			SingletonMonoBehaviour<AudioManager>.Instance.ApplyConfigVolume();
 			SingletonMonoBehaviour<AudioManager>.Instance.SetVolume(BgmID, 1f);
-			SingletonMonoBehaviour<AudioManager>.Instance.Play(BgmID, loop: true);
+			SingletonMonoBehaviour<AudioManager>.Instance.Play(BgmID, true);
 		}
 
 		public void EndBGM()

@@ -184,7 +184,7 @@ namespace DalraDor.Tests.FileSystem
 		[Fact]
 		public void TexturesDecodeThroughRegisteredLoadersThenLoadImage()
 		{
-			DalraDor.File.File.RegistExpansionTextureLoader((name, bytes, ro) => name.EndsWith(".webp") ? new Texture2D(3, 3) : null);
+			global::DalraDor.File.File.RegistExpansionTextureLoader((name, bytes, ro) => name.EndsWith(".webp") ? new Texture2D(3, 3) : null);
 			Assert.Equal(3, new FileMem("a.webp", new byte[] { 1 }).ReadTexture2D().width);
 			Assert.Equal(2, new FileMem("b.png", DataRoot.Png).ReadTexture2D().width);
 			Assert.Null(new FileMem("c.png", new byte[] { 1, 2 }).ReadTexture2D());

@@ -461,7 +461,7 @@ namespace DalraDor.Module.DalraDor2{
 			if(info.IsValid()) {
 				CsPlane p1 = manager[key] as CsPlane;
 				if(p1 != null) {
-					p1.Raster();
+					p1.Raster(false);
 					if (p1.VramRect.position == info.VramPosition)
 						if (p1.VramRect.size == info.VramSize)
 							dispose = false;

@@ -271,16 +271,16 @@ namespace DalraDor.Module.DalraDor2
 				if (this.localFlow == LocalFlow.Wait) {
 					if (this.cs2Data.childFexScriptTask!=null) {
 						switch(mes) {
-						case Cs2FlowManager.FlowMessage.OpenWindow:
-						case Cs2FlowManager.FlowMessage.CloseWindow:
-						case Cs2FlowManager.FlowMessage.OpenMenu:
-						case Cs2FlowManager.FlowMessage.CloseMenu:
+						case Cs2FlowManager.FlowMessage.ShowWindow:
+						case Cs2FlowManager.FlowMessage.HideWindow:
+						case Cs2FlowManager.FlowMessage.OpenConfig:
+						case Cs2FlowManager.FlowMessage.CloseConfig:
 							this.cs2Data.childFexScriptTask.Sleep();
 							break;
 						case Cs2FlowManager.FlowMessage.OpenLog:
 						case Cs2FlowManager.FlowMessage.CloseLog:
-						case Cs2FlowManager.FlowMessage.OpenSaveload:
-						case Cs2FlowManager.FlowMessage.CloseSaveload:
+						case Cs2FlowManager.FlowMessage.OpenSaveLoad:
+						case Cs2FlowManager.FlowMessage.CloseSaveLoad:
 							this.cs2Data.childFexScriptTask.Resume();
 							break;
 						}

@@ -251,7 +251,7 @@ namespace DalraDor.Module.DalraDor2
 			}
 			childScriptTask = null;
 
-			var		csha = ModuleDalraDor2.DalraDor2.Instance;
+			var		csha = ModuleDalraDor2.DalraDor2;
 			cs2Player.novelCommand.IncrementReadInformation();
 			// If the branch scene fails to load, the global mode is set to Wait.
 			if(!cs2Player.novelCommand.LoadScene(cs2Data.selectParam[selectNo].next))

@@ -51,7 +51,7 @@ public class GlobalMotionFMosaic : GlobalMotionBase
 			captureTexture.Capture(z);
 		}
 		capturePlane = base.motionManager.renderMotionCapturePlane;
-		capturePlane.SetStatusDisplayImmediately(enable: true);
+		capturePlane.SetStatusDisplayImmediately(true);
 		if (mode == 0)
 		{
 			renderMode = CsCapturePlane.RenderMode.RfmosMosaic;
@@ -103,7 +103,7 @@ public class GlobalMotionFMosaic : GlobalMotionBase
 				passTime = fadeTime;
 				execMotion = false;
 				isDestroy = true;
-				capturePlane.SetStatusDisplay(enable: false);
+				capturePlane.SetStatusDisplay(false);
 			}
 			float alpha = Mathf.Lerp(1f, 0f, passTime / fadeTime);
 			capturePlane.SetAlpha(alpha);
@@ -142,7 +142,7 @@ public class GlobalMotionFMosaic : GlobalMotionBase
 		isDestroy = true;
 		if (capturePlane != null)
 		{
-			capturePlane.SetStatusDisplay(enable: false);
+			capturePlane.SetStatusDisplay(false);
 			// Scale is restored so that a terminated mosaic does not leave the shared plane
 			// zoomed.
 			capturePlane.Status.Scale = new Vector3(1f, 1f, 1f);

@@ -38,7 +38,7 @@ public class GlobalMotionManager
 		renderMotionCapturePlane = new CsCapturePlane();
 		// The shared plane starts hidden; each transition shows it on Start and hides it when
 		// done.
-		renderMotionCapturePlane.SetStatusDisplay(enable: false);
+		renderMotionCapturePlane.SetStatusDisplay(false);
 	}
 
 	/// <summary>

@@ -47,7 +47,7 @@ public class GlobalMotionRdraw : GlobalMotionBase
 		capturePlane = base.motionManager.renderMotionCapturePlane;
 		// Texture is set before the plane is shown, unlike the other transitions.
 		capturePlane.SetTexture(CsCapturePlane.RenderMode.Rdraw, captureTexture);
-		capturePlane.SetStatusDisplayImmediately(enable: true);
+		capturePlane.SetStatusDisplayImmediately(true);
 		capturePlane.SetAlpha(1f);
 		capturePlane.SetParentLayer(KeyManager<LayerSetManager, CsLayerSet>.Instance.DefaultVisual2DLayerSet.RootLayer);
 		execMotion = true;
@@ -78,7 +78,7 @@ public class GlobalMotionRdraw : GlobalMotionBase
 				passTime = fadeTime;
 				execMotion = false;
 				isDestroy = true;
-				capturePlane.SetStatusDisplay(enable: false);
+				capturePlane.SetStatusDisplay(false);
 				// UpdateStatus pushes the hidden state right away, so the capture does not linger
 				// for one more frame.
 				capturePlane.UpdateStatus();
@@ -99,7 +99,7 @@ public class GlobalMotionRdraw : GlobalMotionBase
 	{
 		execMotion = false;
 		isDestroy = true;
-		capturePlane?.SetStatusDisplay(enable: false);
+		capturePlane?.SetStatusDisplay(false);
 		capturePlane?.UpdateStatus();
 		base.motionManager.cs2Data.cs2Player.RenderEffectCapture(enable: false);
 	}

@@ -67,7 +67,7 @@ public class GlobalMotionRwipe : GlobalMotionBase
 			captureTexture.Capture(z);
 		}
 		capturePlane = base.motionManager.renderMotionCapturePlane;
-		capturePlane.SetStatusDisplayImmediately(enable: true);
+		capturePlane.SetStatusDisplayImmediately(true);
 		wipeMask = LoadMask(maskname);
 		capturePlane.SetTexture(CsCapturePlane.RenderMode.Rwipe, captureTexture, wipeMask);
 		capturePlane.SetLevel(0f);
@@ -101,7 +101,7 @@ public class GlobalMotionRwipe : GlobalMotionBase
 				passTime = fadeTime;
 				execMotion = false;
 				isDestroy = true;
-				capturePlane.SetStatusDisplay(enable: false);
+				capturePlane.SetStatusDisplay(false);
 				capturePlane.UpdateStatus();
 				base.motionManager.cs2Data.cs2Player.RenderEffectCapture(enable: false);
 			}
@@ -122,7 +122,7 @@ public class GlobalMotionRwipe : GlobalMotionBase
 	{
 		execMotion = false;
 		isDestroy = true;
-		capturePlane?.SetStatusDisplay(enable: false);
+		capturePlane?.SetStatusDisplay(false);
 		capturePlane?.UpdateStatus();
 		base.motionManager.cs2Data.cs2Player.RenderEffectCapture(enable: false);
 	}

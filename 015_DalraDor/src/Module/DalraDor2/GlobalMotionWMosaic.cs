@@ -57,7 +57,7 @@ public class GlobalMotionWMosaic : GlobalMotionBase
 			captureTexture.Capture(Priority);
 		}
 		capturePlane = base.motionManager.renderMotionCapturePlane;
-		capturePlane.SetStatusDisplayImmediately(enable: true);
+		capturePlane.SetStatusDisplayImmediately(true);
 		renderMode = ((mode != 0) ? CsCapturePlane.RenderMode.RfmosBlur : CsCapturePlane.RenderMode.RfmosMosaic);
 		capturePlane.SetTexture(renderMode, captureTexture);
 		capturePlane.SetAlpha(1f);
@@ -105,9 +105,9 @@ public class GlobalMotionWMosaic : GlobalMotionBase
 					passTime = 0f;
 					// The plane is hidden during the capture so the new image does not include the
 					// old capture itself.
-					capturePlane.SetActive(enable: false);
+					capturePlane.SetActive(false);
 					captureTexture.Capture(Priority);
-					capturePlane.SetActive(enable: true);
+					capturePlane.SetActive(true);
 					capturePlane.SetTexture(renderMode, captureTexture);
 				}
 			}
@@ -119,7 +119,7 @@ public class GlobalMotionWMosaic : GlobalMotionBase
 					passTime = fadeTime;
 					execMotion = false;
 					isDestroy = true;
-					capturePlane.SetStatusDisplay(enable: false);
+					capturePlane.SetStatusDisplay(false);
 					capturePlane.UpdateStatus();
 					base.motionManager.cs2Data.cs2Player.RenderEffectCapture(enable: false);
 				}
@@ -144,7 +144,7 @@ public class GlobalMotionWMosaic : GlobalMotionBase
 	{
 		execMotion = false;
 		isDestroy = true;
-		capturePlane?.SetStatusDisplay(enable: false);
+		capturePlane?.SetStatusDisplay(false);
 		// Blur is reset to 1 because the shared plane keeps its level for the next transition.
 		capturePlane?.SetBlurLevel(1f);
 		capturePlane?.UpdateStatus();

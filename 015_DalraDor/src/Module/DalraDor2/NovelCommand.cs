@@ -100,6 +100,17 @@ namespace DalraDor.Module.DalraDor2
 
         public CommandResult CommandResult { get; private set; }
 
+        public NovelCommand(Cs2Player player)
+        {
+            // The data is still being built here, so Cs2Data.SetPlayer calls ChangePlayer later.
+            cs2Player = player;
+            callStack = new Stack<LabelBlocks.CurrentStock>();
+            currentVoiceList = new List<string>();
+            MessageText = new MessageTextCsScene();
+            CommandQueue = new CommandQueue();
+            CommandResult = new CommandResult();
+        }
+
         public void ChangePlayer(Cs2Player player)
         {
             cs2Player = player;

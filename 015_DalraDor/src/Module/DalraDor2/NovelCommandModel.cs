@@ -20,7 +20,7 @@ namespace DalraDor.Module.DalraDor2
 
         public Action Action;
 
-        public NovelCommandModel() : base(CommandType.Continue)
+        public NovelCommandModel() : base(CommandType.Command)
         {
         }
 
@@ -28,7 +28,7 @@ namespace DalraDor.Module.DalraDor2
         {
         }
 
-        public NovelCommandModel(string[] param) : base(CommandType.Continue)
+        public NovelCommandModel(string[] param) : base(CommandType.Command)
         {
         }
 

@@ -48,6 +48,8 @@ namespace DalraDor.Module.DalraDor2
 
 			/// <summary>ジャンプの停止開始待ち</summary>
 			JumpStop,
+			Move,
+			MoveProc,
 
 			/// <summary>ビデオ再生の終了待ち</summary>
 			Video,
@@ -134,7 +136,7 @@ namespace DalraDor.Module.DalraDor2
 		/// <summary>
 		/// Stores the caller's array itself, so later changes to that array show through Param.
 		/// </summary>
-		public void SetParam(string[] param)
+		public void SetParam(params string[] param)
 		{
 			Param = param;
 		}

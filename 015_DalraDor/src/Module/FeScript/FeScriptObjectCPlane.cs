@@ -66,7 +66,7 @@ namespace DalraDor.Module.FeScript
 					// existing value is kept.
 					if (objectManager.GetFilenameAndID(param[i].paramString, out var fileName2, out var id2))
 					{
-						Status.Position = scriptPlayer.GetImagePos(fileName2, id2, dif: false);
+						Status.Position = scriptPlayer.GetImagePos(fileName2, id2, false);
 					}
 					break;
 				}
@@ -77,7 +77,7 @@ namespace DalraDor.Module.FeScript
 				{
 					if (objectManager.GetFilenameAndID(param[i].paramString, out var fileName, out var id))
 					{
-						Size = scriptPlayer.GetImageSize(fileName, id, dif: false);
+						Size = scriptPlayer.GetImageSize(fileName, id, false);
 					}
 					break;
 				}
@@ -99,8 +99,8 @@ namespace DalraDor.Module.FeScript
 					if (objectManager.GetFilenameAndID(param[i].paramString, out var fileName3, out var id3))
 					{
 						// Viewport uses dif: true, unlike POS2 and SIZE2.
-						Vector2 imagePos = scriptPlayer.GetImagePos(fileName3, id3, dif: true);
-						Vector2 imageSize = scriptPlayer.GetImageSize(fileName3, id3, dif: true);
+						Vector2 imagePos = scriptPlayer.GetImagePos(fileName3, id3, true);
+						Vector2 imageSize = scriptPlayer.GetImageSize(fileName3, id3, true);
 						Viewport = new Rect(imagePos, imageSize);
 					}
 					break;

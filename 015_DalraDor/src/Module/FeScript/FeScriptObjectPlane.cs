@@ -49,7 +49,7 @@ namespace DalraDor.Module.FeScript
 			Vector2Int size = new Vector2Int((int)Size.x, (int)Size.y);
 			csPlane.SetVram(scriptPlayer.CurrentVram, pos, size);
 			csPlane.UpdateKeyName(finalObjectName);
-			csPlane.EnableSortingOrder(useSortIndex: false);
+			csPlane.EnableSortingOrder(false);
 			if (isAttachParent)
 			{
 				csPlane.enableCorrectPosition = false;

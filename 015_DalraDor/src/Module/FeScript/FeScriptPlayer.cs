@@ -210,6 +210,7 @@ namespace DalraDor.Module.FeScript
 						}
 						else
 						{
+							this.WaitStatus.Clear();
 							break;
 						}
 
@@ -543,7 +544,7 @@ namespace DalraDor.Module.FeScript
 			DontStepLine = true;
 		}
 
-		public void CallHandler(string tag, FeScriptObject atObj, int atNum, int[] param = null, bool playSleep = false)
+		public void CallHandler(string tag, FeScriptObject atObj = null, int atNum = 0, int[] param = null, bool allowAutoLabel = false)
 		{
 			//ハンドラを探す
 			string tagname = tag + ".0";
@@ -587,7 +588,7 @@ namespace DalraDor.Module.FeScript
 				// Runs the handler at once with delta 0. Input, motion and object updates are
 				// skipped, and the loop only runs script lines until a wait or the end of the
 				// handler.
-				Play(0, playSleep);
+				Play(0, allowAutoLabel);
 				CurrentAtObject = null;
 				DontStepLine = false;
 

@@ -366,9 +366,9 @@ namespace DalraDor.Particle.Cs2Particle
 		/// </summary>
 		private Texture2D LoadTexture(string name)
 		{
-			var pkgType = File.Package.PackageType.HDD;
+			var pkgType = File.Package.PackageType.RawFile;
 			var image = FileManager.Instance.ReadTexture2D("PARTICLETEX", name, out pkgType);
-			if (pkgType == global::DalraDor.File.Package.PackageType.ZIP && image.format != TextureFormat.RGBA32)
+			if (pkgType == global::DalraDor.File.Package.PackageType.Zip && image.format != TextureFormat.RGBA32)
 			{
 				destroyTexture = false;
 			}

@@ -43,6 +43,8 @@ namespace DalraDor.Particle.Cs2Particle
 		{
 		}
 
+		protected const float PI = cs2ParticleMath.PI;
+
 		/// <summary>
 		/// Returns 0 through int.MaxValue - 1, since the upper bound of the int overload is
 		/// exclusive.

@@ -98,7 +98,7 @@ namespace DalraDor.Particle.Cs2Particle
 			{
 				float diff = (float)(frame-before);
 
-				if (Cs2ParticleBase.rand()%10==0)
+				if (rand()%10==0)
 				{
 					s_num ++;
 				}
@@ -180,18 +180,18 @@ namespace DalraDor.Particle.Cs2Particle
 
 							// Spline control points drift away from the head. The first hop is up
 							// to 60 by 20, and each later hop adds up to 80 on each axis.
-							temp.x = particle.pos.x + Cs2ParticleBase.frand()*60;
-							temp.y = particle.pos.y + Cs2ParticleBase.frand()*20;
+							temp.x = particle.pos.x + frand()*60;
+							temp.y = particle.pos.y + frand()*20;
 							temp.z = 0;
 							param2.spline.addSpline(temp);
 
-							temp.x += Cs2ParticleBase.frand()*80;
-							temp.y += Cs2ParticleBase.frand()*80;
+							temp.x += frand()*80;
+							temp.y += frand()*80;
 							temp.z = 0;
 							param2.spline.addSpline(temp);
 
-							temp.x += Cs2ParticleBase.frand()*80;
-							temp.y += Cs2ParticleBase.frand()*80;
+							temp.x += frand()*80;
+							temp.y += frand()*80;
 							temp.z = 0;
 							param2.spline.addSpline(temp);
 
@@ -203,10 +203,10 @@ namespace DalraDor.Particle.Cs2Particle
 							m_pBase[i].pSub[no2].pPtcl.scale.x = m_scale*0.1f;
 							m_pBase[i].pSub[no2].pPtcl.scale.y = m_scale*0.1f;
 
-							param.rot = Cs2ParticleBase.frand() * 3.1415927f - 1.5707964f;
+							param.rot = frand() * 3.1415927f - 1.5707964f;
 							param2.state = 1;
 
-							if (Cs2ParticleBase.rand()%5==0)
+							if (rand()%5==0)
 							{
 								break;
 							}
@@ -313,9 +313,9 @@ namespace DalraDor.Particle.Cs2Particle
 			vec2.y = vec.y;
 			vec2.z = vec.z;
 
-			vec1 = Cs2ParticleBase.vec_minus(vec2, particle.pos);
+			vec1 = vec_minus(vec2, particle.pos);
 
-			Vector3 normal = Cs2ParticleBase.VecNormalize(vec1);
+			Vector3 normal = VecNormalize(vec1);
 
 			Vector3 vec1x;
 			vec1x.x = 1.0f;
@@ -329,9 +329,9 @@ namespace DalraDor.Particle.Cs2Particle
 
 			// acos of the dot with +Y gives the unsigned angle between the direction and up. It is
 			// negated when the direction points toward +X, which gives it a sign.
-			float kakudo = Cs2ParticleBase.acos(Cs2ParticleBase.vec_dot(normal, vec1y));
+			float kakudo = acos(vec_dot(normal, vec1y));
 
-			if (Cs2ParticleBase.vec_dot(vec1, vec1x) > 0)
+			if (vec_dot(vec1, vec1x) > 0)
 			{
 				kakudo = kakudo * -1;
 			}
@@ -354,7 +354,7 @@ namespace DalraDor.Particle.Cs2Particle
 
 				// Each spark picks one of the four quarter-size cells, tbl_uv[1..4], at random.
 				// Index 0 is kept for the head.
-				int pat = Cs2ParticleBase.rand()%4 + 1;
+				int pat = rand()%4 + 1;
 				a_particle.p[0].tx.x = tbl_uv[pat].x * 1;
 				a_particle.p[0].tx.y = tbl_uv[pat].y * 1;
 				a_particle.p[1].tx.x = tbl_uv[pat].x * 1 + 0.25f;
@@ -555,17 +555,17 @@ namespace DalraDor.Particle.Cs2Particle
 
 						if (param2.state==0)
 						{
-							Vector3 vec2 = Cs2ParticleBase.vec_minus(particle.pos, param.pos_old);
+							Vector3 vec2 = vec_minus(particle.pos, param.pos_old);
 
 							if (no2==(m_pBase[i].numSub-1))
 							{
 								param.visible = 2;
 							}
 
-							if (Cs2ParticleBase.vec_length(vec2)!=0)
+							if (vec_length(vec2)!=0)
 							{
 								Vector3 vec1 = vec2;
-								vec1 = Cs2ParticleBase.VecNormalize(vec1);
+								vec1 = VecNormalize(vec1);
 
 								Vector3 vec1x;
 								vec1x.x = 1.0f;
@@ -576,9 +576,9 @@ namespace DalraDor.Particle.Cs2Particle
 								vec1y.y = 1.0f;
 								vec1y.z = 0.0f;
 
-								float VecnaSeki_d = Cs2ParticleBase.acos(Cs2ParticleBase.vec_dot(vec1, vec1y));
+								float VecnaSeki_d = acos(vec_dot(vec1, vec1y));
 
-								if (Cs2ParticleBase.vec_dot(vec2, vec1x) > 0)
+								if (vec_dot(vec2, vec1x) > 0)
 								{
 									VecnaSeki_d = VecnaSeki_d * -1;
 								}
@@ -588,7 +588,7 @@ namespace DalraDor.Particle.Cs2Particle
 								// The afterimage sits midway between the last and current
 								// positions, turned along the motion. Its length is the distance
 								// moved times 0.7.
-								float dis = Cs2ParticleBase.VecGetDistance(particle.pos, param.pos_old);
+								float dis = VecGetDistance(particle.pos, param.pos_old);
 
 								m_pBase[i].pSub[no2].pPtcl.pos.x = (particle.pos.x + param.pos_old.x)/2;
 								m_pBase[i].pSub[no2].pPtcl.pos.y = (particle.pos.y + param.pos_old.y)/2;
@@ -666,7 +666,7 @@ namespace DalraDor.Particle.Cs2Particle
 			particle.anchor.x = tx*0.5f;
 			particle.anchor.y = ty*0.5f;
 
-			int pat = Cs2ParticleBase.rand()%3 + 1;
+			int pat = rand()%3 + 1;
 
 			particle.p[0].tx.x = tbl_uv[pat].x * 1;
 			particle.p[0].tx.y = tbl_uv[pat].y * 1;
@@ -690,15 +690,15 @@ namespace DalraDor.Particle.Cs2Particle
 			}
 
 			//円状に出す
-			float kakudo = (float)(360f / m_numBase) * (Cs2ParticleBase.rand()%m_numBase);
+			float kakudo = (float)(360f / m_numBase) * (rand()%m_numBase);
 			// The angle is cut to three decimals of a radian before sin and cos.
-			float hen = (int)(Cs2ParticleBase.Deg2Rad(kakudo)*1000)/1000f;
+			float hen = (int)(Deg2Rad(kakudo)*1000)/1000f;
 
 			// Particles start on a circle of radius 40 around the centre, with a random depth from
 			// 0 to 50.
-			particle.pos.x = m_posx + Cs2ParticleBase.sin(hen) * 40;
-			particle.pos.y = m_posy + Cs2ParticleBase.cos(hen) * 40;
-			particle.pos.z = Cs2ParticleBase.frand()*50;
+			particle.pos.x = m_posx + sin(hen) * 40;
+			particle.pos.y = m_posy + cos(hen) * 40;
+			particle.pos.z = frand()*50;
 
 			cs2ParticleVector3	vec;
 			cs2ParticleVector3	temp;
@@ -726,7 +726,7 @@ namespace DalraDor.Particle.Cs2Particle
 			cs2ParticleVector3	vec_90;
 			vec_90 = new cs2ParticleVector3(0, -1, 0);
 
-			kakudo = Cs2ParticleBase.acos(vec.dot(vec_90));
+			kakudo = acos(vec.dot(vec_90));
 
 			if (vec.dot(vec_0) > 0)
 			{
@@ -958,13 +958,13 @@ namespace DalraDor.Particle.Cs2Particle
 
 			// Random direction: a point in a 100×100 square is normalised to unit length, then
 			// scaled by frand()×m_size, so the distance from the centre ranges from 0 to m_size.
-			vec.x = Cs2ParticleBase.frand()*100 - 50;
-			vec.y = Cs2ParticleBase.frand()*100 - 50;
+			vec.x = frand()*100 - 50;
+			vec.y = frand()*100 - 50;
 			vec.z = 0;
 
 			vec.normalize();
 
-			vec *= Cs2ParticleBase.frand() * m_size;
+			vec *= frand() * m_size;
 
 			//	原点測定
 			cs2ParticleVector3	pos;
@@ -977,7 +977,7 @@ namespace DalraDor.Particle.Cs2Particle
 
 			particle.pos.x = vec.x;
 			particle.pos.y = vec.y;
-			particle.pos.z = Cs2ParticleBase.frand()*50;
+			particle.pos.z = frand()*50;
 
 			for (int no2=0; no2<4; no2++)
 			{
@@ -985,7 +985,7 @@ namespace DalraDor.Particle.Cs2Particle
 
 				// Green drops from 150 at the centre toward 40 at distance 80, so outer motes look
 				// bluer.
-				particle.p[no2].col.g = (byte)Cs2ParticleBase.LinearInt(150, 40, 0, 80, pos.distance(vec));
+				particle.p[no2].col.g = (byte)LinearInt(150, 40, 0, 80, pos.distance(vec));
 
 				particle.p[no2].col.b = (byte)150;
 				// Alpha starts at 0 so a respawned mote fades in rather than popping in.
@@ -1163,14 +1163,14 @@ namespace DalraDor.Particle.Cs2Particle
 			//円
 			cs2ParticleVector3	vec;
 
-			vec.x = Cs2ParticleBase.frand()*100 - 50;
-			vec.y = Cs2ParticleBase.frand()*100 - 50;
+			vec.x = frand()*100 - 50;
+			vec.y = frand()*100 - 50;
 			vec.z = 0;
 
 			vec.normalize();
 
 			// Motes spawn up to 100 from the centre, a fixed radius here instead of a parameter.
-			vec *= Cs2ParticleBase.frand() * 100;
+			vec *= frand() * 100;
 
 			//	原点測定
 			cs2ParticleVector3	pos;
@@ -1183,7 +1183,7 @@ namespace DalraDor.Particle.Cs2Particle
 
 			particle.pos.x = vec.x;
 			particle.pos.y = vec.y;
-			particle.pos.z = Cs2ParticleBase.frand()*50;
+			particle.pos.z = frand()*50;
 
 			for (int no2=0; no2<4; no2++)
 			{
@@ -1191,7 +1191,7 @@ namespace DalraDor.Particle.Cs2Particle
 
 				// Same falloff as a_080102 but with red and blue swapped, so green fades toward
 				// the edge on a warm base.
-				particle.p[no2].col.g = (byte)Cs2ParticleBase.LinearInt(150, 40, 0, 80, pos.distance(vec));
+				particle.p[no2].col.g = (byte)LinearInt(150, 40, 0, 80, pos.distance(vec));
 
 				particle.p[no2].col.r = (byte)150;
 				particle.p[no2].col.a = (byte)0;//色は 0にしておく

@@ -120,7 +120,7 @@ namespace DalraDor.Particle.Cs2Particle
             if (vec_length(vector) != 0f)
             {
               UnityEngine.Vector3 s = vector;
-              concent.VecNormalize(ref s);
+              s = this.VecNormalize(s);
               UnityEngine.Vector3 rhs = UnityEngine.Vector3.right;
               UnityEngine.Vector3 rhs2 = UnityEngine.Vector3.up;
               float num3 = UnityEngine.Vector3.Dot(s, rhs2);
@@ -144,7 +144,7 @@ namespace DalraDor.Particle.Cs2Particle
                 num4 = 0f;
               }
               this.m_pBase[i].pSub[j].pPtcl.rot.z = num4;
-              float num5 = concent.VecGetDistance(pPtcl.pos, param_T.pos_old);
+              float num5 = this.VecGetDistance(pPtcl.pos, param_T.pos_old);
               // The piece sits midway between the old and new head positions and is stretched
               // along y to 0.7 times the step length.
               this.m_pBase[i].pSub[j].pPtcl.pos.x = (pPtcl.pos.x + param_T.pos_old.x) / 2f;

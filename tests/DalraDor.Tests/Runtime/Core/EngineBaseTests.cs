@@ -28,7 +28,7 @@ namespace DalraDor.Tests.Runtime.Core
 		[Fact]
 		public void WebPLoaderDecodesAndLeavesOtherImagesToLoadImage()
 		{
-			DalraDor.File.File.RegistExpansionTextureLoader(new DalraDor.File.File.ExpansionTextureLoader(LoaderWebP.Loader));
+			global::DalraDor.File.File.RegistExpansionTextureLoader(new global::DalraDor.File.File.ExpansionTextureLoader(LoaderWebP.Loader));
 			var webp = Convert.FromBase64String("UklGRjAAAABXRUJQVlA4TCMAAAAvAUAAEB8gEEjeHzqN+RcQFPwfnYCg6LrlImYPwg0YIvofAgA=");
 			var tex = new FileMem("pic", webp).ReadTexture2D();
 			Assert.Equal((2, 2, "pic"), (tex.width, tex.height, tex.name));

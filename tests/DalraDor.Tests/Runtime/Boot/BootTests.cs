@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using DalraDor.Config;
+using DalraDor.File;
+using DalraDor.Host;
+using DalraDor.Module;
+using DalraDor.Module.DalraDor2;
+using DalraDor.Module.FeScript;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+namespace DalraDor.Tests.Runtime.Boot
+{
+	/// <summary>The start through the host's loop, on a copy of sample/ in temp.</summary>
+	public sealed class BootTests : IDisposable
+	{
+		readonly string game = Path.Combine(Path.GetTempPath(), "boot-" + Guid.NewGuid().ToString("N")[..8]);
+
+		public BootTests()
+		{
+			var sample = Sample();
+			foreach (var f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".cstx") && !f.EndsWith(".cslb")))
+			{
+				var to = Path.Combine(game, "DalraDor", Path.GetRelativePath(sample, f));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				System.IO.File.Copy(f, to);
+			}
+			Fresh();
+		}
+
+		/// <summary>The engine starts once per process and its singletons keep what it set up: drop them, as a new process has none.</summary>
+		static void Fresh()
+		{
+			PlayerLoop.Reset();
+			PlayerLoop.Errors.Clear();
+			foreach (var type in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name.Contains("DalraDor")).SelectMany(a => a.GetTypes()))
+				for (var t = type.BaseType; t != null; t = t.BaseType)
+					if (t.IsGenericType && !t.ContainsGenericParameters)
+						t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null);
+		}
+
+		static string Sample([CallerFilePath] string src = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(src), "../../../../sample/DalraDor"));
+
+		public void Dispose()
+		{
+			Fresh();
+			try { Directory.Delete(game, true); } catch (IOException) { }
+		}
+
+		[Fact]
+		public void EngineBootsOnTheSample()
+		{
+			GameHost.Build(game);
+			GameHost.Run(3);
+
+			Assert.True(DalraDor.Instance.isModuleInitialized);
+			// Packages opened and the folder table read: a tagged read finds the scene under the data root.
+			Assert.NotNull(FileManager.Instance.ReadString("SCENE", "s01"));
+			var config = ConfigData.Instance;
+			Assert.Equal(("Sample", 1280, 5000), (config.GameInformation.Title, config.SystemSetting.ScreenWidth, config.SaveInfo.QuickSaveNo));
+			Assert.Equal(Path.Combine(game, "savedata").Replace('\\', '/'), config.SaveFolder);
+			Assert.True(Directory.Exists(config.SaveFolder));
+			var sets = LayerSetManager.Instance;
+			Assert.All(new object[] { sets.DefaultVisual2DLayerSet, sets.DefaultVisual3DLayerSet, sets.DefaultNovelLayerSet, sets.DefaultUILayerSet, sets.DefaultFesLayerSet }, Assert.NotNull);
+			Assert.All(new object[] { ModuleManager.Instance.GetModule<ModuleDalraDor2>(), ModuleManager.Instance.GetModule<ModuleFeScript>() }, Assert.NotNull);
+			// vram.xml gives the areas (without it the game area would be 3072x2560).
+			Assert.Equal(new Vector2Int(1280, 720), VramManager.Instance["game"].VramSize);
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
+		[Fact]
+		public void ScriptFlowStartsTheSceneAndItsFirstMessageReachesTheWindow()
+		{
+			GameHost.Build(game);
+			GameHost.Run(10);
+
+			var title = Assert.IsType<TaskFeScript>(ScriptFlow.Instance.MainTask);
+			var scene = Assert.IsType<TaskCs2Scene>(title.fesPlayer.ChildScriptTask);
+			var window = scene.GetPlayer().GetCs2Data().messageWindow;
+			Assert.Equal("はじめまして。これが最初のメッセージです。", window.currentMessage);
+			Assert.Equal(window.currentMessage, GlobalData.Instance.stringVariable.GetVariable(1000));
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
+		[Fact]
+		public void QuitRequestEndsTheLoopWithTheSystemDataSaved()
+		{
+			GameHost.Build(game);
+			var input = new Dictionary<int, List<Action>>();
+			for (int f = 30; f < 600; f += 30) GameHost.QueueKey(input, f, Key.Enter);
+
+			// The scene ends with title, the title screen exits with 0 and ScriptFlow quits.
+			int frames = GameHost.Run(600, input);
+			Assert.True(PlayerLoop.IsQuitting && frames < 600);
+			var saved = Path.Combine(game, "savedata", "GraphicConfig.json");
+			Assert.Contains("\"WindowWidth\":1280", System.Text.Encoding.UTF8.GetString(new Utility.BinaryFile(saved).LoadWithHash()));
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
+		[Fact]
+		public void DataFolderWithoutFolderTableFailsAtStart()
+		{
+			System.IO.File.Delete(Path.Combine(game, "DalraDor", "config", "folder.json"));
+			GameHost.Build(game);
+			GameHost.Run(3);
+
+			// folder.json is required: the first tagged lookup (localisation, right after the file system) throws in Start.
+			Assert.False(FileManager.Instance.IsEnable);
+			Assert.Contains(PlayerLoop.Errors, e => e is NullReferenceException && e.StackTrace.Contains("DalraDor.Start"));
+			Assert.False(DalraDor.Instance.isModuleInitialized);
+			Assert.Null(ScriptFlow.Instance.MainTask);
+		}
+	}
+}

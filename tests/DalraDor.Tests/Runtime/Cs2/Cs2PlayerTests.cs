@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using DalraDor.Config;
+using DalraDor.Module;
+using DalraDor.Module.DalraDor2;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+namespace DalraDor.Tests.Runtime.Cs2
+{
+	/// <summary>
+	/// Boots the engine through the host, on a game folder in temp holding the CS2 scene of the tests. The
+	/// engine singletons other tests made are set aside for the boot and put back afterwards.
+	/// </summary>
+	public sealed class Cs2Engine : IDisposable
+	{
+		readonly string root = Path.Combine(Path.GetTempPath(), "cs2-" + Guid.NewGuid().ToString("N")[..8]);
+		readonly List<(FieldInfo field, object value)> singletons = new List<(FieldInfo, object)>();
+
+		void SetAsideSingletons()
+		{
+			var kinds = new[] { typeof(SingletonClass<>), typeof(KeyManager<,>), typeof(Manager<,>) };
+			foreach (var type in typeof(DalraDor).Assembly.GetReferencedAssemblies().Select(Assembly.Load).Append(typeof(DalraDor).Assembly).SelectMany(a => a.GetTypes()))
+				for (var b = type.BaseType; b != null; b = b.BaseType)
+				{
+					var field = b.IsGenericType && !b.ContainsGenericParameters && kinds.Contains(b.GetGenericTypeDefinition()) ? b.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic) : null;
+					if (field == null || singletons.Any(s => s.field == field)) continue;
+					singletons.Add((field, field.GetValue(null)));
+					field.SetValue(null, null);
+				}
+		}
+
+		public Cs2Engine()
+		{
+			var dirs = new[] { ("CONFIG", "", "config"), ("SCENE", "txt", "scene"), ("FESCRIPT", "fes", "fes"), ("LOCALIZE", "txt", "loc"), ("", "", "etc") };
+			Write("config/folder.json", "{\"dataTypes\":[" + string.Join(",", Array.ConvertAll(dirs, d => $"{{\"tag\":\"{d.Item1}\",\"ext\":\"{d.Item2}\",\"sub\":[{{\"prefix\":\"\",\"path\":\"{d.Item3}\"}}]}}")) + "]}");
+			Write("config/module.yaml", "DalraDor2: {}\nFeScript: {}\n");
+			Write("config/Language.json", "{\"DefaultID\":1,\"languages\":[{\"id\":1,\"code\":22,\"text\":\"jp\",\"prefix\":\"JP\"}]}");
+			Write("config/vram.xml", "<document><vram><game><x>0</x><y>0</y><width>1280</width><height>720</height></game></vram></document>");
+			Write("config/meswnd.xml", "<document><default><mes><script>meswnd</script></mes></default></document>");
+			Write("loc/path_JP.txt", "a\n\tb\n");
+			Write("fes/meswnd.fes", "#MAIN\n\twait 1\n");
+			// s01.1: assignment, name and message; s01.2: the conditional jump; s02.1: message; s02.2: the end.
+			Write("scene/s01.txt", "#s01\n\t#10 = 3\n太郎 「こんにちは」\n\tif (#10 == 3) next s02\n\t#11 = 1\n\t来ない\n#s02\n\t#12 = #10 * 2\n\t次の場面\n\ttitle\n");
+
+			PlayerLoop.Reset();
+			PlayerLoop.Errors.Clear();
+			SetAsideSingletons();
+			Host.GameHost.Build(root);
+			for (int i = 0; i < 3 && !DalraDor.Instance.isModuleInitialized; i++) PlayerLoop.RunFrame();
+			Assert.True(DalraDor.Instance.isModuleInitialized, string.Join("\n", PlayerLoop.Errors));
+		}
+
+		void Write(string name, string text)
+		{
+			var path = Path.Combine(root, "DalraDor", name);
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			System.IO.File.WriteAllText(path, text);
+		}
+
+		/// <summary>Ends the scene of the last test and starts the scene at the label.</summary>
+		public TaskCs2Scene Start(string label)
+		{
+			var last = ModuleDalraDor2.DalraDor2.cs2Player;
+			last?.Quit();
+			last?.Dispose();
+			var task = (TaskCs2Scene)ModuleDalraDor2.DalraDor2.LoadScene(label);
+			task.GetPlayer().StartScript(null);
+			return task;
+		}
+
+		public static void Frames(int count)
+		{
+			for (int i = 0; i < count; i++) PlayerLoop.RunFrame();
+		}
+
+		/// <summary>Presses the key for one frame (Enter is decide); the player sees it on the frame after.</summary>
+		public static void Press(Key key = Key.Enter)
+		{
+			Keyboard.current.Press(key);
+			Frames(1);
+			Keyboard.current.Release(key);
+			Frames(2);
+		}
+
+		public void Dispose()
+		{
+			PlayerLoop.Reset();
+			foreach (var (field, value) in singletons) field.SetValue(null, value);
+			try { Directory.Delete(root, true); } catch (IOException) { }
+		}
+	}
+
+	public class Cs2PlayerTests : IClassFixture<Cs2Engine>
+	{
+		readonly Cs2Engine engine;
+		public Cs2PlayerTests(Cs2Engine engine) { this.engine = engine; }
+
+		static int Var(int no) => GlobalData.Instance.globalVariableSet.intVariable[no];
+
+		[Fact]
+		public void SceneShowsTextSetsVariablesJumpsOnTheConditionAndEnds()
+		{
+			var task = engine.Start("s01");
+			var player = task.GetPlayer();
+			Cs2Engine.Frames(3);
+			// The first step waits for input with the name and the message shown.
+			Assert.True(player.novelCommand.IsInputWait);
+			Assert.Equal((1, "太郎", "「こんにちは」"), (player.GetCurrentStepNo(), player.CurrentName, player.GetCs2Data().messageWindow.currentMessage));
+			Assert.Equal(3, Var(10));
+			Cs2Engine.Frames(3);
+			Assert.Equal(1, player.GetCurrentStepNo());
+
+			// Decide runs the condition: next loads s02 in a new task whose player takes over the scene data.
+			Cs2Engine.Press();
+			Cs2Engine.Frames(2);
+			var next = ModuleDalraDor2.DalraDor2.cs2Player;
+			Assert.NotSame(player, next);
+			Assert.True(task.IsEnd);
+			Assert.Same(player.GetCs2Data(), next.GetCs2Data());
+			Assert.Equal((1, "次の場面", 6, 0), (next.GetCurrentStepNo(), next.GetCs2Data().messageWindow.currentMessage, Var(12), Var(11)));
+
+			// The last step's title ends the task with an exit code for its parent.
+			Cs2Engine.Press();
+			Assert.True(next.isQuit);
+			Assert.Equal((2, 0), (next.GetCurrentStepNo(), next.GetTask().ExitCode));
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
+		[Fact]
+		public void SkipModeReachesTheEndWithoutInput()
+		{
+			// Skip stops at unread text unless the config allows it (the config is the engine's own).
+			ConfigData.Instance.Text.EnableSkipUnreadMessage = true;
+			engine.Start("s01").GetPlayer().ChangePlayMode(Cs2Player.PlayMode.Skip);
+			Cs2Engine.Frames(10);
+			// The mode is kept in the scene data, so it carries on through the jump to s02.
+			var last = ModuleDalraDor2.DalraDor2.cs2Player;
+			Assert.True(last.isQuit);
+			Assert.Equal((2, 6, 0), (last.GetCurrentStepNo(), Var(12), Var(11)));
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
+		[Fact]
+		public void JumpToAMissingStepIsRefusedAndAnExistingOneIsReached()
+		{
+			var task = engine.Start("s02");
+			Cs2Engine.Frames(3);
+			Assert.False(task.JumpLabel("s02.9"));
+			Assert.Equal(Cs2FlowManager.Flow.Scene, task.GetPlayer().flowManager.GetCurrentFlow());
+			Assert.Equal(1, task.GetPlayer().GetCurrentStepNo());
+
+			Assert.True(task.JumpLabel("s02.2"));
+			Assert.Equal(Cs2FlowManager.Flow.LabelJump, task.GetPlayer().flowManager.GetCurrentFlow());
+			Cs2Engine.Frames(120);
+			Assert.True(task.GetPlayer().isQuit);
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
+		[Fact]
+		public void CancelKeyOpensTheConfigAndPauseHoldsTheSceneUntilEachReturns()
+		{
+			var player = engine.Start("s01").GetPlayer();
+			Cs2Engine.Frames(3);
+			Cs2Engine.Press(Key.Escape);
+			Assert.Equal(Cs2FlowManager.Flow.Config, player.flowManager.GetCurrentFlow());
+			// With no config script the flow fades back at once; the key did not advance the scene.
+			Cs2Engine.Frames(90);
+			Assert.Equal((Cs2FlowManager.Flow.Scene, 1), (player.flowManager.GetCurrentFlow(), player.GetCurrentStepNo()));
+
+			ModuleDalraDor2.DalraDor2.OnToggleDevelopView(true);
+			Cs2Engine.Press();
+			Assert.Equal((Cs2FlowManager.Flow.Pause, 1), (player.flowManager.GetCurrentFlow(), player.GetCurrentStepNo()));
+			ModuleDalraDor2.DalraDor2.OnToggleDevelopView(false);
+			Cs2Engine.Press();
+			Assert.True(player.GetTask().IsEnd);
+			Assert.Empty(PlayerLoop.Errors);
+		}
+	}
+}

@@ -1,0 +1,135 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using DalraDor.Module;
+using DalraDor.Module.FeScript;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+namespace DalraDor.Tests.Runtime.FeScript
+{
+	/// <summary>
+	/// The engine scene (as the host builds it, without ScriptFlow) over a game folder of its own: config/folder.json
+	/// and the FES scripts a test writes.
+	/// </summary>
+	public sealed class FesEngine : IDisposable
+	{
+		readonly string game = Path.Combine(Path.GetTempPath(), "fes-" + Guid.NewGuid().ToString("N"));
+
+		public FesEngine()
+		{
+			Write("config/folder.json", "{\"dataTypes\":[{\"tag\":\"CONFIG\",\"ext\":\"\",\"sub\":[{\"prefix\":\"\",\"path\":\"config\"}]},"
+				+ "{\"tag\":\"SCENE\",\"ext\":\"txt\",\"sub\":[{\"prefix\":\"\",\"path\":\"scene\"}]},"
+				+ "{\"tag\":\"FESCRIPT\",\"ext\":\"fes\",\"sub\":[{\"prefix\":\"\",\"path\":\"fes\"}]}]}");
+			Write("scene/none.txt", "");
+			Fresh();
+			Application.dataPath = Path.Combine(game, "Game_Data").Replace('\\', '/');
+			var main = new GameObject("Main Camera") { tag = "MainCamera" };
+			main.AddComponent<Camera>();
+			main.AddComponent<AspectCamera>();
+			new GameObject("Camera2D").AddComponent<Camera>();
+			new GameObject("Camera3D").AddComponent<Camera>();
+			new GameObject("DalraDor").AddComponent<DalraDor>();
+			new GameObject("Cs2InputManager").AddComponent<Cs2InputManager>();
+			new GameObject("AudioManager").AddComponent<AudioManager>();
+			var font = new GameObject("font").AddComponent<global::DalraDor.Text.TextMeshProFont>();
+			(font.DisplayName, font.FontKeyName) = ("Font", "font");
+			PlayerLoop.RunFrame();
+		}
+
+		/// <summary>Drops the loop's objects and every engine singleton (as BootTests does), so the engine starts as in a new process.</summary>
+		static void Fresh()
+		{
+			PlayerLoop.Reset();
+			PlayerLoop.Errors.Clear();
+			foreach (var type in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name.Contains("DalraDor")).SelectMany(a => a.GetTypes()))
+				for (var t = type.BaseType; t != null; t = t.BaseType)
+					if (t.IsGenericType && !t.ContainsGenericParameters)
+						t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null);
+		}
+
+		public void Write(string name, string text)
+		{
+			var path = Path.Combine(game, "DalraDor", name);
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			System.IO.File.WriteAllText(path, text);
+		}
+
+		/// <summary>Loads a script as ScriptFlow does: ModuleFeScript, then Initialize and Start of its player.</summary>
+		public FeScriptPlayer Start(string name, string text)
+		{
+			Write("fes/" + name + ".fes", text);
+			var task = (TaskFeScript)ModuleFeScript.FeScript.LoadScript(name);
+			task.fesPlayer.Initialize(SystemData.ReferenceVram.Game, 1000);
+			task.fesPlayer.Start();
+			return task.fesPlayer;
+		}
+
+		public static void Frames(int count)
+		{
+			for (int i = 0; i < count; i++) PlayerLoop.RunFrame();
+		}
+
+		public void Dispose()
+		{
+			Fresh();
+			try { Directory.Delete(game, true); } catch (IOException) { }
+		}
+	}
+
+	public class FeScriptCommandTests : IClassFixture<FesEngine>
+	{
+		readonly FesEngine engine;
+		public FeScriptCommandTests(FesEngine engine) { this.engine = engine; }
+
+		// Objects are made and moved, the script waits for the motion and for time, sets a variable and jumps.
+		[Fact]
+		public void ScriptCreatesMovesWaitsSetsAndJumps()
+		{
+			var player = engine.Start("cmd", "#START\n\tcreate IMAGE img\n\tcreate STRING txt[2]\n\timg pos 10 20\n\ttxt[1] text hello\n"
+				+ "\timg motion move 10 100 200\n\twaitmotion\n\timg getpos \\4 \\5\n\t\\1 = 1\n\twait 30\n\t\\0 = 5\n\tif \\0==5 goto NEXT\n\t\\0 = 6\n"
+				+ "#NEXT\n\tnosuch 1 2\n\timg nosuch 5\n\t\\2 = \\0 + 1\n\twait 600\n");
+			var img = player.ObjectManager.GetObject("img") as FeScriptObjectImage;
+			Assert.NotNull(img);
+			Assert.Equal(2, player.ObjectManager.GetDimention("txt"));
+			Assert.Equal(new Vector3(10, 20, 0), img.Status.Position);
+			FesEngine.Frames(5);
+			Assert.Equal(0, player.GetPrivateVariable(1));
+			Assert.NotEqual(new Vector3(10, 20, 0), img.Status.Position);
+			FesEngine.Frames(10);
+			Assert.Equal(new Vector3(100, 200, 0), img.Status.Position);
+			Assert.Equal((1, 100, 200), (player.GetPrivateVariable(1), player.GetPrivateVariable(4), player.GetPrivateVariable(5)));
+			Assert.Equal(0, player.GetPrivateVariable(0));
+			FesEngine.Frames(35);
+			Assert.Equal(5, player.GetPrivateVariable(0));
+			Assert.Equal(6, player.GetPrivateVariable(2));
+			Assert.Equal(new Vector3(100, 200, 0), img.Status.Position);
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
+		// A click on a button defined with its hit area on a plane runs its PUSH_L handler; any click, on the button or on the
+		// background button behind everything (reported as -1), ends the key wait (the START block then loops back to it).
+		[Fact]
+		public void ClickedButtonRunsHandlerAndEndsKeyWait()
+		{
+			var player = engine.Start("btn", "#DEFINE\nPLANE pl\nBUTTON btn\n#OBJECT POS SIZE\npl 50,0 1280,720\n#OBJECT POS SIZE PRI PL\nbtn 50,340 200,40 10 pl\n"
+				+ "#START\n\twaitkey\n\t\\0 = \\0 + 1\n\t\\2 = _CLICK_L_\n#btn.PUSH_L\n\t\\1 = \\1 + 1\n");
+			FesEngine.Frames(3);
+			Assert.Equal((0, 0), (player.GetPrivateVariable(0), player.GetPrivateVariable(1)));
+			int id = player.ObjectManager.GetObject("btn").objectID;
+			foreach (var (x, expected) in new[] { (50, (1, 0, -1)), (200, (2, 1, id)) })
+			{
+				var mouse = Mouse.current;
+				mouse.Move(SystemData.GetPositionWindowFromGame(new Vector2(x, 360)));
+				mouse.leftButton.Press();
+				FesEngine.Frames(2);
+				mouse.leftButton.Release();
+				FesEngine.Frames(3);
+				Assert.Equal(expected, (player.GetPrivateVariable(0), player.GetPrivateVariable(1), player.GetPrivateVariable(2)));
+			}
+			Assert.Empty(PlayerLoop.Errors);
+		}
+	}
+}

@@ -1,0 +1,108 @@
+using System;
+using System.IO;
+using DalraDor.Config;
+using DalraDor.File;
+using DalraDor.Motion;
+using DalraDor.Status;
+using Xunit;
+
+namespace DalraDor.Tests.Runtime.Motion
+{
+	public class MotionTests
+	{
+		public MotionTests() => MotionTable.Instance.Initialize();
+
+		static void Frames(CsObject obj, int count)
+		{
+			for (int i = 0; i < count; i++) obj.UpdateMotion(1f / 60);
+		}
+
+		// Motion text goes by name through the plane table; the first frame samples time 0, each motion adds onto the snapshot, and all end where they should.
+		[Fact]
+		public void FadeMoveAndQuakeRunFrameByFrameToTheirEnd()
+		{
+			var plane = new CsPlaneBase();
+			Assert.True(plane.SetMotion("fade 60 0 255") && plane.SetMotion("move 30 100 50") && plane.SetMotion("quake 6,5,0 6,-5,0"));
+
+			Frames(plane, 8);
+			// t = 7/60: alpha 29.75 truncated, move at 7/30, quake in its second step (-5).
+			Assert.Equal(29, plane.Status.Color.a);
+			Assert.Equal(100 * 7f / 30 - 5, plane.Status.Position.x, 3);
+			Assert.Equal(50 * 7f / 30, plane.Status.Position.y, 3);
+			Assert.False(plane.IsTerminateMotion);
+
+			Frames(plane, 62);
+			Assert.Equal((255, 100f, 50f, 0f), (plane.Status.Color.a, plane.Status.Position.x, plane.Status.Position.y, plane.Status.Position.z));
+			Assert.Empty(plane.GetMotionList());
+			Assert.True(plane.IsTerminateMotion);
+			Assert.False(plane.UpdateMotion(1f / 60));
+		}
+
+		// An unknown name, or no name at all, makes no motion and leaves the status alone.
+		[Fact]
+		public void UnknownOrMissingMotionNameSetsNothing()
+		{
+			var plane = new CsPlaneBase();
+			Assert.False(plane.SetMotion("wobble 60 1 2"));
+			Assert.False(plane.SetMotion(" "));
+			Assert.Empty(plane.GetMotionList());
+			Assert.False(plane.UpdateMotion(1f / 60));
+			Assert.Null(MotionTable.Instance.CreateSoundMotion(new SoundStatusSet(), new[] { "move", "60" }));
+		}
+
+		// "pri" is the one name the tables take differently: an image counts 500 - value, a plane (value - 65000) / 100.
+		[Fact]
+		public void PriorityNameFollowsImageOrPlaneScale()
+		{
+			var image = new CommonVisualStatusSet();
+			var plane = new CommonVisualStatusSet();
+			Assert.IsType<Motion_imgpri>(MotionTable.Instance.CreateGraphicMotion(image, new[] { "pri", "100" }));
+			Assert.IsType<Motion_pri>(MotionTable.Instance.CreatePlaneMotion(plane, new[] { "pri", "60000" }));
+			Assert.Equal((400f, -50f), (image.Now.Anchor.z, plane.Now.Anchor.z));
+		}
+
+		// A move half done is saved with its object and goes on after loading from the same point, bound to the new object by key.
+		[Fact]
+		public void RunningMotionIsSavedAndLoadedBack()
+		{
+			ConfigData.Instance.SystemSetting ??= new SystemSetting();
+			var mgr = SaveLoadManager.Instance;
+			var type = "motion" + Guid.NewGuid().ToString("N");
+			var path = Path.Combine(Path.GetTempPath(), type, "save.dat");
+			mgr.AddSaveType(type);
+			var saved = new CsCamera();
+			CameraManager.Instance["cam 91"] = saved;
+			var loaded = new CsCamera();
+			try
+			{
+				saved.SetMotion("move 60 120 0");
+				Frames(saved, 31);
+				Assert.Equal(60f, saved.Status.Position.x, 3);
+				mgr.AddSaveObject(type, "cam", saved);
+				Assert.True(mgr.Save(type, path));
+
+				CameraManager.Instance["cam 91"] = loaded;
+				mgr.RemoveSaveObject(type, "cam");
+				mgr.AddSaveObject(type, "cam", loaded);
+				Assert.True(mgr.Load(type, path));
+
+				Assert.IsType<Motion_move>(Assert.Single(loaded.GetMotionList()));
+				Assert.Equal(60f, loaded.Status.Position.x, 3);
+				Frames(loaded, 1);
+				Assert.Equal(62f, loaded.Status.Position.x, 3);
+				Frames(loaded, 40);
+				Assert.Equal(120f, loaded.Status.Position.x, 3);
+				Assert.Empty(loaded.GetMotionList());
+				Assert.Equal(60f, saved.Status.Position.x, 3);
+			}
+			finally
+			{
+				mgr.RemoveSaveObject(type, "cam");
+				CameraManager.Instance.Remove("cam 91");
+				saved.Dispose();
+				loaded.Dispose();
+				Directory.Delete(Path.GetDirectoryName(path), true);
+			}
+		}
+	}
+}
