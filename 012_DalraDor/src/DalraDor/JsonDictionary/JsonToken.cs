@@ -33,6 +33,9 @@ namespace DalraDor.JsonDictionary
       this.value = value;
     }
 
+    /// <summary>string・double・bool</summary>
+    public object Value => value;
+
     public override string ToString() => value is bool b ? (b ? "true" : "false") : Convert.ToString(value, CultureInfo.InvariantCulture);
 
     internal override void Write(StringBuilder sb)
@@ -65,7 +68,7 @@ namespace DalraDor.JsonDictionary
 
   public class JsonArray : JsonToken
   {
-    internal readonly List<JsonToken> Items = new List<JsonToken>();
+    public readonly List<JsonToken> Items = new List<JsonToken>();
 
     internal override void Write(StringBuilder sb)
     {
@@ -82,6 +85,9 @@ namespace DalraDor.JsonDictionary
   public class JsonObject : JsonToken
   {
     private readonly Dictionary<string, JsonToken> values = new Dictionary<string, JsonToken>();
+
+    /// <summary>書かれた順 (同じキーは最初の位置)</summary>
+    public IEnumerable<KeyValuePair<string, JsonToken>> Pairs => values;
 
     /// <summary>無いキーは null</summary>
     public JsonToken this[string key] => values.TryGetValue(key, out var value) ? value : null;
@@ -123,8 +129,8 @@ namespace DalraDor.JsonDictionary
     }
   }
 
-  /// <summary>JSON テキストを JsonToken のツリーにする。// と /* */ のコメント、末尾のカンマも読める</summary>
-  internal class JsonReader
+  /// <summary>JSON テキストを JsonToken のツリーにする。// と /* */ のコメント、末尾のカンマも読める (ParserJson と共用)</summary>
+  public class JsonReader
   {
     private readonly string text;
     private int pos;
@@ -211,12 +217,18 @@ namespace DalraDor.JsonDictionary
         case "false": return new JsonValue(false);
         case "null": return new JsonNullValue();
       }
-      if (word.Length > 0 && (char.IsAsciiDigit(word[0]) || word[0] == '-') && char.IsAsciiDigit(word[^1])
+      return new JsonValue(Number(word) ?? throw new FormatException());
+    }
+
+    /// <summary>数値として読めなければ null (ParserYaml と共用)</summary>
+    public static double? Number(string word)
+    {
+      if (word.Length > 0 && (char.IsAsciiDigit(word[0]) || "+-.".IndexOf(word[0]) >= 0) && char.IsAsciiDigit(word[^1])
         && double.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out var number))
       {
-        return new JsonValue(number);
+        return number;
       }
-      throw new FormatException();
+      return null;
     }
 
     /// <summary>要素の前の ',' を読む。閉じ括弧まで来たら false</summary>
@@ -250,32 +262,38 @@ namespace DalraDor.JsonDictionary
         if (pos >= text.Length) throw new FormatException();
         var c = text[pos++];
         if (c == '"') return sb.ToString();
-        if (c == '\\')
-        {
-          c = Peek;
-          pos++;
-          switch (c)
-          {
-            case 'n': c = '\n'; break;
-            case 't': c = '\t'; break;
-            case 'r': c = '\r'; break;
-            case 'b': c = '\b'; break;
-            case 'f': c = '\f'; break;
-            case 'u':
-              if (pos + 4 > text.Length
-                || !int.TryParse(text.AsSpan(pos, 4), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out var code))
-              {
-                throw new FormatException();
-              }
-              pos += 4;
-              c = (char)code;
-              break;
-            case '\0':
-              throw new FormatException();
-          }
-        }
-        sb.Append(c);
+        sb.Append(c == '\\' ? Unescape(text, ref pos) : c);
       }
+    }
+
+    /// <summary>'\' の次の文字から読む (ParserYaml と共用)</summary>
+    public static char Unescape(string text, ref int pos)
+    {
+      if (pos >= text.Length) throw new FormatException();
+      var c = text[pos++];
+      switch (c)
+      {
+        case 'n': return '\n';
+        case 't': return '\t';
+        case 'r': return '\r';
+        case 'b': return '\b';
+        case 'f': return '\f';
+        case '0': return '\0';
+        case 'x': return Hex(text, ref pos, 2);
+        case 'u': return Hex(text, ref pos, 4);
+      }
+      return c;
+    }
+
+    private static char Hex(string text, ref int pos, int length)
+    {
+      if (pos + length > text.Length
+        || !int.TryParse(text.AsSpan(pos, length), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out var code))
+      {
+        throw new FormatException();
+      }
+      pos += length;
+      return (char)code;
     }
   }
 }
