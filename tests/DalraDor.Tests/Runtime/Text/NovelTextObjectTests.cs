@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using DalraDor.File;
 using DalraDor.Tests.FileSystem;
 using DalraDor.Text;
@@ -10,9 +12,12 @@ using Xunit;
 namespace DalraDor.Tests.Runtime.Text
 {
 	[Collection("PackageManager")]
-	public class NovelTextObjectTests
+	public class NovelTextObjectTests : IDisposable
 	{
-		public NovelTextObjectTests(DataRoot data) { }
+		// A plane left by an earlier test would make the DalraDor object in this test's frame, and its Awake opens the
+		// packages at its own data path; this test's objects would do the same in a later test's frame. Each gets a scene of its own.
+		public NovelTextObjectTests(DataRoot data) { PlayerLoop.Reset(); }
+		public void Dispose() => PlayerLoop.Reset();
 
 		static TMP_FontAsset AddFont(string key, bool isRubi, int priority)
 		{
@@ -29,6 +34,8 @@ namespace DalraDor.Tests.Runtime.Text
 			AddFont("novel-late", false, 5);
 			PlayerLoop.RunFrame();  // fonts register at Start; the lowest priority of each kind is the default
 			EmojiManager.Instance.Add("★", FileManager.Instance.ReadAtxImage("IMAGE", "ev01a"), "ev01,a,2", 1);
+			// Initialize would park released emoji under the engine's reuse object; without the engine, one of its own.
+			typeof(EmojiManager).GetField("ReuseObject", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(EmojiManager.Instance, new GameObject("Emoji"));
 
 			var layer = new NovelLayer();
 			layer.SetTextArea(new Vector2(0, 0), new Vector2(800, 300));
@@ -53,6 +60,7 @@ namespace DalraDor.Tests.Runtime.Text
 			var tmp = (TextMeshProText)objects[1];
 			Assert.Same(layer.BaseGameObject.transform, tmp.BaseGameObject.transform.parent);
 			Assert.Equal(-objects[1].Position.y, tmp.BaseGameObject.transform.localPosition.y);
+			layer.Dispose();  // here, not in the finalizer thread
 		}
 	}
 }
