@@ -30,25 +30,15 @@ namespace DalraDor.Tests.Runtime.Boot
 				Directory.CreateDirectory(Path.GetDirectoryName(to));
 				System.IO.File.Copy(f, to);
 			}
-			Fresh();
+			EngineReset.Fresh();
 		}
 
-		/// <summary>The engine starts once per process and its singletons keep what it set up: drop them, as a new process has none.</summary>
-		static void Fresh()
-		{
-			PlayerLoop.Reset();
-			PlayerLoop.Errors.Clear();
-			foreach (var type in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name.Contains("DalraDor")).SelectMany(a => a.GetTypes()))
-				for (var t = type.BaseType; t != null; t = t.BaseType)
-					if (t.IsGenericType && !t.ContainsGenericParameters)
-						t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null);
-		}
 
 		static string Sample([CallerFilePath] string src = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(src), "../../../../sample/DalraDor"));
 
 		public void Dispose()
 		{
-			Fresh();
+			EngineReset.Fresh();
 			try { Directory.Delete(game, true); } catch (IOException) { }
 		}
 
@@ -77,7 +67,9 @@ namespace DalraDor.Tests.Runtime.Boot
 		public void ScriptFlowStartsTheSceneAndItsFirstMessageReachesTheWindow()
 		{
 			GameHost.Build(game);
-			GameHost.Run(10);
+			// Images and sounds load on worker threads, so the frame the message shows in varies a little.
+			for (int f = 0; f < 300 && ((ScriptFlow.Instance.MainTask as TaskFeScript)?.fesPlayer.ChildScriptTask as TaskCs2Scene)?.GetPlayer().GetCs2Data().messageWindow.currentMessage is null or ""; f++)
+				PlayerLoop.RunFrame();
 
 			var title = Assert.IsType<TaskFeScript>(ScriptFlow.Instance.MainTask);
 			var scene = Assert.IsType<TaskCs2Scene>(title.fesPlayer.ChildScriptTask);

@@ -24,7 +24,7 @@ namespace DalraDor.Tests.Runtime.Config
 			var sample = Sample();
 			foreach (var f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".cstx") && !f.EndsWith(".cslb")))
 				Write(Path.GetRelativePath(sample, f), System.IO.File.ReadAllText(f));
-			Fresh();
+			EngineReset.Fresh();
 			Console.SetOut(log);
 		}
 
@@ -38,20 +38,11 @@ namespace DalraDor.Tests.Runtime.Config
 
 		static string Sample([CallerFilePath] string src = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(src), "../../../../sample/DalraDor"));
 
-		static void Fresh()
-		{
-			PlayerLoop.Reset();
-			PlayerLoop.Errors.Clear();
-			foreach (var type in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name.Contains("DalraDor")).SelectMany(a => a.GetTypes()))
-				for (var t = type.BaseType; t != null; t = t.BaseType)
-					if (t.IsGenericType && !t.ContainsGenericParameters)
-						t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null);
-		}
 
 		public void Dispose()
 		{
 			Console.SetOut(console);
-			Fresh();
+			EngineReset.Fresh();
 			try { Directory.Delete(game, true); } catch (IOException) { }
 		}
 	}

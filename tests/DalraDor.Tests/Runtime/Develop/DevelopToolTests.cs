@@ -41,7 +41,7 @@ namespace DalraDor.Tests.Runtime.Develop
 			foreach (var scene in new[] { "0_02_06", "s02", "s03" }) Write($"scene/{scene}.txt", $"#{scene}\n\t{scene} です\n");
 
 			PlayerLoop.Reset();
-			FreshSingletons();
+			EngineReset.Fresh();
 			Application.dataPath = Path.GetDirectoryName(data) + "/Game_Data";
 			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().gameObject.AddComponent<AspectCamera>();
 			new GameObject("Camera2D").AddComponent<Camera>();
@@ -55,17 +55,6 @@ namespace DalraDor.Tests.Runtime.Develop
 			Frames(10);
 		}
 
-		/// <summary>
-		/// The engine starts once per process and its singletons keep what it set up (script models register their
-		/// names once, modules once per type): drop them all, as a new process would have none.
-		/// </summary>
-		static void FreshSingletons()
-		{
-			foreach (var type in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name.Contains("DalraDor")).SelectMany(a => a.GetTypes()))
-				for (var t = type.BaseType; t != null; t = t.BaseType)
-					if (t.IsGenericType && !t.ContainsGenericParameters)
-						t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null);
-		}
 
 		static string Sample([CallerFilePath] string src = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(src), "../../../../sample/DalraDor"));
 
@@ -86,7 +75,7 @@ namespace DalraDor.Tests.Runtime.Develop
 			DevelopManager.Instance.End();
 			DalraDor.Develop.EndDebug();
 			PlayerLoop.Reset();
-			FreshSingletons();
+			EngineReset.Fresh();
 			Platform.Set(Platform.platform.windows64);
 			Directory.Delete(Path.GetDirectoryName(data), true);
 		}

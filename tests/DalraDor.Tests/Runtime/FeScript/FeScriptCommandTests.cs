@@ -24,7 +24,7 @@ namespace DalraDor.Tests.Runtime.FeScript
 				+ "{\"tag\":\"SCENE\",\"ext\":\"txt\",\"sub\":[{\"prefix\":\"\",\"path\":\"scene\"}]},"
 				+ "{\"tag\":\"FESCRIPT\",\"ext\":\"fes\",\"sub\":[{\"prefix\":\"\",\"path\":\"fes\"}]}]}");
 			Write("scene/none.txt", "");
-			Fresh();
+			EngineReset.Fresh();
 			Application.dataPath = Path.Combine(game, "Game_Data").Replace('\\', '/');
 			var main = new GameObject("Main Camera") { tag = "MainCamera" };
 			main.AddComponent<Camera>();
@@ -39,16 +39,6 @@ namespace DalraDor.Tests.Runtime.FeScript
 			PlayerLoop.RunFrame();
 		}
 
-		/// <summary>Drops the loop's objects and every engine singleton (as BootTests does), so the engine starts as in a new process.</summary>
-		static void Fresh()
-		{
-			PlayerLoop.Reset();
-			PlayerLoop.Errors.Clear();
-			foreach (var type in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name.Contains("DalraDor")).SelectMany(a => a.GetTypes()))
-				for (var t = type.BaseType; t != null; t = t.BaseType)
-					if (t.IsGenericType && !t.ContainsGenericParameters)
-						t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null);
-		}
 
 		public void Write(string name, string text)
 		{
@@ -74,7 +64,7 @@ namespace DalraDor.Tests.Runtime.FeScript
 
 		public void Dispose()
 		{
-			Fresh();
+			EngineReset.Fresh();
 			try { Directory.Delete(game, true); } catch (IOException) { }
 		}
 	}

@@ -1,0 +1,28 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+namespace DalraDor.Tests.Runtime
+{
+	/// <summary>
+	/// The engine starts once per process and its singletons keep what it set up: drop them, as a new process has none.
+	/// Finalizers of the dropped layers run here, not during the next engine's frames (they remove their ids from the
+	/// static layer registry).
+	/// </summary>
+	static class EngineReset
+	{
+		public static void Fresh()
+		{
+			PlayerLoop.Reset();
+			PlayerLoop.Errors.Clear();
+			foreach (var type in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name.Contains("DalraDor")).SelectMany(a => a.GetTypes()))
+				for (var t = type.BaseType; t != null; t = t.BaseType)
+					if (t.IsGenericType && !t.ContainsGenericParameters)
+						t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null);
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			CsLayerId.ClearId();
+		}
+	}
+}
