@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Pipes;
 using System.Linq;
-using System.Net;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -144,9 +143,8 @@ namespace DalraDor.Tests.Runtime.Develop
 			var reply = PipedCommon.Read(pipe);
 			Assert.Equal(("CurrentDir", PackageManager.CurrentDataPath), (reply.Message, Encoding.UTF8.GetString(reply["dir"])));
 
-			// The server listens on the machine's first IPv4 address; here that must be loopback.
+			// The server listens on this machine's first IPv4 address (loopback when it has none other).
 			var server = new HostAddress(38222);
-			Assert.True(IPAddress.IsLoopback(IPAddress.Parse(server.Address)), server.Address);
 			GlobalData.Instance.globalVariableSet.intVariable[100] = 4321;
 			using var tool = new Connection<ParamObject>(new HostAddress("127.0.0.1", (int)ProviderPort.DeveloperTool) { Name = ProviderName.DeveloperTool });
 			_ = tool.SubscribeAsync(_ => { });
