@@ -1,6 +1,6 @@
 // Stand-in for the PS4 save-data plugin (Sony.PS4.SaveData and its FileOps, Mounting, Icon parts),
 // which cannot be had here. Plain work over a local folder: SaveDataMounter.Mount gives a MountPoint for a
-// folder, FileOperations.CustomFileOp runs a FileOperationRequest on it, SaveDataIcon.SaveIcon writes icon0.png there.
+// folder, a FileOperationRequest works on it, SaveDataIcon.SaveIcon writes icon0.png there.
 using System.IO;
 
 namespace Sony.PS4.SaveData
@@ -39,16 +39,6 @@ namespace Sony.PS4.SaveData.FileOps
 	public abstract class FileOperationRequest
 	{
 		public abstract void DoFileOperations(MountPoint mp, FileOperationResponse response);
-	}
-
-	public static class FileOperations
-	{
-		/// <summary>Runs the request's file operations on the mounted folder and returns the response it filled.</summary>
-		public static FileOperationResponse CustomFileOp(FileOperationRequest request, MountPoint mp, FileOperationResponse response)
-		{
-			request.DoFileOperations(mp, response);
-			return response;
-		}
 	}
 }
 

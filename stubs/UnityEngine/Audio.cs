@@ -97,7 +97,6 @@ namespace UnityEngine
 			if (!s_sources.Contains(this)) s_sources.Add(this);
 		}
 		public void Pause() { if (m_playing) m_paused = true; }
-		public void UnPause() { m_paused = false; }
 		public void Stop() { m_playing = m_paused = false; m_time = 0; s_sources.Remove(this); }
 
 		static void Tick()

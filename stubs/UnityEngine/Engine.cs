@@ -53,7 +53,6 @@ namespace UnityEngine
 		public static int frameCount { get; internal set; }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float fixedTime { get; internal set; }
-		public static float realtimeSinceStartup => (float)PlayerLoop.s_clock.Elapsed.TotalSeconds;
 	}
 
 	public static class Debug

@@ -42,12 +42,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static void FromJsonOverwrite(string json, object objectToOverwrite)
-		{
-			using var doc = JsonDocument.Parse(json, s_options);
-			ReadObject(doc.RootElement, objectToOverwrite, 0);
-		}
-
 		public static string ToJson(object obj) => ToJson(obj, false);
 		public static string ToJson(object obj, bool prettyPrint)
 		{

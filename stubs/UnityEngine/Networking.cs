@@ -69,7 +69,6 @@ namespace UnityEngine.Networking
 		public Result result { get; private set; }
 		public bool isDone => m_done;
 		public bool isNetworkError => result == Result.ConnectionError;
-		public bool isHttpError => result == Result.ProtocolError;
 		public string GetResponseHeader(string name) => m_headers.TryGetValue(name, out var v) ? v : null;
 
 		public UnityWebRequestAsyncOperation SendWebRequest()

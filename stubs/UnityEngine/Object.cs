@@ -14,7 +14,6 @@ namespace UnityEngine
 		internal bool m_destroyed, m_destroyQueued;
 
 		public virtual string name { get => m_name; set => m_name = value; }
-		public int GetInstanceID() => m_id;
 
 		internal static bool IsDead(Object o) => o is null || o.m_destroyed;
 		public static bool operator ==(Object a, Object b) => IsDead(a) ? IsDead(b) : ReferenceEquals(a, b);
@@ -289,7 +288,6 @@ namespace UnityEngine
 			var sib = Siblings; sib.Remove(this);
 			sib.Insert(Math.Max(0, Math.Min(index, sib.Count)), this);
 		}
-		public int GetSiblingIndex() => Siblings.IndexOf(this);
 
 		/// <summary>Finds a child by name, or a descendant by a path such as "a/b".</summary>
 		public Transform Find(string n)
@@ -333,7 +331,6 @@ namespace UnityEngine
 			return m == null ? null : StartCoroutine((IEnumerator)m.Invoke(this, null));
 		}
 		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.stopped = true; }
-		public void StopAllCoroutines() => PlayerLoop.StopCoroutines(this);
 	}
 
 	public class YieldInstruction { }

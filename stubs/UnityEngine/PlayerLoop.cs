@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 
@@ -14,7 +13,6 @@ namespace UnityEngine
 	/// </summary>
 	public static class PlayerLoop
 	{
-		internal static readonly Stopwatch s_clock = Stopwatch.StartNew();
 		static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
 		static readonly HashSet<MonoBehaviour> s_awoken = new HashSet<MonoBehaviour>(), s_started = new HashSet<MonoBehaviour>();
 		static readonly List<(Object obj, float due)> s_destroy = new List<(Object, float)>();

@@ -34,9 +34,7 @@ namespace UnityEngine
 		public Color GetColor(string name) => m_props.TryGetValue(name, out var v) && v is Color c ? c : Color.white;
 		public float GetFloat(string name) => m_props.TryGetValue(name, out var v) && v is float f ? f : 0f;
 		public int GetInt(string name) => (int)GetFloat(name);
-		public Vector4 GetVector(string name) => m_props.TryGetValue(name, out var v) && v is Vector4 x ? x : Vector4.zero;
 		public Texture GetTexture(string name) => m_props.TryGetValue(name, out var v) ? v as Texture : null;
-		public bool HasProperty(string name) => m_props.ContainsKey(name);
 		internal override Object Clone()
 		{
 			var m = (Material)base.Clone();
@@ -51,7 +49,6 @@ namespace UnityEngine
 		public void Clear() => m_props.Clear();
 		public void SetColor(string name, Color value) => m_props[name] = value;
 		public Color GetColor(string name) => m_props.TryGetValue(name, out var v) ? (Color)v : Color.clear;
-		public bool isEmpty => m_props.Count == 0;
 	}
 
 	public class Renderer : Component
@@ -62,9 +59,7 @@ namespace UnityEngine
 		public int sortingOrder { get; set; }
 		/// <summary>As in Unity, reading material gives the first material (an instance this renderer owns).</summary>
 		public Material material { get => m_materials.Length > 0 ? m_materials[0] : null; set { if (m_materials.Length == 0) m_materials = new Material[1]; m_materials[0] = value; } }
-		public Material sharedMaterial { get => material; set => material = value; }
 		public Material[] materials { get => (Material[])m_materials.Clone(); set => m_materials = value == null ? Array.Empty<Material>() : (Material[])value.Clone(); }
-		public Material[] sharedMaterials { get => materials; set => materials = value; }
 		/// <summary>World-space bounds of the mesh (mesh renderers) or sprite (sprite renderers).</summary>
 		public Bounds bounds
 		{
@@ -371,6 +366,5 @@ namespace UnityEngine.Scripting
 	public static class GarbageCollector
 	{
 		public enum Mode { Disabled = 0, Enabled = 1, Manual = 2 }
-		public static Mode GCMode { get; set; } = Mode.Enabled;
 	}
 }

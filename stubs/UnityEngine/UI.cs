@@ -11,8 +11,6 @@ namespace UnityEngine.Events
 	{
 		readonly List<UnityAction<T0>> m_calls = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> call) => m_calls.Add(call);
-		public void RemoveListener(UnityAction<T0> call) => m_calls.Remove(call);
-		public void RemoveAllListeners() => m_calls.Clear();
 		public void Invoke(T0 arg0) { foreach (var c in m_calls.ToArray()) c(arg0); }
 	}
 }

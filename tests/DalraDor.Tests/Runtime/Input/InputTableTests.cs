@@ -10,35 +10,46 @@ namespace DalraDor.Tests.Runtime.Input
 {
 	public class InputTableTests
 	{
-		[Fact]
-		public void KeysetYamlGivesTheAssignsAndAnEmptyOneTheDefaults()
+		/// <summary>Loads config/keyset.yaml with the given text through InputTable, from a data folder of its own.</summary>
+		internal static InputTable LoadKeyset(string yaml)
 		{
 			var root = Path.Combine(Path.GetTempPath(), "keyset-" + Guid.NewGuid().ToString("N"));
-			var yaml = Path.Combine(root, "config", "keyset.yaml");
-			Directory.CreateDirectory(Path.GetDirectoryName(yaml));
+			Directory.CreateDirectory(Path.Combine(root, "config"));
 			var dataPath = Application.dataPath;
 			try
 			{
 				Application.dataPath = root;
 				PackageManager.Instance.SetRawFileDirectory("");
-				// The first entry of a key wins; unknown keys are skipped, unknown assigns become Key.None.
-				System.IO.File.WriteAllText(yaml, "table:\n  - key: Decide\n    assign: [Key.Z, InputGamepadButton.South, InputMouseButton.Left, NoSuch]\n"
-					+ "  - key: Decide\n    assign: [Key.X]\n  - key: NoSuch\n    assign: [Key.Y]\n");
+				System.IO.File.WriteAllText(Path.Combine(root, "config", "keyset.yaml"), yaml);
 				var table = new InputTable();
 				table.LoadTable();
-				Assert.Equal(new[] { InputTable.KEY.Decide }, table.KeyAssigns.Keys);
-				Assert.Equal(new object[] { Key.Z, InputGamepadButton.South, InputMouseButton.Left, Key.None }, table.SearchAssign(InputTable.KEY.Decide));
-
-				System.IO.File.WriteAllText(yaml, "table: []\n");
-				table = new InputTable();
-				table.LoadTable();
-				Assert.Contains(Key.Enter, table.KeyAssigns[InputTable.KEY.Decide]);
+				return table;
 			}
 			finally
 			{
 				Application.dataPath = dataPath;
 				Directory.Delete(root, true);
 			}
+		}
+
+		[Fact]
+		public void KeysetYamlGivesTheAssignsAndAnEmptyOneTheDefaults()
+		{
+			// The first entry of a key wins; unknown keys are skipped, unknown assigns become Key.None.
+			var table = LoadKeyset("table:\n  - key: Decide\n    assign: [Key.Z, InputGamepadButton.South, InputMouseButton.Left, NoSuch]\n"
+				+ "  - key: Decide\n    assign: [Key.X]\n  - key: NoSuch\n    assign: [Key.Y]\n");
+			Assert.Equal(new[] { InputTable.KEY.Decide }, table.KeyAssigns.Keys);
+			Assert.Equal(new object[] { Key.Z, InputGamepadButton.South, InputMouseButton.Left, Key.None }, table.SearchAssign(InputTable.KEY.Decide));
+
+			table = LoadKeyset("table: []\n");
+			Assert.Contains(Key.Enter, table.KeyAssigns[InputTable.KEY.Decide]);
+		}
+
+		[Fact]
+		public void MalformedKeysetYamlStopsTheLoadWithItsLine()
+		{
+			var e = Assert.Throws<FormatException>(() => LoadKeyset("table:\n  - key: Decide\n    assign: [Key.Z\n  - key: Cancel\n"));
+			Assert.StartsWith("YAML(4)", e.Message);
 		}
 	}
 }

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using DalraDor.File;
 using DalraDor.Input;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -44,41 +42,25 @@ namespace DalraDor.Tests.Runtime.Input
 		[Fact]
 		public void KeysetAssignIsSeenPressedHeldAndReleasedThroughTheLayer()
 		{
-			var root = Path.Combine(Path.GetTempPath(), "keyset-" + Guid.NewGuid().ToString("N"));
-			var yaml = Path.Combine(root, "config", "keyset.yaml");
-			Directory.CreateDirectory(Path.GetDirectoryName(yaml));
-			var dataPath = Application.dataPath;
-			try
-			{
-				Application.dataPath = root;
-				PackageManager.Instance.SetRawFileDirectory("");
-				System.IO.File.WriteAllText(yaml, "table:\n  - key: Decide\n    assign: [Key.Z]\n");
-				var table = new InputTable();
-				table.LoadTable();
+			var table = InputTableTests.LoadKeyset("table:\n  - key: Decide\n    assign: [Key.Z]\n");
 
-				// Bound as Cs2InputManager.Start binds them.
-				var layer = Layer(InputLayerType.UserInterface, 5);
-				foreach (var pair in table.KeyAssigns)
-					layer.Assign((int)pair.Key, pair.Value);
-				var decide = layer[(int)InputTable.KEY.Decide];
-				Keyboard.current.Press(Key.Z);
-				Frame();
-				Assert.True(decide.Down());
-				Frame();
-				Assert.Equal((true, false, 0f), (decide.Press(), decide.Down(), decide.LongPressTime));
-				Frame();
-				Assert.True(decide.Press() && decide.LongPressTime > 0);
-				Keyboard.current.Release(Key.Z);
-				Frame();
-				Assert.True(decide.Up());
-				Frame();
-				Assert.Equal(InputButtonState.None, decide.ButtonState);
-			}
-			finally
-			{
-				Application.dataPath = dataPath;
-				Directory.Delete(root, true);
-			}
+			// Bound as Cs2InputManager.Start binds them.
+			var layer = Layer(InputLayerType.UserInterface, 5);
+			foreach (var pair in table.KeyAssigns)
+				layer.Assign((int)pair.Key, pair.Value);
+			var decide = layer[(int)InputTable.KEY.Decide];
+			Keyboard.current.Press(Key.Z);
+			Frame();
+			Assert.True(decide.Down());
+			Frame();
+			Assert.Equal((true, false, 0f), (decide.Press(), decide.Down(), decide.LongPressTime));
+			Frame();
+			Assert.True(decide.Press() && decide.LongPressTime > 0);
+			Keyboard.current.Release(Key.Z);
+			Frame();
+			Assert.True(decide.Up());
+			Frame();
+			Assert.Equal(InputButtonState.None, decide.ButtonState);
 		}
 
 		[Fact]
