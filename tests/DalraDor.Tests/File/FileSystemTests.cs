@@ -138,6 +138,8 @@ namespace DalraDor.Tests.FileSystem
 			Assert.Null(cache.Open(new[] { "missing" }));
 			Assert.Equal("op.txt", cache.Open(new[] { "op" }));
 			Assert.Equal("loose", Encoding.UTF8.GetString(cache.Read("op").ReadBytes()));
+			// The size is added by the load's callback, after Read already returns.
+			Assert.True(SpinWait.SpinUntil(() => cache.CacheSize == 5, 5000));
 			cache.Close("op");
 			Assert.Equal("zonly.txt", cache.Open(new[] { "zonly" }));
 			Assert.True(SpinWait.SpinUntil(() => cache.CacheSize == 11, 5000));
