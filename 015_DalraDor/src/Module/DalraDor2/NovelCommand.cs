@@ -2062,6 +2062,8 @@ namespace DalraDor.Module.DalraDor2
             if (callStack.Count == 0) { return false; }
             var value = callStack.Pop();
             labelBlocks.ImportCurrent(value);
+            // The saved position is already past the calling line, so the main loop must not step.
+            dontStepLine = true;
 
             return true;
         }

@@ -46,6 +46,8 @@ namespace DalraDor.Tests.Runtime.Cs2
 			Write("fes/meswnd.fes", "#MAIN\n\twait 1\n");
 			// s01.1: assignment, name and message; s01.2: the conditional jump; s02.1: message; s02.2: the end.
 			Write("scene/s01.txt", "#s01\n\t#10 = 3\n太郎 「こんにちは」\n\tif (#10 == 3) next s02\n\t#11 = 1\n\t来ない\n#s02\n\t#12 = #10 * 2\n\t次の場面\n\ttitle\n");
+			// s03: a call, then a call to a missing label.
+			Write("scene/s03.txt", "#s03\n\tcall sub\n\t#13 = 1\n\tcall nosuch\n\t#14 = 1\n\t終わり\n\ttitle\n#sub\n\t#15 = 1\n\treturn\n");
 
 			PlayerLoop.Reset();
 			PlayerLoop.Errors.Clear();
@@ -178,6 +180,16 @@ namespace DalraDor.Tests.Runtime.Cs2
 			ModuleDalraDor2.DalraDor2.OnToggleDevelopView(false);
 			Cs2Engine.Press();
 			Assert.True(player.GetTask().IsEnd);
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
+		[Fact]
+		public void CallReturnsToTheLineAfterItAndAMissingLabelSkipsNothing()
+		{
+			var player = engine.Start("s03").GetPlayer();
+			Cs2Engine.Frames(3);
+			Assert.True(player.novelCommand.IsInputWait);
+			Assert.Equal((1, 1, 1), (Var(15), Var(13), Var(14)));
 			Assert.Empty(PlayerLoop.Errors);
 		}
 	}
