@@ -39,8 +39,7 @@ internal class Cs2FlowConfig : Cs2FlowBase
     private CsColorPlane topMask;
     private const double fadeTime = 0.5;
     /// <summary>
-    /// Stays -1 here, so any current language ID differs from it and RebuildLog rebuilds whenever
-    /// the config script returns normally.
+    /// Language ID when the config opened; RebuildLog rebuilds only if the config script changed it.
     /// </summary>
     private int langID = -1;
 
@@ -50,6 +49,7 @@ internal class Cs2FlowConfig : Cs2FlowBase
         topMask = cs2Data.planeTopMask;
         initValiable[0] = 0;
         initValiable[1] = exmode;
+        langID = ConfigData.Instance.Language.GetCurrentID();
         SingletonMonoBehaviour<Cs2InputManager>.Instance.ShowCursor(false);
     }
 

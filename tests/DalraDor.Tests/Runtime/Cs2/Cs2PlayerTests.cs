@@ -44,6 +44,7 @@ namespace DalraDor.Tests.Runtime.Cs2
 			Write("config/meswnd.xml", "<document><default><mes><script>meswnd</script></mes></default></document>");
 			Write("loc/path_JP.txt", "a\n\tb\n");
 			Write("fes/meswnd.fes", "#MAIN\n\twait 1\n");
+			Write("fes/config.fes", "#START\n\tupdateconfig\n\texit 0\n");
 			// s01.1: assignment, name and message; s01.2: the conditional jump; s02.1: message; s02.2: the end.
 			Write("scene/s01.txt", "#s01\n\t#10 = 3\n太郎 「こんにちは」\n\tif (#10 == 3) next s02\n\t#11 = 1\n\t来ない\n#s02\n\t#12 = #10 * 2\n\t次の場面\n\ttitle\n");
 			// s03: a call, then a call to a missing label.
@@ -170,7 +171,7 @@ namespace DalraDor.Tests.Runtime.Cs2
 			Cs2Engine.Frames(3);
 			Cs2Engine.Press(Key.Escape);
 			Assert.Equal(Cs2FlowManager.Flow.Config, player.flowManager.GetCurrentFlow());
-			// With no config script the flow fades back at once; the key did not advance the scene.
+			// The config script exits at once and the flow fades back; the key did not advance the scene.
 			Cs2Engine.Frames(90);
 			Assert.Equal((Cs2FlowManager.Flow.Scene, 1), (player.flowManager.GetCurrentFlow(), player.GetCurrentStepNo()));
 
@@ -178,6 +179,7 @@ namespace DalraDor.Tests.Runtime.Cs2
 			Cs2Engine.Press();
 			Assert.Equal((Cs2FlowManager.Flow.Pause, 1), (player.flowManager.GetCurrentFlow(), player.GetCurrentStepNo()));
 			ModuleDalraDor2.DalraDor2.OnToggleDevelopView(false);
+			// The next step writes the backlog; the config closing with the language unchanged left it alone.
 			Cs2Engine.Press();
 			Assert.True(player.GetTask().IsEnd);
 			Assert.Empty(PlayerLoop.Errors);
