@@ -812,6 +812,8 @@ namespace DalraDor.Module.DalraDor2
                     cs2Data.playMovieFileName = SingletonClass<LocalizePathManager>.Instance.ConvertFileName(movieFile);
                     cs2Data.playMovieCancelFlag = cancelFlag;
                     cs2Player.flowManager.PushFlow(Cs2FlowManager.Flow.Movie);
+                    // The script waits while the movie plays; nothing is pushed while jumping.
+                    model.WaitStatus.Set(WaitStatus.StatusType.Break);
                 }
             };
             return model;

@@ -47,8 +47,9 @@ namespace DalraDor.Tests.Runtime.Cs2
 			Write("fes/config.fes", "#START\n\tupdateconfig\n\texit 0\n");
 			// s01.1: assignment, name and message; s01.2: the conditional jump; s02.1: message; s02.2: the end.
 			Write("scene/s01.txt", "#s01\n\t#10 = 3\n太郎 「こんにちは」\n\tif (#10 == 3) next s02\n\t#11 = 1\n\t来ない\n#s02\n\t#12 = #10 * 2\n\t次の場面\n\ttitle\n");
-			// s03: a call, then a call to a missing label.
+			// s03: a call, then a call to a missing label; s04: two movies (no movie files: each ends at once).
 			Write("scene/s03.txt", "#s03\n\tcall sub\n\t#13 = 1\n\tcall nosuch\n\t#14 = 1\n\t終わり\n\ttitle\n#sub\n\t#15 = 1\n\treturn\n");
+			Write("scene/s04.txt", "#s04\n\tmovie ma\n\tmovie mb\n\t#16 = 1\n\t終わり\n\ttitle\n");
 
 			PlayerLoop.Reset();
 			PlayerLoop.Errors.Clear();
@@ -192,6 +193,17 @@ namespace DalraDor.Tests.Runtime.Cs2
 			Cs2Engine.Frames(3);
 			Assert.True(player.novelCommand.IsInputWait);
 			Assert.Equal((1, 1, 1), (Var(15), Var(13), Var(14)));
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
+		[Fact]
+		public void MovieHoldsTheScriptUntilItEnds()
+		{
+			var player = engine.Start("s04").GetPlayer();
+			for (int i = 0; i < 10 && player.flowManager.GetCurrentFlow() != Cs2FlowManager.Flow.Movie; i++) Cs2Engine.Frames(1);
+			Assert.Equal(("ma", 0), (player.GetCs2Data().playMovieFileName, Var(16)));
+			for (int i = 0; i < 300 && !player.novelCommand.IsInputWait; i++) Cs2Engine.Frames(1);
+			Assert.Equal(("mb", 1), (player.GetCs2Data().playMovieFileName, Var(16)));
 			Assert.Empty(PlayerLoop.Errors);
 		}
 	}
