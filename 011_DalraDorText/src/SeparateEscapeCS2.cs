@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using static DalraDor.Text.SeparateEscape;
 
 namespace DalraDor.Text
@@ -60,6 +62,12 @@ namespace DalraDor.Text
 			{"wf", ModeTypeCS2.WaitFrame},
 		};
 
+		/// <summary>
+		/// The parameter of a parameter escape: 40 for "f40", 0xFF0000 for "c0xFF0000", 30 for "w30".
+		/// </summary>
+		public int Param { get; private set; }
+		private string ParamText;
+
 		public SeparateEscapeCS2()
 		{
 			EscapeChar = @"\";
@@ -96,8 +104,11 @@ namespace DalraDor.Text
 				return;
 			}
 
-			if (EscapeParamList.TryGetValue(word, out mode))
+			// The parameter follows the escape's name, so the longest name the word starts with is taken.
+			string name = EscapeParamList.Keys.Where(word.StartsWith).MaxBy(key => key.Length);
+			if (name != null && EscapeParamList.TryGetValue(name, out mode))
 			{
+				ParamText = word.Substring(name.Length);
 				if (GetEscapeParam(mode))
 				{
 					Mode = (ModeType)mode;
@@ -115,22 +126,37 @@ namespace DalraDor.Text
 		/// </summary>
 		private bool GetEscapeParam(ModeTypeCS2 mode)
 		{
-			return false;
+			switch (mode)
+			{
+				case ModeTypeCS2.FontColor:
+				case ModeTypeCS2.RubiColor:
+				case ModeTypeCS2.ShadowColor:
+					return GetEscapeParamColor();
+				case ModeTypeCS2.FontSize:
+				case ModeTypeCS2.RubiSize:
+					return GetEscapeParamFontSize();
+			}
+			return GetEscapeParamNumber();
 		}
 
 		private bool GetEscapeParamColor()
 		{
-			return false;
+			// 0xの後ろは16進数のRGB
+			bool isOK = int.TryParse(ParamText, NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out int color);
+			Param = color;
+			return isOK;
 		}
 
 		private bool GetEscapeParamNumber()
 		{
-			return false;
+			bool isOK = int.TryParse(ParamText, NumberStyles.None, CultureInfo.InvariantCulture, out int number);
+			Param = number;
+			return isOK;
 		}
 
 		private bool GetEscapeParamFontSize()
 		{
-			return false;
+			return GetEscapeParamNumber() && 0 < Param;
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ModeTypeCS2 = DalraDor.Text.SeparateEscapeCS2.ModeTypeCS2;
 
 namespace DalraDor
 {
@@ -17,6 +18,7 @@ namespace DalraDor
 		TextMeshProTextManager TextManager;
 		EmojiManager EmojiManager;
 		UnityEngine.Color32 Color;
+		UnityEngine.Color32 DefaultColor;
 		UnityEngine.Color32 OutlineColor;
 		List<char> ControlIndentList;
 		List<char> IndentTargetList;
@@ -220,7 +222,7 @@ namespace DalraDor
 
 		/// <summary>
 		/// Objects are released before the list is cleared and before base.Clear. BaseWaitTime
-		/// resets so the next text starts its timing from zero.
+		/// resets so the next text starts its timing from zero, and a colour set by an escape ends.
 		/// </summary>
 		public override void Clear()
 		{
@@ -234,6 +236,7 @@ namespace DalraDor
 			base.Clear();
 
 			BaseWaitTime = 0f;
+			Color = DefaultColor;
 		}
 
 		/// <summary>
@@ -371,7 +374,6 @@ namespace DalraDor
 
 				NovelLayoutChar novelChar = (NovelLayoutChar)layoutChar;
 				novelChar.SetFontText(textObject);
-				novelChar.Color = this.Color;
 				novelChar.SetOutlineColor(this.OutlineColor);
 				novelChar.SetTime(BaseWaitTime, OffsetTimeRatio);
 
@@ -383,9 +385,46 @@ namespace DalraDor
 			}
 		}
 
+		/// <summary>
+		/// Parameter escapes change what follows them: \f40 the size, \fr20 the ruby size,
+		/// \c0xFF0000 the colour (\c goes back to the one ChangeColor set), \w30 and \wf30 hold
+		/// the characters back by 30 on the text's time line (where a character takes its width) and
+		/// by 30 frames of 1/60 s.
+		/// </summary>
+		protected override void SetEscapeCharacter(global::DalraDor.Text.SeparateEscape escapeText, global::DalraDor.Text.LayoutTextLine textLine)
+		{
+			int param = (escapeText as global::DalraDor.Text.SeparateEscapeCS2)?.Param ?? 0;
+			switch ((ModeTypeCS2)escapeText.Mode)
+			{
+				case ModeTypeCS2.FontSize:
+					TextFontSize = param;
+					break;
+				case ModeTypeCS2.RubiSize:
+					RubiFontSize = param;
+					SetRubiOffset();
+					break;
+				case ModeTypeCS2.FontColor:
+					Color = new UnityEngine.Color32((byte)(param >> 16), (byte)(param >> 8), (byte)param, 255);
+					break;
+				case ModeTypeCS2.ColorDefault:
+					Color = DefaultColor;
+					break;
+				case ModeTypeCS2.Wait:
+				case ModeTypeCS2.WaitFrame:
+					float wait = (ModeTypeCS2)escapeText.Mode == ModeTypeCS2.Wait ? param : (0 < OffsetTimeRatio ? param / 60f / OffsetTimeRatio : 0);
+					CurrentTime += wait;
+					if (textLine != null) textLine.BaseTime += wait;
+					break;
+				default:
+					base.SetEscapeCharacter(escapeText, textLine);
+					break;
+			}
+		}
+
 		public void ChangeColor(UnityEngine.Color32 color)
 		{
 			Color = color;
+			DefaultColor = color;
 
 			foreach (var line in TextLines)
 			{

@@ -27,7 +27,7 @@ namespace DalraDor.Tests.Text
 			sep.Separate(Line);
 			sep.Convert();
 			var pieces = string.Join("|", sep.SeparatedTexts.Select(s => s is SeparateEscape e ? e.EscapeText + "=" + (int)e.Mode : s.ToString()));
-			Assert.Equal($"fl={(int)Mode.FontSize_L}|大きい|f={(int)Mode.FontSize_N}|[漢字/かんじ]|と|[本文/るび]|、|[強調:・]|w10={(int)Mode.CommandOnly}|待つ"
+			Assert.Equal($"fl={(int)Mode.FontSize_L}|大きい|f={(int)Mode.FontSize_N}|[漢字/かんじ]|と|[本文/るび]|、|[強調:・]|w10={(int)SeparateEscapeCS2.ModeTypeCS2.Wait}|待つ"
 				+ $"|c={(int)SeparateEscapeCS2.ModeTypeCS2.ColorDefault}|n={(int)Mode.LineFeed}", pieces);
 
 			var rect = NewRect(2000);

@@ -62,5 +62,28 @@ namespace DalraDor.Tests.Runtime.Text
 			Assert.Equal(-objects[1].Position.y, tmp.BaseGameObject.transform.localPosition.y);
 			layer.Dispose();  // here, not in the finalizer thread
 		}
+
+		// CS2 escapes with a parameter set what follows them: colour (\c back to the layer's), size, ruby size, and hold
+		// (\w on the text's time line, where a character takes its width; \wf in frames of 1/60 s at the text speed).
+		[Fact]
+		public void ParameterEscapesSetColourSizeAndTimingOfWhatFollows()
+		{
+			AddFont("novel-body", false, -100);
+			PlayerLoop.RunFrame();
+			var layer = new NovelLayer();
+			layer.SetTextArea(new Vector2(0, 0), new Vector2(800, 300));
+			layer.SetColor(new Color32(255, 255, 255, 255));
+			layer.SetTextSpeed(0.01f);
+			layer.SetText("白\\c0xFF0000赤\\c黒\\f40大\\w30待\\wf6つ\\fr20[字/じ]");
+
+			var objects = Enumerable.Range(0, 8).Select(layer.GetTextObject).ToList();
+			Assert.Equal("白赤黒大待つ字じ", string.Concat(objects.Select(o => o.Text)));
+			Assert.Equal(new[] { "FFFFFF", "FF0000", "FFFFFF" }, objects.Take(3).Select(o => $"{o.Color.r:X2}{o.Color.g:X2}{o.Color.b:X2}"));
+			Assert.Equal(new[] { 26, 26, 26, 40, 40, 40, 40, 20 }, objects.Select(o => o.FontSize));
+			var time = Enumerable.Range(0, 6).Select(i => layer.GetTextChar(0, i).OffsetTime).ToArray();
+			Assert.Equal((26f, 40f + 30f), (time[3] - time[2], time[4] - time[3]));
+			Assert.Equal(40f + 10f, time[5] - time[4], 3);
+			layer.Dispose();
+		}
 	}
 }
