@@ -350,6 +350,9 @@ namespace DalraDor.Sound
 				return null;
 			}
 
+			// NVorbis 0.10.5 seeks (PositionCallback) only once it has read the pages, as reading the length does
+			_ = VorbisReader.TotalSamples;
+
 			bool stream = true;
 
             if (LoopingBoundary < 0)
