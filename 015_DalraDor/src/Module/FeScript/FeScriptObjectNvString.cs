@@ -234,13 +234,13 @@ namespace DalraDor.Module.FeScript
                                 rect.x = 0;
                                 rect.y = 0;
                                 rect.width = rect.x + sizeDiv;
-                                rect.height = Area.height + Area.position.y;
+                                rect.height = Area.height;
                                 objName.SetTextArea(rect);
 
                                 rect.x = 0;
                                 rect.y = 0;
                                 rect.width = Area.width - sizeDiv;
-                                rect.height = Area.height + Area.position.y;
+                                rect.height = Area.height;
                                 objMessage.SetTextArea(rect);
                         }
 
@@ -320,10 +320,6 @@ namespace DalraDor.Module.FeScript
                                 {
                                         case InitializeHead.POSISION:
                                                 Vector2 pos = param[i].paramVector2;
-                                                // Script Y grows downward, while Position uses Y up,
-                                                // so the value is negated. POS2 below stores the
-                                                // image position as-is.
-                                                pos.y = -pos.y;
                                                 Position = pos;
                                                 break;
 
@@ -742,8 +738,7 @@ namespace DalraDor.Module.FeScript
                 /// </summary>
                 public void SetTextArea(Rect area)
                 {
-                        // Unlike the POSISION parameter, the Y value is not negated here. It
-                        // affects only lines created afterwards.
+                        // It affects only lines created afterwards.
                         Position = area.position;
                         Size = area.size;
                 }

@@ -35,7 +35,7 @@ namespace DalraDor.Tests.Runtime.FeScript
 			new GameObject("Cs2InputManager").AddComponent<Cs2InputManager>();
 			new GameObject("AudioManager").AddComponent<AudioManager>();
 			var font = new GameObject("font").AddComponent<global::DalraDor.Text.TextMeshProFont>();
-			(font.DisplayName, font.FontKeyName) = ("Font", "font");
+			(font.DisplayName, font.FontKeyName, font.Asset) = ("Font", "font", new TMPro.TMP_FontAsset());
 			PlayerLoop.RunFrame();
 		}
 
@@ -119,6 +119,21 @@ namespace DalraDor.Tests.Runtime.FeScript
 				FesEngine.Frames(3);
 				Assert.Equal(expected, (player.GetPrivateVariable(0), player.GetPrivateVariable(1), player.GetPrivateVariable(2)));
 			}
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
+		// The message window's NVSTRING lays its message out inside POS/SIZE (y downward, as every object's POS): two lines
+		// of five fit the 100x40 area and show inside it on the screen; the third line, past its height, is laid out hidden.
+		[Fact]
+		public void NvStringLaysTheMessageOutInsideItsArea()
+		{
+			var player = engine.Start("nvs", "#DEFINE\nNVSTRING msg\n#OBJECT POS SIZE\nmsg 80,550 100,40\n"
+				+ "#START\n\tmsg fontsize 20\n\tmsg text あいうえおかきくけこさしすせそ\n\tmsg draw\n\tgoto IDLE\n#IDLE\n\twait 1\n\tmsg endpos \\0 \\1\n");
+			FesEngine.Frames(3);
+			Assert.Equal((90, 50), (player.GetPrivateVariable(0), player.GetPrivateVariable(1)));
+			var chars = UnityEngine.Object.FindObjectsOfType<TMPro.TextMeshPro>().Where(t => t.text != "").Select(t => t.transform.position).ToList();
+			Assert.Equal(10, chars.Count);
+			Assert.All(chars, c => Assert.True(c.x + 640 > 80 && c.x + 640 < 180 && 360 - c.y > 550 && 360 - c.y < 590, c.ToString()));
 			Assert.Empty(PlayerLoop.Errors);
 		}
 	}
