@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using DalraDor.Config;
 using DalraDor.Module.DalraDor2;
 using DalraDor.Value;
 using UnityEngine;
@@ -87,6 +88,28 @@ namespace DalraDor.Module.FeScript
 				{ "imagesize", (f, o, p) => Done(f, () => OutXY(p, 3, f.GetImageSize(p.GetString(1), p.GetInt(2)))) },
 				{ "releaseref", (f, o, p) => Done(f, () => f.ReleaseReferenceGraphic(p.GetInt(1))) },
 				{ "clearref", (f, o, p) => Done(f, f.ClearReferenceGraphic) },
+				// 設定・セーブ・タイトルへ戻る（コンフィグ画面・セーブ画面から）。音量と比率は百分率、サウンドはラベルで指定
+				{ "sndvolume", (f, o, p) => Done(f, () => ConfigData.Instance.Sound.SetVolume(p.GetString(1), null, p.GetInt(2) / 100f)) },
+				{ "sndmute", (f, o, p) => Done(f, () => ConfigData.Instance.Sound.SetMute(p.GetString(1), null, p.GetBool(2, true))) },
+				{ "sndvoicemute", (f, o, p) => Done(f, () => ConfigData.Instance.Sound.SetVoiceMute(p.GetString(1), null, p.GetBool(2, true))) },
+				{ "sndplay", (f, o, p) => Done(f, () => ConfigData.Instance.Sound.SetEnablePlay(p.GetString(1), null, p.GetBool(2, true))) },
+				{ "sndvpratio", (f, o, p) => Done(f, () => ConfigData.Instance.Sound.SetVoicePlayingRatio(p.GetString(1), null, p.GetInt(2) / 100f)) },
+				{ "language", (f, o, p) => Done(f, () => ConfigData.Instance.Language.ChangeLanguageFromID(p.GetInt(1))) },
+				{ "windowsize", (f, o, p) => Done(f, () => DalraDor.Instance.ChangeWindowResolution(new Vector2(p.GetInt(1), p.GetInt(2)), p.GetBool(3, false))) },
+				{ "operateinactive", (f, o, p) => Done(f, () => DalraDor.Instance.OperateInactive(p.GetBool(1, true))) },
+				{ "preventscreensaver", (f, o, p) => Done(f, () => DalraDor.Instance.PreventScreensaver(p.GetBool(1, true))) },
+				{ "getconfig", (f, o, p) => Done(f, () =>
+				{
+					var field = ConfigField(p, out object config);
+					if (field != null) Out(p, 3, field.GetValue(config));
+				}) },
+				{ "setconfig", (f, o, p) => Done(f, () =>
+				{
+					var field = ConfigField(p, out object config);
+					field?.SetValue(config, System.Convert.ChangeType(p.GetInt(3), field.FieldType));
+				}) },
+				{ "save", (f, o, p) => Done(f, () => Out(p, 2, ModuleDalraDor2.DalraDor2.SaveData(p.GetInt(1), false))) },
+				{ "returntitle", (f, o, p) => Done(f, () => DalraDor.Instance.returnTitle = true) },
 			};
 		}
 
@@ -105,6 +128,15 @@ namespace DalraDor.Module.FeScript
 				}
 			}
 			return f.WaitStatus;
+		}
+
+		/// <summary>getconfig / setconfig 設定名（Text, Effect, Graphic） 値の名前：整数・真偽・実数の値だけ（ほかは null）</summary>
+		static System.Reflection.FieldInfo ConfigField(CommandParam p, out object config)
+		{
+			var data = ConfigData.Instance;
+			config = p.GetString(1) switch { "Text" => data.Text, "Effect" => data.Effect, "Graphic" => (object)data.Graphic, _ => null };
+			var field = config?.GetType().GetField(p.GetString(2) ?? "");
+			return field != null && field.FieldType.IsPrimitive ? field : null;
 		}
 
 		static WaitStatus Done(FeScriptPlayer f, System.Action action)
