@@ -83,13 +83,14 @@ namespace DalraDor
 
 			sceneName = NormalizeSceneName(sceneName);
 			// Names are upper-cased, so the same scene in different case is not reloaded.
-			if (CurrentSceneName == sceneName)
-				return;
+			if (CurrentSceneName != sceneName)
+				LanguageScenes.Clear();
 
 			CurrentSceneName = sceneName;
-			LanguageScenes.Clear();
 
 			LoadLanguageScenes();
+			// Step 0 takes its texts here: a label without a step number gets no SetStep from NovelCommand.
+			SetStep(CurrentStep);
 		}
 
 		/// <summary>
