@@ -95,6 +95,28 @@ namespace DalraDor.Tests.Runtime.Boot
 		}
 
 		[Fact]
+		public void ReturnTitleFromTheConfigScreenBootsTheTitleAgainWithVariable513()
+		{
+			var fes = Path.Combine(game, "DalraDor", "fes");
+			System.IO.File.WriteAllText(Path.Combine(fes, "config.txt"), "#START\n\treturntitle\n\texit 0\n");
+			var title = Path.Combine(fes, "title.txt");
+			System.IO.File.WriteAllText(title, System.IO.File.ReadAllText(title).Replace("#START\n", "#START\n\t#601 = #601 + 1\n\t#602 = #513\n"));
+			GameHost.Build(game);
+			for (int f = 0; f < 300 && ((ScriptFlow.Instance.MainTask as TaskFeScript)?.fesPlayer.ChildScriptTask as TaskCs2Scene)?.GetPlayer().GetCs2Data().messageWindow.currentMessage is null or ""; f++)
+				PlayerLoop.RunFrame();
+			var first = ScriptFlow.Instance.MainTask;
+
+			Tests.Runtime.Cs2.Cs2Engine.Frames(30);
+			Tests.Runtime.Cs2.Cs2Engine.Press(Key.Escape);
+			Tests.Runtime.Cs2.Cs2Engine.Frames(60);
+			// The title script ran twice, the second time with #513 = 1 (ScriptFlow sets it for a return to the title).
+			Assert.NotSame(first, ScriptFlow.Instance.MainTask);
+			var vars = GlobalData.Instance.globalVariableSet.intVariable;
+			Assert.Equal((2, 1), (vars[601], vars[602]));
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
+		[Fact]
 		public void DataFolderWithoutFolderTableFailsAtStart()
 		{
 			System.IO.File.Delete(Path.Combine(game, "DalraDor", "config", "folder.json"));

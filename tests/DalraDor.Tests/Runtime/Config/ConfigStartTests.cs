@@ -23,7 +23,11 @@ namespace DalraDor.Tests.Runtime.Config
 		{
 			var sample = Sample();
 			foreach (var f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".cstx") && !f.EndsWith(".cslb")))
-				Write(Path.GetRelativePath(sample, f), System.IO.File.ReadAllText(f));
+			{
+				var to = Path.Combine(game, "DalraDor", Path.GetRelativePath(sample, f));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				System.IO.File.Copy(f, to);
+			}
 			EngineReset.Fresh();
 			Console.SetOut(log);
 		}
@@ -37,6 +41,18 @@ namespace DalraDor.Tests.Runtime.Config
 		}
 
 		static string Sample([CallerFilePath] string src = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(src), "../../../../sample/DalraDor"));
+
+		/// <summary>
+		/// Runs frames (at most 300) until the scene's message window shows a message other than the given one, then 30 more
+		/// for it to be drawn. (ModuleDalraDor2.DalraDor2 is the last engine's until this one's modules are set up.)
+		/// </summary>
+		protected static string NextMessage(string shown = "")
+		{
+			string Message() => DalraDor.Instance.isModuleInitialized ? ModuleDalraDor2.DalraDor2.cs2Player?.GetCs2Data().messageWindow.currentMessage ?? "" : "";
+			for (int f = 0; f < 300 && (Message() == "" || Message() == shown); f++) PlayerLoop.RunFrame();
+			for (int f = 0; f < 30; f++) PlayerLoop.RunFrame();
+			return Message();
+		}
 
 
 		public void Dispose()
