@@ -488,7 +488,7 @@ namespace DalraDor.Module.DalraDor2
 
                     // The step buffer is read from the scene model that the VM load just restored,
                     // so this must follow the game-group load.
-                    buffer = ArrayExtension.Copy(scene.StepSaveData);
+                    buffer = scene.StepSaveData != null ? ArrayExtension.Copy(scene.StepSaveData) : null;
                     // A null step buffer is skipped without error; only a failed load of a present
                     // buffer counts as failure.
                     if (buffer != null && !maneger.Load(File.SaveLoadManager.strSaveTypeStep, buffer))

@@ -6,6 +6,8 @@ using System.Reflection;
 using DalraDor.Config;
 using DalraDor.Module;
 using DalraDor.Module.DalraDor2;
+using DalraDor.Module.FeScript;
+using DalraDor.Script;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -50,6 +52,10 @@ namespace DalraDor.Tests.Runtime.Cs2
 			// s03: a call, then a call to a missing label; s04: two movies (no movie files: each ends at once).
 			Write("scene/s03.txt", "#s03\n\tcall sub\n\t#13 = 1\n\tcall nosuch\n\t#14 = 1\n\t終わり\n\ttitle\n#sub\n\t#15 = 1\n\treturn\n");
 			Write("scene/s04.txt", "#s04\n\tmovie ma\n\tmovie mb\n\t#16 = 1\n\t終わり\n\ttitle\n");
+			// s05: three messages and the title, started by the FES kcs as its child; quick saves go to the slots of SaveConfig.
+			Write("scene/s05.txt", "#s05\n\t一つ目\n\n\t二つ目\n\n\t三つ目\n\n\ttitle\n");
+			Write("fes/kcs.fes", "#START\n\texeckcs s05\n\tgoto WAIT\n#WAIT\n\twait 1\n\tif _EXITCODE_!=-1 exit 0\n");
+			Write("config/SaveConfig.json", "{\"SavePath\":\"%APP%/savedata\",\"ThumbnailWidth\":32,\"ThumbnailHeight\":18,\"QuickSaveNo\":5000,\"QuickSaveCount\":10}");
 
 			PlayerLoop.Reset();
 			PlayerLoop.Errors.Clear();
@@ -193,6 +199,38 @@ namespace DalraDor.Tests.Runtime.Cs2
 			Cs2Engine.Frames(3);
 			Assert.True(player.novelCommand.IsInputWait);
 			Assert.Equal((1, 1, 1), (Var(15), Var(13), Var(14)));
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
+		[Fact]
+		public void QuickLoadOfTheFirstStepReplaysItAndTheSceneEndStillEndsTheFes()
+		{
+			var last = ModuleDalraDor2.DalraDor2.cs2Player;
+			last?.Quit();
+			last?.Dispose();
+			var fes = (TaskFeScript)ScriptManager.Instance.LoadScript("fes", "kcs");
+			Cs2Engine.Frames(3);
+			var player = ModuleDalraDor2.DalraDor2.cs2Player;
+			Assert.Equal((1, "一つ目"), (player.GetCurrentStepNo(), player.GetCs2Data().messageWindow.currentMessage));
+			// F1 before any step change (no step buffer yet), Enter, F2: a new task replays the first step, child of the FES.
+			Cs2Engine.Press(Key.F1);
+			Cs2Engine.Press();
+			Assert.Equal(2, player.GetCurrentStepNo());
+			Cs2Engine.Press(Key.F2);
+			// The load flow fades out, loads and fades in, half a second each.
+			Cs2Engine.Frames(100);
+			var loaded = ModuleDalraDor2.DalraDor2.cs2Player;
+			Assert.Equal(Cs2FlowManager.Flow.Scene, loaded.flowManager.GetCurrentFlow());
+			Assert.True(player.GetTask().IsEnd);
+			Assert.Same(loaded.GetTask(), Assert.Single(ModuleDalraDor2.DalraDor2.ScriptModelScene.ScriptTasks));
+			Assert.Same(loaded.GetTask(), fes.fesPlayer.ChildScriptTask);
+			Assert.Equal((1, "一つ目"), (loaded.GetCurrentStepNo(), loaded.GetCs2Data().messageWindow.currentMessage));
+			// Two more steps and the title: the scene's exit code reaches the FES, which exits.
+			Cs2Engine.Press();
+			Cs2Engine.Press();
+			Cs2Engine.Press();
+			Assert.Equal((true, 0), (loaded.isQuit, fes.ExitCode));
+			fes.EndTask();
 			Assert.Empty(PlayerLoop.Errors);
 		}
 
