@@ -58,6 +58,14 @@ namespace DalraDor.Module.FeScript
 				{ "execscript", (f, o, p) => Done(f, () => f.BoolChildScript(p.GetString(1), p.GetString(2), Ints(p, 3))) },
 				{ "exitfes", (f, o, p) => Done(f, f.ExitChildFesTask) },
 				{ "exitkcs", (f, o, p) => Done(f, f.ExitChildKcsTask) },
+				// アドオン（シーンの AddOn の子）を子プロとして起動する。残りの引数は Initialize へ
+				// （// は行内コメントになるので、引数の / は \/ とも書ける：file:\/\/\/data）
+				{ "execaddon", (f, o, p) => Done(f, () =>
+				{
+					if (f.ChildGameObject != null) return;
+					f.ChildGameObject = GameObject.Find("AddOn")?.transform.Find(p.GetString(1) ?? "")?.GetComponent<global::DalraDor.AddOn.AddOnGameObject>();
+					f.ChildGameObject?.Initialize(Enumerable.Range(2, Mathf.Max(0, p.Length - 2)).Select(i => p.GetString(i).Replace("\\/", "/")).ToArray());
+				}) },
 				{ "exitaddon", (f, o, p) => Done(f, f.ExitChildAddOnTask) },
 				{ "exitscript", (f, o, p) => Done(f, f.ExitChildScript) },
 				{ "exitchild", (f, o, p) => Done(f, f.ExitChildTask) },

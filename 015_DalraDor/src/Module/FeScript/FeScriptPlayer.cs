@@ -961,6 +961,27 @@ namespace DalraDor.Module.FeScript
 		//メッセージボックス表示
 		public void MessageBox(int variableNo, int type, string title, string message)
 		{
+			// シーンの AddOn/MessageBoxDialog を開き、閉じるまでスクリプトを止めて答え（OK 0 / Cancel 1）をプライベート変数へ
+			AddOnGameObject dialog = GameObject.Find("AddOn")?.transform.Find("MessageBoxDialog")?.GetComponent<AddOnGameObject>();
+			if (dialog == null)
+			{
+				return;
+			}
+			dialog.Initialize(new string[] { title, message }.Where(s => s != null).ToArray());
+			// この行で止め（Break）、答えが出るまで Play しない
+			WaitStatus = new WaitStatus(WaitStatus.StatusType.Break);
+			Pause(true);
+			SingletonMonoBehaviour<DalraDor>.Instance.StartCoroutine(WaitMessageBox(dialog, variableNo));
+		}
+
+		private System.Collections.IEnumerator WaitMessageBox(AddOnGameObject dialog, int variableNo)
+		{
+			while (dialog.GetExitCode() == -1)
+			{
+				yield return null;
+			}
+			SetPrivateVariable(variableNo, dialog.GetExitCode());
+			Pause(false);
 		}
 
 		//プライベート変数
