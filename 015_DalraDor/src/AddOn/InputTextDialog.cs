@@ -156,9 +156,9 @@ namespace DalraDor.AddOn
 		public void OnOK()
 		{
 			string text = GetText();
-			// Empty or whitespace-only text is ignored and the dialog stays open. minLength is not
-			// checked here.
-			if (string.IsNullOrWhiteSpace(text))
+			// Empty or whitespace-only text, or text shorter than minLength, is ignored and the
+			// dialog stays open.
+			if (string.IsNullOrWhiteSpace(text) || text.Length < minLength)
 			{
 				return;
 			}

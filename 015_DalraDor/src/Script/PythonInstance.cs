@@ -10,7 +10,7 @@ namespace DalraDor.Script
 		/// <summary>
 		/// The scope accepts variables and ignores them.
 		/// </summary>
-		public DummyScope Scope;
+		public DummyScope Scope = new DummyScope();
 
 		public PythonInstance() { }
 
