@@ -1,7 +1,8 @@
 // Stand-in for Twity (Twitter client for Unity). Twitter's sign-in and posting service can't be
 // had here, so this plays it in memory: GenerateRequestToken hands out a request token and the PIN
 // address (authorizeURL), GenerateAccessToken takes the PIN and hands out an access token, and Post
-// serves "media/upload" and "statuses/update", keeping each tweet with its images (PostedTweets).
+// serves "media/upload" and "statuses/update", keeping each tweet with its images (PostedTweets) and logging it to the
+// console, as the service's timeline would show it.
 // Replies are JSON in the service's shapes; failures carry {"errors":[{"code":..,"message":..}]}.
 // The methods are coroutines: the reply comes one frame after they start.
 using System;
@@ -112,6 +113,7 @@ namespace Twity
 					}
 					var tweet = new Tweet { Id = ++lastId, Status = status, Media = media };
 					tweets.Add(tweet);
+					Console.WriteLine($"Twity: tweet {tweet.Id} \"{status}\" with {media.Count} image(s) of {string.Join(", ", media.Select(m => m.Length))} bytes");
 					callback(true, JsonSerializer.Serialize(new { id = tweet.Id, id_str = tweet.Id.ToString(), text = status }));
 					break;
 				default:

@@ -21,6 +21,9 @@ namespace UnityEngine
 		static readonly System.Collections.Concurrent.ConcurrentQueue<Action> s_posted = new System.Collections.Concurrent.ConcurrentQueue<Action>();
 		static bool s_quitRequested;
 
+		// The player's runtime carries the legacy code pages (Shift-JIS is 932); .NET has them from this provider.
+		static PlayerLoop() => System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+
 		/// <summary>Called at the start of each frame before any message (input devices hook in here).</summary>
 		internal static event Action BeforeFrame;
 		/// <summary>Called after LateUpdate where Unity would render (camera callbacks hook in here).</summary>
