@@ -37,6 +37,93 @@ namespace DalraDor.Host
 			new GameObject("MessageManager").AddComponent<MessageManager>();
 			new GameObject("VideoPlayerManager").AddComponent<Video.VideoPlayerManager>();
 			new GameObject("ScriptFlow").AddComponent<ScriptFlow>();
+			BuildAddOn();
+		}
+
+		/// <summary>
+		/// The scene's AddOn object (FES execaddon and messagebox find add-ons under it by name): one hidden child per add-on
+		/// with its component and the children it looks up by name, buttons wired to its handlers as the editor would. UI
+		/// positions are screen pixels (the stand-in's EventSystem hits a control inside its RectTransform).
+		/// </summary>
+		public static void BuildAddOn()
+		{
+			var root = new GameObject("AddOn").transform;
+
+			var message = AddOnChild<AddOn.MessageBoxDialog>(root, "MessageBoxDialog");
+			message.gameObject.AddComponent<UnityEngine.UI.CanvasScaler>();
+			Ui<RectTransform>(message, "MessageBox", 640, 360, 640, 320);
+			Ui<UnityEngine.UI.Text>(message, "Title");
+			Ui<UnityEngine.UI.Text>(message, "Message");
+			UiButton(message, "OK", 540, 300, message.OnOK);
+			UiButton(message, "Cancel", 740, 300, message.OnCancel);
+
+			var input = AddOnChild<AddOn.InputTextDialog>(root, "InputTextDialog");
+			input.gameObject.AddComponent<UnityEngine.UI.CanvasScaler>();
+			UiButton(Ui<RectTransform>(input, "InputText", 640, 360, 640, 320), "OK", 540, 300, input.OnOK);
+			UiButton(input, "Cancel", 740, 300, input.OnCancel);
+			Ui<UnityEngine.UI.InputField>(input, "InputField", 640, 400, 480, 48);
+			Ui<UnityEngine.UI.Text>(input, "Title");
+
+			var tweet = AddOnChild<AddOn.TweetDialog>(root, "TweetDialog");
+			tweet.gameObject.AddComponent<UnityEngine.UI.CanvasScaler>();
+			var edit = Ui<RectTransform>(tweet, "EditDialog", 640, 360, 800, 480);
+			Ui<UnityEngine.UI.InputField>(edit, "Message", 640, 440, 600, 120).onEndEdit.AddListener(_ => tweet.ValueChangeCheck());
+			Ui<UnityEngine.UI.Image>(edit, "ImageCapture");
+			Ui<UnityEngine.UI.Text>(edit, "Remain");
+			UiButton(edit, "Tweet", 540, 300, tweet.OnTweet);
+			UiButton(edit, "Cancel", 740, 300, tweet.OnCancel);
+			var pin = Ui<RectTransform>(tweet, "InputPin", 640, 360, 640, 320);
+			Ui<UnityEngine.UI.InputField>(pin, "EditPin", 640, 400, 300, 48);
+			UiButton(pin, "OK", 540, 300, tweet.OnPinOk);
+			UiButton(pin, "Cancel", 740, 300, tweet.OnPinCancel);
+			var error = Ui<RectTransform>(tweet, "ErrorMessage", 640, 360, 640, 320);
+			Ui<UnityEngine.UI.Text>(error, "ErrorText");
+			UiButton(error, "OK", 640, 300, tweet.OnErrorOK);
+
+			var download = AddOnChild<AddOn.DownloadPackages>(root, "DownloadPackages");
+			var box = Ui<AddOn.Download.MessageBox>(download, "Message");
+			var boxOC = Ui<AddOn.Download.MessageBoxOC>(download, "MessageOC");
+			UiButton(boxOC, "OK", 540, 300, boxOC.OnOK);
+			UiButton(boxOC, "Cancel", 740, 300, boxOC.OnCancel);
+			var boxO = Ui<AddOn.Download.MessageBoxO>(download, "MessageO");
+			UiButton(boxO, "OK", 640, 300, boxO.OnOK);
+			var progress = Ui<AddOn.Download.Progress>(download, "Progress");
+			UiButton(progress, "Cancel", 640, 300, progress.OnCancel);
+			foreach (var name in new[] { "Current", "Max" }) Ui<UnityEngine.UI.Text>(progress, name);
+			Ui<UnityEngine.UI.Image>(progress, "Progress");
+			foreach (Component b in new Component[] { box, boxOC, boxO, progress })
+			{
+				Ui<UnityEngine.UI.Text>(b, "Title");
+				Ui<UnityEngine.UI.Text>(b, "Message");
+				b.gameObject.SetActive(false);
+			}
+
+			// LP02MiniGameObject is internal to the engine's assembly (a Unity scene refers to it all the same).
+			AddOnChild<AddOn.AddOnGameObject>(root, "LP02MiniGameObject", typeof(DalraDor).Assembly.GetType("DalraDor.AddOn.LP02MiniGameObject"));
+		}
+
+		static T AddOnChild<T>(Transform root, string name, Type type = null) where T : Component
+		{
+			var go = new GameObject(name);
+			go.AddComponent<RectTransform>();
+			go.transform.SetParent(root, false);
+			go.SetActive(false);
+			return (T)go.AddComponent(type ?? typeof(T));
+		}
+
+		static T Ui<T>(Component parent, string name, float x = 0, float y = 0, float width = 0, float height = 0) where T : Component
+		{
+			var go = new GameObject(name);
+			var rect = go.AddComponent<RectTransform>();
+			rect.SetParent(parent.transform, false);
+			rect.position = new Vector3(x, y, 0);
+			rect.sizeDelta = new Vector2(width, height);
+			return go.GetComponent<T>() ?? go.AddComponent<T>();
+		}
+
+		static void UiButton(Component parent, string name, float x, float y, UnityEngine.Events.UnityAction onClick)
+		{
+			Ui<UnityEngine.UI.Button>(parent, name, x, y, 160, 48).onClick.AddListener(onClick);
 		}
 
 		/// <summary>
