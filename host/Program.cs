@@ -45,7 +45,7 @@ namespace DalraDor.Host
 		/// with its component and the children it looks up by name, buttons wired to its handlers as the editor would. UI
 		/// positions are screen pixels (the stand-in's EventSystem hits a control inside its RectTransform).
 		/// </summary>
-		public static void BuildAddOn()
+		static void BuildAddOn()
 		{
 			var root = new GameObject("AddOn").transform;
 
