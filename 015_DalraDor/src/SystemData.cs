@@ -62,12 +62,12 @@ namespace DalraDor
 		}
 
 		/// <summary>
-		/// ゲーム解像度の位置をウインドウの位置にする。(640, 360) は 1920x1080 のウインドウで (960, 540)
+		/// ゲーム解像度の位置 (左上原点) をウインドウの位置 (左下原点) にする。(640, 360) は 1920x1080 のウインドウで (960, 540)
 		/// </summary>
 		public static Vector2 GetPositionWindowFromGame(Vector2 position)
 		{
 			var screen = Instance.ScreenResolution;
-			return new Vector2(position.x * Screen.width / screen.x, position.y * Screen.height / screen.y);
+			return new Vector2(position.x * Screen.width / screen.x, Screen.height - position.y * Screen.height / screen.y);
 		}
 	}
 }

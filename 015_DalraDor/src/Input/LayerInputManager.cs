@@ -9,7 +9,7 @@ namespace DalraDor.Input
 	/// <summary>
 	/// 入力レイヤーの管理。毎フレーム上のレイヤーから順に入力を渡し、上のレイヤーが取った入力は
 	/// (IsThrough でなければ) 下のレイヤーに届かない。上下は InputLayerType の順、同じ種類では Priority の小さい方が上。
-	/// レイヤーの座標はゲーム解像度 (SystemData.ScreenResolution) に合わせたウインドウの位置。
+	/// レイヤーの座標はゲーム解像度 (SystemData.ScreenResolution) に合わせたウインドウの位置で、FES と同じく左上原点 (y は下向き)。
 	/// </summary>
 	public class LayerInputManager : SingletonClass<LayerInputManager>
 	{
@@ -131,7 +131,7 @@ namespace DalraDor.Input
 			var mouse = Mouse.current;
 			var screen = SystemData.Instance.ScreenResolution;
 			var window = mouse.position.ReadValue();
-			var position = new Vector2(window.x * screen.x / Screen.width, window.y * screen.y / Screen.height);
+			var position = new Vector2(window.x * screen.x / Screen.width, (Screen.height - window.y) * screen.y / Screen.height);
 			hoverMove.NowPosition = position;
 			touchMove.NowPosition = position;
 

@@ -101,10 +101,11 @@ namespace DalraDor.Tests.Runtime.FeScript
 
 		// A click on a button defined with its hit area on a plane runs its PUSH_L handler; any click, on the button or on the
 		// background button behind everything (reported as -1), ends the key wait (the START block then loops back to it).
+		// The pointer is where the host puts it, in window pixels from the bottom left: script y 100-140 is window y 580-620.
 		[Fact]
 		public void ClickedButtonRunsHandlerAndEndsKeyWait()
 		{
-			var player = engine.Start("btn", "#DEFINE\nPLANE pl\nBUTTON btn\n#OBJECT POS SIZE\npl 50,0 1280,720\n#OBJECT POS SIZE PRI PL\nbtn 50,340 200,40 10 pl\n"
+			var player = engine.Start("btn", "#DEFINE\nPLANE pl\nBUTTON btn\n#OBJECT POS SIZE\npl 50,0 1280,720\n#OBJECT POS SIZE PRI PL\nbtn 50,100 200,40 10 pl\n"
 				+ "#START\n\twaitkey\n\t\\0 = \\0 + 1\n\t\\2 = _CLICK_L_\n#btn.PUSH_L\n\t\\1 = \\1 + 1\n");
 			FesEngine.Frames(3);
 			Assert.Equal((0, 0), (player.GetPrivateVariable(0), player.GetPrivateVariable(1)));
@@ -112,7 +113,7 @@ namespace DalraDor.Tests.Runtime.FeScript
 			foreach (var (x, expected) in new[] { (50, (1, 0, -1)), (200, (2, 1, id)) })
 			{
 				var mouse = Mouse.current;
-				mouse.Move(SystemData.GetPositionWindowFromGame(new Vector2(x, 360)));
+				mouse.Move(new Vector2(x, 600));
 				mouse.leftButton.Press();
 				FesEngine.Frames(2);
 				mouse.leftButton.Release();
