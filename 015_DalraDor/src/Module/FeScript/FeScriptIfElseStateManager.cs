@@ -41,14 +41,13 @@ namespace DalraDor.Module.FeScript
 		}
 
 		/// <summary>
-		/// Returns -1 when the label is unknown; for a known label with no entry for the line,
-		/// TryGetValue leaves next at 0.
+		/// Returns -1 when the label is unknown or has no entry for the line.
 		/// </summary>
 		public int GetNext( string label, int line )
 		{
 			int next = -1;
-			if ( this.IfElseState.ContainsKey( label ) ) {
-				this.IfElseState[ label ].TryGetValue( line, out next );
+			if ( this.IfElseState.ContainsKey( label ) && !this.IfElseState[ label ].TryGetValue( line, out next ) ) {
+				next = -1;
 			}
 			return next;
 		}
@@ -104,11 +103,11 @@ namespace DalraDor.Module.FeScript
 						current = this.ProcessIf( current, current + 1, labelState );
 					}
 				} else if( buff[0] == "else" ) {
-					// "else cmd" on one line closes the enclosing block here.
+					// "else cmd" on one line (after a one-line if) skips only its own line; the scan goes on.
 					if( buff.Length >= 2 ) {
 						// else シングルコマンド
 						labelState.Add( current, current + 1 );
-						break;
+						continue;
 					}
 					// handling of lost description of endif
 					// labelに endifが足りないと enexif が機能しないので、代替処置を入れた

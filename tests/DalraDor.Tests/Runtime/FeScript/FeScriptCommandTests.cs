@@ -122,5 +122,16 @@ namespace DalraDor.Tests.Runtime.FeScript
 			}
 			Assert.Empty(PlayerLoop.Errors);
 		}
+
+		// A one-line if/else is followed by a false block-if (skipped to its endif) and, last, a block-if with no endif
+		// (stepped into): the script goes on and never jumps back to its first line.
+		[Fact]
+		public void FalseBlockIfAfterOneLineIfElseSkipsItsBlock()
+		{
+			var player = engine.Start("ifelse", "#START\n\twait 1\n\t\\0 = \\0 + 1\n\tif \\0==1 \\1 = 1\n\telse \\1 = 2\n\tif \\0==5\n\t\\2 = 1\n\tendif\n"
+				+ "\t\\3 = 1\n\tif \\0==5\n\twait 600\n");
+			FesEngine.Frames(5);
+			Assert.Equal((1, 1, 0, 1), (player.GetPrivateVariable(0), player.GetPrivateVariable(1), player.GetPrivateVariable(2), player.GetPrivateVariable(3)));
+		}
 	}
 }
