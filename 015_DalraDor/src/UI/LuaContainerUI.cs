@@ -7,7 +7,7 @@ namespace DalraDor.UI
 {
 	/// <summary>
 	/// Screen whose objects, arrays and layers are bound to one script task in the "UI" group. It
-	/// closes itself once that script's API reports exit.
+	/// closes itself once that script's API reports exit; the released task keeps the exit code for the caller.
 	/// </summary>
 	public class LuaContainerUI : UIContainer
 	{
@@ -34,7 +34,6 @@ namespace DalraDor.UI
 			if (Task != null)
 			{
 				Task.Release();
-				Task = null;
 			}
 			base.Dispose();
 		}
@@ -57,7 +56,7 @@ namespace DalraDor.UI
 			}
 
 			// 終了処理
-			if (Task?.Lua?.api.IsExit == true)
+			if (Task?.Lua != null && Task.CheckExit())
 			{
 				// The container is taken out of the manager before it is disposed. The manager's
 				// own loop copies active containers to a separate list first, so removing one

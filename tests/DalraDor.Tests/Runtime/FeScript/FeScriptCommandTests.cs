@@ -22,7 +22,8 @@ namespace DalraDor.Tests.Runtime.FeScript
 		{
 			Write("config/folder.json", "{\"dataTypes\":[{\"tag\":\"CONFIG\",\"ext\":\"\",\"sub\":[{\"prefix\":\"\",\"path\":\"config\"}]},"
 				+ "{\"tag\":\"SCENE\",\"ext\":\"txt\",\"sub\":[{\"prefix\":\"\",\"path\":\"scene\"}]},"
-				+ "{\"tag\":\"FESCRIPT\",\"ext\":\"fes\",\"sub\":[{\"prefix\":\"\",\"path\":\"fes\"}]}]}");
+				+ "{\"tag\":\"FESCRIPT\",\"ext\":\"fes\",\"sub\":[{\"prefix\":\"\",\"path\":\"fes\"}]},"
+				+ "{\"tag\":\"LUA\",\"ext\":\"lua\",\"sub\":[{\"prefix\":\"\",\"path\":\"lua\"}]}]}");
 			Write("scene/none.txt", "");
 			EngineReset.Fresh();
 			Application.dataPath = Path.Combine(game, "Game_Data").Replace('\\', '/');
@@ -132,6 +133,18 @@ namespace DalraDor.Tests.Runtime.FeScript
 				+ "\t\\3 = 1\n\tif \\0==5\n\twait 600\n");
 			FesEngine.Frames(5);
 			Assert.Equal((1, 1, 0, 1), (player.GetPrivateVariable(0), player.GetPrivateVariable(1), player.GetPrivateVariable(2), player.GetPrivateVariable(3)));
+		}
+
+		// A Lua UI run as the child script hands the code it exits with to _EXITCODE_.
+		[Fact]
+		public void LuaUIChildExitCodeReachesExitCode()
+		{
+			engine.Write("lua/UI/quit.jsonc", "{ \"default\": {}, \"file\": {} }");
+			engine.Write("lua/UI/quit.lua", "function onLoad() cs.exit(7) end\n");
+			var player = engine.Start("uiexit", "#START\n\texecscript lua quit\n\twait 3\n\t\\0 = _EXITCODE_\n\twait 600\n");
+			FesEngine.Frames(6);
+			Assert.Equal(7, player.GetPrivateVariable(0));
+			Assert.Empty(PlayerLoop.Errors);
 		}
 	}
 }
