@@ -33,14 +33,22 @@ namespace DalraDor.Utility
 
 		/// <summary>
 		/// ルートがマッピングの文書を読む。空の文書は空のオブジェクト。
-		/// 書式エラーやルートがマッピングでない場合は name (ファイル名、null 可) と行番号を付けた FormatException
+		/// 書式エラーやルートがマッピングでない場合は name (ファイル名、null 可) と行番号を付けたエラーをログに出し、空のオブジェクト
 		/// </summary>
 		public static NodeObject ParseYaml(string text, string name)
 		{
 			var parser = new ParserYaml { name = name };
-			var root = parser.Parse(text);
-			if (root == null) return new NodeObject();
-			return root as NodeObject ?? throw parser.Error("ルートがマッピングではありません");
+			try
+			{
+				var root = parser.Parse(text);
+				if (root == null) return new NodeObject();
+				return root as NodeObject ?? throw parser.Error("ルートがマッピングではありません");
+			}
+			catch (FormatException e)
+			{
+				UnityEngine.Debug.LogError(e.Message);
+				return new NodeObject();
+			}
 		}
 
 		private NodeToken Parse(string text)

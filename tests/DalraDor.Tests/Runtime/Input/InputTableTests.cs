@@ -33,7 +33,7 @@ namespace DalraDor.Tests.Runtime.Input
 		}
 
 		[Fact]
-		public void KeysetYamlGivesTheAssignsAndAnEmptyOneTheDefaults()
+		public void KeysetYamlGivesTheAssignsAndAnEmptyOrMalformedOneTheDefaults()
 		{
 			// The first entry of a key wins; unknown keys are skipped, unknown assigns become Key.None.
 			var table = LoadKeyset("table:\n  - key: Decide\n    assign: [Key.Z, InputGamepadButton.South, InputMouseButton.Left, NoSuch]\n"
@@ -43,13 +43,15 @@ namespace DalraDor.Tests.Runtime.Input
 
 			table = LoadKeyset("table: []\n");
 			Assert.Contains(Key.Enter, table.KeyAssigns[InputTable.KEY.Decide]);
-		}
 
-		[Fact]
-		public void MalformedKeysetYamlStopsTheLoadWithItsLine()
-		{
-			var e = Assert.Throws<FormatException>(() => LoadKeyset("table:\n  - key: Decide\n    assign: [Key.Z\n  - key: Cancel\n"));
-			Assert.StartsWith("YAML(4)", e.Message);
+			// Malformed: the error with its line goes to the log.
+			var error = Console.Error;
+			var log = new StringWriter();
+			Console.SetError(log);
+			try { table = LoadKeyset("table:\n  - key: Decide\n    assign: [Key.Z\n  - key: Cancel\n"); }
+			finally { Console.SetError(error); }
+			Assert.Contains(Key.Enter, table.KeyAssigns[InputTable.KEY.Decide]);
+			Assert.StartsWith("YAML(4)", log.ToString());
 		}
 	}
 }
