@@ -20,6 +20,9 @@ namespace DalraDor.Tests.Runtime
 				for (var t = type.BaseType; t != null; t = t.BaseType)
 					if (t.IsGenericType && !t.ContainsGenericParameters)
 						t.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null);
+			// The UI managers and their UIProcess (bound to the LuaEventManager of its time) are statics: made anew.
+			global::DalraDor.UI.UIManager.Managers.Clear();
+			typeof(global::DalraDor.UI.UIManager).GetProperty("Process").SetValue(null, new global::DalraDor.UI.UIProcess());
 			GC.Collect();
 			GC.WaitForPendingFinalizers();
 			CsLayerId.ClearId();

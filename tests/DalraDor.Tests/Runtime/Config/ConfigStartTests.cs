@@ -23,7 +23,12 @@ namespace DalraDor.Tests.Runtime.Config
 		{
 			var sample = Sample();
 			foreach (var f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".cstx") && !f.EndsWith(".cslb")))
-				Write(Path.GetRelativePath(sample, f), System.IO.File.ReadAllText(f));
+			{
+				// Copied as bytes: the sample's ATX images and ogg are binary.
+				var path = Path.Combine(game, "DalraDor", Path.GetRelativePath(sample, f));
+				Directory.CreateDirectory(Path.GetDirectoryName(path));
+				System.IO.File.Copy(f, path);
+			}
 			EngineReset.Fresh();
 			Console.SetOut(log);
 		}
