@@ -24,7 +24,11 @@ namespace DalraDor.Host
 			var main = new GameObject("Main Camera") { tag = "MainCamera" };
 			main.AddComponent<Camera>();
 			main.AddComponent<AspectCamera>();
-			new GameObject("Camera2D").AddComponent<Camera>();
+			// Lua UI objects sit on the 2D layer set with the screen's top left at the world origin (y down the screen is down
+			// in the world); their clicks are cast through this camera, over a 1280x720 screen as Develop/VramView.cs places its own.
+			var camera2D = new GameObject("Camera2D").AddComponent<Camera>();
+			camera2D.transform.position = new Vector3(640, -360, -10);
+			(camera2D.orthographic, camera2D.orthographicSize) = (true, 360);
 			new GameObject("Camera3D").AddComponent<Camera>();
 			// The scene's font, with a blank asset (a built game has one made in the editor).
 			var font = new GameObject("Font").AddComponent<Text.TextMeshProFont>();

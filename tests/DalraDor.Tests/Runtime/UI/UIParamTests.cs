@@ -1,5 +1,10 @@
+using System;
+using System.Collections.Generic;
+using DalraDor.Host;
+using DalraDor.Tests.Runtime.Config;
 using DalraDor.UI;
 using DalraDor.Utility;
+using DalraDor.Value;
 using UnityEngine;
 using Xunit;
 
@@ -30,6 +35,32 @@ namespace DalraDor.Tests.Runtime.UI
 		public void BadEntryIsRejected(string json)
 		{
 			Assert.Null(UIParam.CreateFromNode(ParserJson.ParseJson(json)));
+		}
+	}
+
+	/// <summary>A Lua UI (UI/menu.jsonc + UI/menu.lua) loaded by the Lua main script and clicked through the host's 2D camera.</summary>
+	public sealed class LuaUITests : SampleGame
+	{
+		[Fact]
+		public void ClickOnEachButtonRunsItsOnClickAndOutsideOnCancel()
+		{
+			Write("config/BootScript.json", "{ \"main\": \"lua\" }");
+			Write("lua/main.lua", "function Start()\n ui.load('menu')\n while true do cs.waitFrame(1) end\nend\n");
+			// sys_meswnd is 1200x180: button one covers screen y 0-180 (window y 720-540), two y 300-480 (window 420-240).
+			Write("lua/UI/menu.jsonc", "{ \"default\": { \"layer\": \"base\", \"disp\": true }, \"file\": { \"win\": \"sys_meswnd\" }, \"layerTree\": { \"base\": {} },\n"
+				+ " \"button\": { \"one\": { \"file\": \"win\" }, \"two\": { \"file\": \"win\", \"pos\": \"0 300\" } } }");
+			Write("lua/UI/menu.lua", "function onLoad() cs.setEvent('onCancel', function(e) cs.setFlag(100, 9) end) end\n"
+				+ "function one.onClick() cs.setFlag(100, 1) end\nfunction two.onClick() cs.setFlag(100, 2) end\n");
+			GameHost.Build(game);
+			GameHost.Run(15);
+			foreach (var (y, flag) in new[] { (700f, 1), (340f, 2), (100f, 9) })
+			{
+				var input = new Dictionary<int, List<Action>>();
+				GameHost.QueueClick(input, 1, new Vector2(600, y));
+				GameHost.Run(5, input);
+				Assert.Equal(flag, VariableData.Instance.Data.IntVariable[100]);
+			}
+			Assert.Empty(PlayerLoop.Errors);
 		}
 	}
 }
