@@ -22,7 +22,8 @@ namespace DalraDor.Tests.Runtime.FeScript
 		{
 			Write("config/folder.json", "{\"dataTypes\":[{\"tag\":\"CONFIG\",\"ext\":\"\",\"sub\":[{\"prefix\":\"\",\"path\":\"config\"}]},"
 				+ "{\"tag\":\"SCENE\",\"ext\":\"txt\",\"sub\":[{\"prefix\":\"\",\"path\":\"scene\"}]},"
-				+ "{\"tag\":\"FESCRIPT\",\"ext\":\"fes\",\"sub\":[{\"prefix\":\"\",\"path\":\"fes\"}]}]}");
+				+ "{\"tag\":\"FESCRIPT\",\"ext\":\"fes\",\"sub\":[{\"prefix\":\"\",\"path\":\"fes\"}]},"
+				+ "{\"tag\":\"LUA\",\"ext\":\"lua\",\"sub\":[{\"prefix\":\"\",\"path\":\"lua\"}]}]}");
 			Write("scene/none.txt", "");
 			EngineReset.Fresh();
 			Application.dataPath = Path.Combine(game, "Game_Data").Replace('\\', '/');
@@ -101,10 +102,11 @@ namespace DalraDor.Tests.Runtime.FeScript
 
 		// A click on a button defined with its hit area on a plane runs its PUSH_L handler; any click, on the button or on the
 		// background button behind everything (reported as -1), ends the key wait (the START block then loops back to it).
+		// The pointer is where the host puts it, in window pixels from the bottom left: script y 100-140 is window y 580-620.
 		[Fact]
 		public void ClickedButtonRunsHandlerAndEndsKeyWait()
 		{
-			var player = engine.Start("btn", "#DEFINE\nPLANE pl\nBUTTON btn\n#OBJECT POS SIZE\npl 50,0 1280,720\n#OBJECT POS SIZE PRI PL\nbtn 50,340 200,40 10 pl\n"
+			var player = engine.Start("btn", "#DEFINE\nPLANE pl\nBUTTON btn\n#OBJECT POS SIZE\npl 50,0 1280,720\n#OBJECT POS SIZE PRI PL\nbtn 50,100 200,40 10 pl\n"
 				+ "#START\n\twaitkey\n\t\\0 = \\0 + 1\n\t\\2 = _CLICK_L_\n#btn.PUSH_L\n\t\\1 = \\1 + 1\n");
 			FesEngine.Frames(3);
 			Assert.Equal((0, 0), (player.GetPrivateVariable(0), player.GetPrivateVariable(1)));
@@ -112,7 +114,7 @@ namespace DalraDor.Tests.Runtime.FeScript
 			foreach (var (x, expected) in new[] { (50, (1, 0, -1)), (200, (2, 1, id)) })
 			{
 				var mouse = Mouse.current;
-				mouse.Move(SystemData.GetPositionWindowFromGame(new Vector2(x, 360)));
+				mouse.Move(new Vector2(x, 600));
 				mouse.leftButton.Press();
 				FesEngine.Frames(2);
 				mouse.leftButton.Release();
@@ -134,6 +136,29 @@ namespace DalraDor.Tests.Runtime.FeScript
 			var chars = UnityEngine.Object.FindObjectsOfType<TMPro.TextMeshPro>().Where(t => t.text != "").Select(t => t.transform.position).ToList();
 			Assert.Equal(10, chars.Count);
 			Assert.All(chars, c => Assert.True(c.x + 640 > 80 && c.x + 640 < 180 && 360 - c.y > 550 && 360 - c.y < 590, c.ToString()));
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
+		// A one-line if/else is followed by a false block-if (skipped to its endif) and, last, a block-if with no endif
+		// (stepped into): the script goes on and never jumps back to its first line.
+		[Fact]
+		public void FalseBlockIfAfterOneLineIfElseSkipsItsBlock()
+		{
+			var player = engine.Start("ifelse", "#START\n\twait 1\n\t\\0 = \\0 + 1\n\tif \\0==1 \\1 = 1\n\telse \\1 = 2\n\tif \\0==5\n\t\\2 = 1\n\tendif\n"
+				+ "\t\\3 = 1\n\tif \\0==5\n\twait 600\n");
+			FesEngine.Frames(5);
+			Assert.Equal((1, 1, 0, 1), (player.GetPrivateVariable(0), player.GetPrivateVariable(1), player.GetPrivateVariable(2), player.GetPrivateVariable(3)));
+		}
+
+		// A Lua UI run as the child script hands the code it exits with to _EXITCODE_.
+		[Fact]
+		public void LuaUIChildExitCodeReachesExitCode()
+		{
+			engine.Write("lua/UI/quit.jsonc", "{ \"default\": {}, \"file\": {} }");
+			engine.Write("lua/UI/quit.lua", "function onLoad() cs.exit(7) end\n");
+			var player = engine.Start("uiexit", "#START\n\texecscript lua quit\n\twait 3\n\t\\0 = _EXITCODE_\n\twait 600\n");
+			FesEngine.Frames(6);
+			Assert.Equal(7, player.GetPrivateVariable(0));
 			Assert.Empty(PlayerLoop.Errors);
 		}
 	}
