@@ -22,7 +22,9 @@ namespace DalraDor.Host
 			PlayerLoop.RunInitializeOnLoadMethods(typeof(DalraDor).Assembly);
 
 			var main = new GameObject("Main Camera") { tag = "MainCamera" };
-			main.AddComponent<Camera>();
+			// The CS2 scene button covers the screen around the world origin; clicks are cast through this camera.
+			var mainCamera = main.AddComponent<Camera>();
+			(mainCamera.orthographic, mainCamera.orthographicSize) = (true, 360);
 			main.AddComponent<AspectCamera>();
 			// Lua UI objects sit on the 2D layer set with the screen's top left at the world origin (y down the screen is down
 			// in the world); their clicks are cast through this camera, over a 1280x720 screen as Develop/VramView.cs places its own.

@@ -84,7 +84,8 @@ namespace DalraDor.Tests.Runtime.Boot
 		{
 			GameHost.Build(game);
 			var input = new Dictionary<int, List<Action>>();
-			for (int f = 30; f < 600; f += 30) GameHost.QueueKey(input, f, Key.Enter);
+			// A click anywhere on the screen hits the scene button (here near a corner).
+			for (int f = 30; f < 600; f += 30) GameHost.QueueClick(input, f, new Vector2(100, 650));
 
 			// The scene ends with title, the title screen exits with 0 and ScriptFlow quits.
 			int frames = GameHost.Run(600, input);
