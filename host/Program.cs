@@ -11,12 +11,16 @@ namespace DalraDor.Host
 {
 	public static class GameHost
 	{
+		/// <summary>The scene objects that can boot the game (a scene holds one): ScriptFlow, or a test harness.</summary>
+		public static readonly Type[] Boots = { typeof(ScriptFlow), typeof(TestFes), typeof(LP02MiniGameTest) };
+
 		/// <summary>
 		/// Points Application.dataPath at &lt;game&gt;/Game_Data (so the data root is &lt;game&gt;/DalraDor) and creates the
-		/// scene: the main camera with its AspectCamera, Camera2D and Camera3D, a font, the DalraDor object, the managers and
-		/// ScriptFlow. Their Awake runs here, their Start on the first frame.
+		/// scene: the main camera with its AspectCamera, Camera2D and Camera3D, a font, the DalraDor object with its develop
+		/// views, the managers and the object that boots the game (one of Boots, ScriptFlow when none is given). Their Awake
+		/// runs here, their Start on the first frame.
 		/// </summary>
-		public static void Build(string game)
+		public static void Build(string game, Type boot = null)
 		{
 			Application.dataPath = Path.Combine(Path.GetFullPath(game), "Game_Data").Replace('\\', '/');
 			PlayerLoop.RunInitializeOnLoadMethods(typeof(DalraDor).Assembly);
@@ -30,13 +34,76 @@ namespace DalraDor.Host
 			var font = new GameObject("Font").AddComponent<Text.TextMeshProFont>();
 			(font.DisplayName, font.FontKeyName) = ("default", "default");
 			font.Asset = new TMPro.TMP_FontAsset { name = "default", faceInfo = new UnityEngine.TextCore.FaceInfo { familyName = "default", pointSize = 32, lineHeight = 40 } };
-			new GameObject("DalraDor").AddComponent<DalraDor>();
+			BuildDevelopViews(new GameObject("DalraDor").AddComponent<DalraDor>());
 			new GameObject("Cs2InputManager").AddComponent<Cs2InputManager>();
 			new GameObject("AudioManager").AddComponent<AudioManager>();
 			new GameObject("EmojiManager").AddComponent<EmojiManager>();
 			new GameObject("MessageManager").AddComponent<MessageManager>();
 			new GameObject("VideoPlayerManager").AddComponent<Video.VideoPlayerManager>();
-			new GameObject("ScriptFlow").AddComponent<ScriptFlow>();
+			boot ??= typeof(ScriptFlow);
+			new GameObject(boot.Name).AddComponent(boot);
+		}
+
+		/// <summary>
+		/// The develop views that DevelopManager takes from the DalraDor object, with the children each one looks up. Scene
+		/// select and visual status start hidden (S and Q open them; visual status wakes when first shown), the message log
+		/// shows its messages in its Text.
+		/// </summary>
+		static void BuildDevelopViews(DalraDor dalrador)
+		{
+			var select = new GameObject("SceneSelect");
+			select.SetActive(false);
+			select.AddComponent<RectTransform>().sizeDelta = new Vector2(160, 400);
+			select.AddComponent<SceneSelectView>();
+			dalrador.SceneSelectObject = select;
+
+			var status = new GameObject("VisualStatus");
+			status.SetActive(false);
+			status.AddComponent<RectTransform>().sizeDelta = new Vector2(480, 320);
+			var view = status.AddComponent<VisualStatusView>();
+			view.children = new UnityUI.InputVector[Enum.GetValues<VisualStatusType>().Length];
+			for (int v = 0; v < view.children.Length; v++)
+			{
+				var vector = view.children[v] = Child<UnityUI.InputVector>(status, ((VisualStatusType)v).ToString());
+				vector.InputID = v;
+				vector.children = new UnityUI.InputNumber[3];
+				for (int i = 0; i < 3; i++)
+				{
+					vector.children[i] = Child<UnityEngine.UI.InputField>(vector.gameObject, "xyz".Substring(i, 1)).gameObject.AddComponent<UnityUI.InputNumber>();
+					vector.children[i].InputID = i;
+				}
+			}
+			var texts = Array.ConvertAll(new[] { "Text", "File", "Color", "Tone", "Display", "Target" }, name => Child<UnityEngine.UI.Text>(status, name));
+			(view.ViewText, view.ViewFile, view.ViewColor, view.ViewTone, view.ViewDisplay, view.ViewTarget) = (texts[0], texts[1], texts[2], texts[3], texts[4], texts[5]);
+			var bank = Child<UnityUI.SelectBank>(status, "SelectBank");
+			(bank.VisualStatusView, bank.Buttons) = (view, Buttons(bank.gameObject, 32));
+			var target = Child<UnityUI.SelectTargetStatus>(status, "SelectTargetStatus");
+			(target.VisualStatusView, target.SelectBank, target.Buttons) = (view, bank, Buttons(target.gameObject, 7));
+			dalrador.VisualStatusViewObject = status;
+
+			var log = new GameObject("MessageLog");
+			log.AddComponent<DebugMessageView>();
+			Child<UnityEngine.UI.Text>(log, "Text");
+			dalrador.MessageLogViewObject = log;
+		}
+
+		static T Child<T>(GameObject parent, string name) where T : Component
+		{
+			var child = new GameObject(name);
+			child.transform.SetParent(parent.transform, false);
+			return child.AddComponent<T>();
+		}
+
+		/// <summary>Buttons whose InputID is their place (a target or a bank); a click on one calls its OnButtonDown.</summary>
+		static UnityUI.SelectButton[] Buttons(GameObject parent, int count)
+		{
+			var buttons = new UnityUI.SelectButton[count];
+			for (int i = 0; i < count; i++)
+			{
+				buttons[i] = Child<UnityUI.SelectButton>(parent, "Button" + i);
+				buttons[i].InputID = i;
+			}
+			return buttons;
 		}
 
 		/// <summary>
@@ -78,11 +145,12 @@ namespace DalraDor.Host
 
 	static class Program
 	{
-		const string Usage = "usage: host <game folder> [--frames N] [--key F:KEY]... [--click F:X,Y]...";
+		const string Usage = "usage: host <game folder> [--boot ScriptFlow|TestFes|LP02MiniGameTest] [--frames N] [--key F:KEY]... [--click F:X,Y]...";
 
 		static int Main(string[] args)
 		{
 			string game = null;
+			Type boot = null;
 			int frames = -1;
 			var input = new Dictionary<int, List<Action>>();
 			try
@@ -91,6 +159,10 @@ namespace DalraDor.Host
 				{
 					switch (args[i])
 					{
+						case "--boot":
+							boot = Array.Find(GameHost.Boots, t => t.Name == args[i + 1]) ?? throw new FormatException("unknown boot " + args[i + 1]);
+							i++;
+							break;
 						case "--frames": frames = int.Parse(args[++i], CultureInfo.InvariantCulture); break;
 						case "--key":
 							{
@@ -123,7 +195,7 @@ namespace DalraDor.Host
 				return 2;
 			}
 
-			GameHost.Build(game);
+			GameHost.Build(game, boot);
 			int run = GameHost.Run(frames, input);
 			Console.WriteLine(PlayerLoop.IsQuitting ? $"host: the game quit at frame {run}" : $"host: stopped after {run} frames");
 			if (PlayerLoop.Errors.Count > 0) Console.WriteLine($"host: {PlayerLoop.Errors.Count} exception(s) logged");

@@ -11,7 +11,7 @@ namespace DalraDor
 		{
 			Unknown,
 			Windows,
-			windows64,
+			windows64 = Windows,	// the name DalraDor.InitializePlatform sets; DevelopManager reads it as Windows
 			Macintosh,
 			Standalone,
 			Android,

@@ -109,8 +109,9 @@ namespace DalraDor
                         receivedata = SendWithReadProcess(receivedata);
                         WritePipedData(receivedata);
                         // Waits until the tool has read the reply before the next status byte is
-                        // read.
-                        pipeClient.WaitForPipeDrain();
+                        // read. Only Windows pipes can wait so; elsewhere WaitForPipeDrain throws, and
+                        // the next read waits for the tool anyway.
+                        if (System.Environment.OSVersion.Platform == System.PlatformID.Win32NT) pipeClient.WaitForPipeDrain();
                         break;
                 }
                 DebugMessage("ProcessEnd");

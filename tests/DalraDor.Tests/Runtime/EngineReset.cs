@@ -8,12 +8,13 @@ namespace DalraDor.Tests.Runtime
 	/// <summary>
 	/// The engine starts once per process and its singletons keep what it set up: drop them, as a new process has none.
 	/// Finalizers of the dropped layers run here, not during the next engine's frames (they remove their ids from the
-	/// static layer registry).
+	/// static layer registry). The develop server each boot starts is stopped first: the next boot listens on its port.
 	/// </summary>
 	static class EngineReset
 	{
 		public static void Fresh()
 		{
+			DevelopManager.Instance.End();
 			PlayerLoop.Reset();
 			PlayerLoop.Errors.Clear();
 			foreach (var type in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name.Contains("DalraDor")).SelectMany(a => a.GetTypes()))

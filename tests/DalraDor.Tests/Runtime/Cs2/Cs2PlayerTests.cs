@@ -89,6 +89,7 @@ namespace DalraDor.Tests.Runtime.Cs2
 
 		public void Dispose()
 		{
+			DevelopManager.Instance.End();
 			PlayerLoop.Reset();
 			foreach (var (field, value) in singletons) field.SetValue(null, value);
 			try { Directory.Delete(root, true); } catch (IOException) { }

@@ -20,14 +20,15 @@ using Xunit;
 namespace DalraDor.Tests.Runtime.Develop
 {
 	/// <summary>
-	/// The sample game copied to a temp folder with more CS2 scenes, run once with TestFes (which starts 0_02_06) and a
-	/// scene select view.
+	/// The sample game copied to a temp folder with more CS2 scenes (each showing bg 1), booted by the host with TestFes
+	/// (which starts 0_02_06) while a pipe server plays the developer tool that the engine's pipe client connects to.
 	/// </summary>
 	public sealed class DevelopGame : IDisposable
 	{
 		readonly string data = Path.Combine(Path.GetTempPath(), "dalradordev-" + Guid.NewGuid().ToString("N"), "DalraDor");
-		public readonly DalraDor DalraDor;
-		public readonly SceneSelectView View;
+		public readonly NamedPipeServerStream Pipe = new NamedPipeServerStream("DalraDor", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+		public readonly Task PipeConnected;
+		public readonly string FirstScene;
 
 		public DevelopGame()
 		{
@@ -37,23 +38,16 @@ namespace DalraDor.Tests.Runtime.Develop
 				Write(Path.GetRelativePath(sample, f), "");
 				System.IO.File.Copy(f, Path.Combine(data, Path.GetRelativePath(sample, f)), true);
 			}
-			foreach (var scene in new[] { "0_02_06", "s02", "s03" }) Write($"scene/{scene}.txt", $"#{scene}\n\t{scene} です\n");
+			foreach (var scene in new[] { "0_02_06", "s02", "s03" }) Write($"scene/{scene}.txt", $"#{scene}\n\tbg 1 bg01\n\tdraw\n\t{scene} です\n");
 
-			PlayerLoop.Reset();
 			EngineReset.Fresh();
-			Application.dataPath = Path.GetDirectoryName(data) + "/Game_Data";
-			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>().gameObject.AddComponent<AspectCamera>();
-			new GameObject("Camera2D").AddComponent<Camera>();
-			new GameObject("Camera3D").AddComponent<Camera>();
-			DalraDor = new GameObject("DalraDor").AddComponent<DalraDor>();
-			var select = new GameObject("SceneSelect");
-			select.AddComponent<RectTransform>();
-			View = select.AddComponent<SceneSelectView>();
-			DalraDor.SceneSelectObject = select;
-			new GameObject("TestFes").AddComponent<TestFes>();
+			PipeConnected = Pipe.WaitForConnectionAsync();
+			Host.GameHost.Build(Path.GetDirectoryName(data), typeof(TestFes));
 			Frames(10);
+			FirstScene = Scene;
 		}
 
+		public static string Scene => DevelopManager.Instance.DebugInfo.GetDebugText().Split('\n')[0].Trim();
 
 		static string Sample([CallerFilePath] string src = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(src), "../../../../sample/DalraDor"));
 
@@ -71,11 +65,9 @@ namespace DalraDor.Tests.Runtime.Develop
 
 		public void Dispose()
 		{
-			DevelopManager.Instance.End();
-			DalraDor.Develop.EndDebug();
-			PlayerLoop.Reset();
+			Pipe.Dispose();
+			DalraDor.Instance.Develop.EndDebug();
 			EngineReset.Fresh();
-			Platform.Set(Platform.platform.windows64);
 			Directory.Delete(Path.GetDirectoryName(data), true);
 		}
 	}
@@ -93,19 +85,20 @@ namespace DalraDor.Tests.Runtime.Develop
 			DevelopGame.Frames(2);
 		}
 
-		static string Scene => DevelopManager.Instance.DebugInfo.GetDebugText().Split('\n')[0].Trim();
+		static string Scene => DevelopGame.Scene;
 
-		// The view lists the labels of the scene folder; S hides and shows it, the cursor keys and Enter choose a label
-		// and TestFes starts that scene; L enumerates the labels again, C copies the debug text.
+		// TestFes, named by the host's boot option, started 0_02_06. S opens the view (hidden at the start), listing the
+		// labels of the scene folder; the cursor keys and Enter choose a label and TestFes starts that scene; L enumerates
+		// the labels again, C copies the debug text.
 		[Fact]
 		public void SceneSelectViewListsLabelsAndStartsTheChosenScene()
 		{
-			var view = game.View;
-			Assert.Subset(view.Contents.Select(c => c.Text).ToHashSet(), new HashSet<string> { "0_02_06", "s01", "s02", "s03" });
-			Press(Key.S);
+			Assert.Equal("#0_02_06", game.FirstScene);
+			var view = DalraDor.Instance.SceneSelectObject.GetComponent<SceneSelectView>();
 			Assert.False(view.gameObject.activeSelf);
 			Press(Key.S);
 			Assert.True(view.gameObject.activeSelf);
+			Assert.Subset(view.Contents.Select(c => c.Text).ToHashSet(), new HashSet<string> { "0_02_06", "s01", "s02", "s03" });
 
 			int index = view.Contents.FindIndex(c => c.Text == "s02");
 			for (int i = 0; i < index; i++) Press(Key.DownArrow);
@@ -114,48 +107,81 @@ namespace DalraDor.Tests.Runtime.Develop
 			Assert.Equal("#s02", Scene);
 			Assert.False(view.gameObject.activeSelf);
 
-			game.Write("scene/s03.txt", "#s03\n\ts03 です\n#s04\n\tさらに\n");
+			game.Write("scene/s03.txt", "#s03\n\tbg 1 bg01\n\tdraw\n\ts03 です\n#s04\n\tさらに\n");
 			Press(Key.L);
 			Press(Key.S);
 			Assert.True(SpinWait.SpinUntil(() => { PlayerLoop.RunFrame(); return view.Contents.Any(c => c.Text == "s04"); }, 5000));
 			Press(Key.C);
 			Assert.StartsWith("#s02", GUIUtility.systemCopyBuffer);
+			Press(Key.S);
+			Assert.Empty(PlayerLoop.Errors);
 		}
 
-		// On Windows/Mac the manager starts the server and the pipe client. Through the pipe the tool picks a scene
-		// (DalraDor.SelectScene reaches TestFes) and asks for the data folder; through the server it asks for the
-		// global variables.
+		// Q opens the visual status view (it wakes when first shown); its target and bank buttons pick bg 1 and a new x in
+		// its position field goes to the status CS2's get reads and moves the graphic; Q again closes it and puts the
+		// status back. P opens and closes the VRAM view's camera.
+		[Fact]
+		public void VisualStatusViewMovesTheChosenGraphicAndPFlipsTheVramView()
+		{
+			var status = DalraDor.Instance.VisualStatusViewObject;
+			Press(Key.Q);
+			Assert.True(status.activeSelf);
+			status.GetComponentInChildren<UnityUI.SelectTargetStatus>().Buttons[0].OnButtonDown();
+			status.GetComponentInChildren<UnityUI.SelectBank>().Buttons[1].OnButtonDown();
+			var view = status.GetComponent<VisualStatusView>();
+			Assert.Equal(("BG 1", "bg01"), (view.ViewText.text, view.ViewFile.text));
+
+			var x = view.children[(int)VisualStatusType.Position].children[0].GetComponent<UnityEngine.UI.InputField>();
+			x.text = "100";
+			x.onEndEdit.Invoke(x.text);
+			DevelopGame.Frames(1);
+			var bg = KeyManager<GraphicManager, CsGraphic>.Instance["bg 1"];
+			Assert.Equal((100f, 100f), (bg.Status.Position.x, bg.GraphicBaseGameObject.transform.localPosition.x));
+			Press(Key.Q);
+			Assert.Equal((false, 0f), (status.activeSelf, bg.Status.Position.x));
+
+			Press(Key.P);
+			Assert.NotNull(GameObject.Find("VramViewCamera"));
+			Press(Key.P);
+			Assert.Null(GameObject.Find("VramViewCamera"));
+		}
+
+		// Every boot on Windows/Mac (DalraDor sets windows64) starts the server and the pipe client. Through the pipe the
+		// tool picks a scene (DalraDor.SelectScene reaches TestFes) and asks for the data folder, then for the graphics;
+		// through the server it asks for the global variables.
 		[Fact]
 		public void DevelopToolTalksThroughPipeAndServer()
 		{
-			using var pipe = new NamedPipeServerStream("DalraDor", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
-			var connected = pipe.WaitForConnectionAsync();
-			Platform.Set(Platform.platform.Windows);
-			DevelopManager.Instance.Initialize(game.DalraDor.Develop);
-			Assert.True(connected.Wait(5000));
-
+			var pipe = game.Pipe;
+			Assert.True(game.PipeConnected.Wait(5000));
 			pipe.WriteByte((byte)PipedCommon.DataStatus.Send);
 			PipedCommon.Write(pipe, new PipedData("SceneSelect", "s03"));
 			Assert.True(SpinWait.SpinUntil(() => { PlayerLoop.RunFrame(); return Scene == "#s03"; }, 5000));
 
-			pipe.WriteByte((byte)PipedCommon.DataStatus.SendWithRead);
-			PipedCommon.Write(pipe, new PipedData("RequestCurrentDir"));
-			var reply = PipedCommon.Read(pipe);
+			PipedData Ask(string message)
+			{
+				pipe.WriteByte((byte)PipedCommon.DataStatus.SendWithRead);
+				PipedCommon.Write(pipe, new PipedData(message));
+				var read = Task.Run(() => PipedCommon.Read(pipe));
+				Assert.True(read.Wait(5000), message + " unanswered");
+				return read.Result;
+			}
+			var reply = Ask("RequestCurrentDir");
 			Assert.Equal(("CurrentDir", PackageManager.CurrentDataPath), (reply.Message, Encoding.UTF8.GetString(reply["dir"])));
+			reply = Ask("RequestGraphicInfo");
+			Assert.True(reply.Message == "GraphicStatus" && reply.Datas.ContainsKey("bg 1"));
 
-			// The server listens on this machine's first IPv4 address (loopback when it has none other).
-			var server = new HostAddress(38222);
+			// The server listens on this machine's first IPv4 address (loopback when it has none other), the tool too.
 			GlobalData.Instance.globalVariableSet.intVariable[100] = 4321;
-			using var tool = new Connection<ParamObject>(new HostAddress("127.0.0.1", (int)ProviderPort.DeveloperTool) { Name = ProviderName.DeveloperTool });
+			using var tool = new Connection<ParamObject>(new HostAddress((int)ProviderPort.DeveloperTool) { Name = ProviderName.DeveloperTool });
 			_ = tool.SubscribeAsync(_ => { });
 			var accepted = new TaskCompletionSource<bool>();
-			tool.RequestConnection(ProviderName.DalraDor, server, b => accepted.TrySetResult(b));
+			tool.RequestConnection(ProviderName.DalraDor, new HostAddress((int)ProviderPort.DalraDor), b => accepted.TrySetResult(b));
 			Assert.True(accepted.Task.Wait(5000) && accepted.Task.Result);
 			var answer = new TaskCompletionSource<ParamObject>();
 			tool.PublishRequest(new ParamObject { Command = "Variable", Param = "Get" }, p => answer.TrySetResult(p));
 			Assert.True(answer.Task.Wait(5000));
 			Assert.Equal(4321, ((VariableSet)answer.Task.Result.Tag).intVariable[100]);
-			DevelopManager.Instance.End();
 		}
 	}
 }
