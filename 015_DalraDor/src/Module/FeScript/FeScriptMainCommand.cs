@@ -44,11 +44,11 @@ namespace DalraDor.Module.FeScript
 				{ "create", Create },
 				{ "keyblock", (f, o, p) => Done(f, () => f.ObjectManager.ChangeKeyBlock(p.GetInt(1), p.GetInt(2), p.GetInt(3))) },
 				// 子プロ
-				// シーン（CS2）を子プロとして起動する（ScriptFlow がシーンを始めるのと同じ手順）
+				// シーン（CS2）を子プロとして起動する（ScriptFlow がシーンを始めるのと同じ手順）。ラベルがなければシーンセレクトで選んだもの
 				{ "execkcs", (f, o, p) => Done(f, () =>
 				{
 					if (f.ChildScriptTask != null) return;
-					if (ModuleDalraDor2.DalraDor2?.LoadScene(p.GetString(1)) is TaskCs2Scene task)
+					if (ModuleDalraDor2.DalraDor2?.LoadScene(p.GetString(1) ?? GlobalData.Instance.sceneSelectFile) is TaskCs2Scene task)
 					{
 						task.SetParent(f.MyScriptTask);
 						task.GetPlayer().StartLoadScript(f.MyScriptTask);

@@ -95,6 +95,20 @@ namespace DalraDor.Tests.Runtime.Boot
 			Assert.Empty(PlayerLoop.Errors);
 		}
 
+		// The develop scene select hands the chosen label to ScriptFlow, whose title FES starts it at _SCENE_SELECT_.
+		[Fact]
+		public void SceneSelectStartsTheChosenSceneUnderTheTitleScript()
+		{
+			System.IO.File.WriteAllText(Path.Combine(game, "DalraDor", "scene", "s02.txt"), "#s02\n\t二つ目\n");
+			GameHost.Build(game);
+			Tests.Runtime.Cs2.Cs2Engine.Frames(30);
+			foreach (var key in new[] { Key.S, Key.DownArrow, Key.Enter }) Tests.Runtime.Cs2.Cs2Engine.Press(key);
+			Tests.Runtime.Cs2.Cs2Engine.Frames(30);
+			var scene = Assert.IsType<TaskCs2Scene>(((TaskFeScript)ScriptFlow.Instance.MainTask).fesPlayer.ChildScriptTask);
+			Assert.Equal("二つ目", scene.GetPlayer().GetCs2Data().messageWindow.currentMessage);
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
 		[Fact]
 		public void ReturnTitleFromTheConfigScreenBootsTheTitleAgainWithVariable513()
 		{
