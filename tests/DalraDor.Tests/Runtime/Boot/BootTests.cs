@@ -101,11 +101,14 @@ namespace DalraDor.Tests.Runtime.Boot
 		{
 			System.IO.File.WriteAllText(Path.Combine(game, "DalraDor", "scene", "s02.txt"), "#s02\n\t二つ目\n");
 			GameHost.Build(game);
-			Tests.Runtime.Cs2.Cs2Engine.Frames(30);
-			foreach (var key in new[] { Key.S, Key.DownArrow, Key.Enter }) Tests.Runtime.Cs2.Cs2Engine.Press(key);
-			Tests.Runtime.Cs2.Cs2Engine.Frames(30);
-			var scene = Assert.IsType<TaskCs2Scene>(((TaskFeScript)ScriptFlow.Instance.MainTask).fesPlayer.ChildScriptTask);
-			Assert.Equal("二つ目", scene.GetPlayer().GetCs2Data().messageWindow.currentMessage);
+			string Message() => ((ScriptFlow.Instance.MainTask as TaskFeScript)?.fesPlayer.ChildScriptTask as TaskCs2Scene)?.GetPlayer().GetCs2Data().messageWindow.currentMessage;
+			for (int f = 0; f < 300 && Message() is null or ""; f++) PlayerLoop.RunFrame();
+			Tests.Runtime.Cs2.Cs2Engine.Press(Key.S);
+			var view = DalraDor.Instance.SceneSelectObject.GetComponent<SceneSelectView>();
+			for (int i = view.Contents.FindIndex(c => c.Text == "s02"); i > 0; i--) Tests.Runtime.Cs2.Cs2Engine.Press(Key.DownArrow);
+			Tests.Runtime.Cs2.Cs2Engine.Press(Key.Enter);
+			for (int f = 0; f < 300 && Message() != "二つ目"; f++) PlayerLoop.RunFrame();
+			Assert.Equal("二つ目", Message());
 			Assert.Empty(PlayerLoop.Errors);
 		}
 
