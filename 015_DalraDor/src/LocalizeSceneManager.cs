@@ -89,7 +89,7 @@ namespace DalraDor
 			CurrentSceneName = sceneName;
 
 			LoadLanguageScenes();
-			// Step 0 takes its texts here: a label without a step number gets no SetStep from NovelCommand.
+			// Step 0 takes its texts here, before NovelCommand sets the step of the scene's first label (s01.1).
 			SetStep(CurrentStep);
 		}
 

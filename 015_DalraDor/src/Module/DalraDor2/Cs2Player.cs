@@ -112,6 +112,8 @@ namespace DalraDor.Module.DalraDor2
             parentTask = parent;
             isQuit = false;
             ModuleDalraDor2.DalraDor2.SetMainCs2Task(task);
+            // Initialize ran before the task's label was set: the first step's route (ApendLog reads it) is recorded here
+            novelCommand.ChangeLabelBlocks(task.LabelBlocks);
             if (flowManager.GetFlowStackCount() == 0)
             {
                 flowManager.PushFlow(Flow.Scene);

@@ -235,6 +235,20 @@ namespace DalraDor.Tests.Runtime.Cs2
 		}
 
 		[Fact]
+		public void BacklogOpenedAtTheFirstStepTakesItsTextOnTheNextStep()
+		{
+			var player = engine.Start("s05").GetPlayer();
+			Cs2Engine.Frames(3);
+			// PageUp opens the backlog (its script is missing, so it closes at once), which creates the log from the route.
+			Cs2Engine.Press(Key.PageUp);
+			Cs2Engine.Frames(10);
+			Cs2Engine.Press();
+			var node = Assert.Single(player.GetCs2Data().logInfo.Log);
+			Assert.Equal((2, 0, 1, "一つ目\\n;"), (player.GetCurrentStepNo(), node.routeIndex, node.step, node.message));
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
+		[Fact]
 		public void MovieHoldsTheScriptUntilItEnds()
 		{
 			var player = engine.Start("s04").GetPlayer();
