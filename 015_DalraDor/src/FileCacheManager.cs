@@ -286,8 +286,9 @@ namespace DalraDor
 		void RemoveOldLabelCache(List<string> currentLabel)
 		{
 			// Label names are split into name and number; only caches with the same name and a
-			// smaller number are freed. For current "A",5: "A",3 goes, "A",5 and "B",1 stay.
-			if (!int.TryParse(currentLabel[1], out int currentValue)) return;
+			// smaller number are freed. For current "A",5: "A",3 goes, "A",5 and "B",1 stay. Past the
+			// scene's last step the label is empty, and nothing is freed.
+			if (currentLabel.Count < 2 || !int.TryParse(currentLabel[1], out int currentValue)) return;
 
 			// Keys are collected first because RemoveLabelCache changes LabelCaches, which cannot
 			// happen while it is being enumerated.

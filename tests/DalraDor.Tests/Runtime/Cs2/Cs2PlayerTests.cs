@@ -55,6 +55,8 @@ namespace DalraDor.Tests.Runtime.Cs2
 			// s05: three messages and the title, started by the FES kcs as its child; quick saves go to the slots of SaveConfig.
 			Write("scene/s05.txt", "#s05\n\t一つ目\n\n\t二つ目\n\n\t三つ目\n\n\ttitle\n");
 			Write("fes/kcs.fes", "#START\n\texeckcs s05\n\tgoto WAIT\n#WAIT\n\twait 1\n\tif _EXITCODE_!=-1 exit 0\n");
+			// s06: one message, and the file ends (no title).
+			Write("scene/s06.txt", "#s06\n\t最後\n");
 			Write("config/SaveConfig.json", "{\"SavePath\":\"%APP%/savedata\",\"ThumbnailWidth\":32,\"ThumbnailHeight\":18,\"QuickSaveNo\":5000,\"QuickSaveCount\":10}");
 
 			PlayerLoop.Reset();
@@ -245,6 +247,18 @@ namespace DalraDor.Tests.Runtime.Cs2
 			Cs2Engine.Press();
 			var node = Assert.Single(player.GetCs2Data().logInfo.Log);
 			Assert.Equal((2, 0, 1, "一つ目\\n;"), (player.GetCurrentStepNo(), node.routeIndex, node.step, node.message));
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
+		[Fact]
+		public void SceneFileThatSimplyEndsWaitsAtItsEnd()
+		{
+			var player = engine.Start("s06").GetPlayer();
+			Cs2Engine.Frames(3);
+			// Each press past the last step finds no label to read ahead from.
+			Cs2Engine.Press();
+			Cs2Engine.Press();
+			Assert.Equal((false, true), (player.GetTask().IsEnd, player.novelCommand.IsInputWait));
 			Assert.Empty(PlayerLoop.Errors);
 		}
 
