@@ -15,6 +15,8 @@ namespace DalraDor.Tests.Runtime
 		public static void Fresh()
 		{
 			DevelopManager.Instance.End();
+			// The develop events are static: an earlier boot's ScriptFlow would take a scene chosen in this one.
+			new global::DalraDor.Develop.DevelopBase().EndDebug();
 			PlayerLoop.Reset();
 			PlayerLoop.Errors.Clear();
 			foreach (var type in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name.Contains("DalraDor")).SelectMany(a => a.GetTypes()))
