@@ -157,34 +157,27 @@ namespace DalraDor.Host
 			view.children = new UnityUI.InputVector[Enum.GetValues<VisualStatusType>().Length];
 			for (int v = 0; v < view.children.Length; v++)
 			{
-				var vector = view.children[v] = Child<UnityUI.InputVector>(status, ((VisualStatusType)v).ToString());
+				var vector = view.children[v] = Ui<UnityUI.InputVector>(status.transform, ((VisualStatusType)v).ToString());
 				vector.InputID = v;
 				vector.children = new UnityUI.InputNumber[3];
 				for (int i = 0; i < 3; i++)
 				{
-					vector.children[i] = Child<UnityEngine.UI.InputField>(vector.gameObject, "xyz".Substring(i, 1)).gameObject.AddComponent<UnityUI.InputNumber>();
+					vector.children[i] = Ui<UnityEngine.UI.InputField>(vector, "xyz".Substring(i, 1)).gameObject.AddComponent<UnityUI.InputNumber>();
 					vector.children[i].InputID = i;
 				}
 			}
-			var texts = Array.ConvertAll(new[] { "Text", "File", "Color", "Tone", "Display", "Target" }, name => Child<UnityEngine.UI.Text>(status, name));
+			var texts = Array.ConvertAll(new[] { "Text", "File", "Color", "Tone", "Display", "Target" }, name => Ui<UnityEngine.UI.Text>(status.transform, name));
 			(view.ViewText, view.ViewFile, view.ViewColor, view.ViewTone, view.ViewDisplay, view.ViewTarget) = (texts[0], texts[1], texts[2], texts[3], texts[4], texts[5]);
-			var bank = Child<UnityUI.SelectBank>(status, "SelectBank");
+			var bank = Ui<UnityUI.SelectBank>(status.transform, "SelectBank");
 			(bank.VisualStatusView, bank.Buttons) = (view, Buttons(bank.gameObject, 32));
-			var target = Child<UnityUI.SelectTargetStatus>(status, "SelectTargetStatus");
+			var target = Ui<UnityUI.SelectTargetStatus>(status.transform, "SelectTargetStatus");
 			(target.VisualStatusView, target.SelectBank, target.Buttons) = (view, bank, Buttons(target.gameObject, 7));
 			dalrador.VisualStatusViewObject = status;
 
 			var log = new GameObject("MessageLog");
 			log.AddComponent<DebugMessageView>();
-			Child<UnityEngine.UI.Text>(log, "Text");
+			Ui<UnityEngine.UI.Text>(log.transform, "Text");
 			dalrador.MessageLogViewObject = log;
-		}
-
-		static T Child<T>(GameObject parent, string name) where T : Component
-		{
-			var child = new GameObject(name);
-			child.transform.SetParent(parent.transform, false);
-			return child.AddComponent<T>();
 		}
 
 		/// <summary>Buttons whose InputID is their place (a target or a bank); a click on one calls its OnButtonDown.</summary>
@@ -193,7 +186,7 @@ namespace DalraDor.Host
 			var buttons = new UnityUI.SelectButton[count];
 			for (int i = 0; i < count; i++)
 			{
-				buttons[i] = Child<UnityUI.SelectButton>(parent, "Button" + i);
+				buttons[i] = Ui<UnityUI.SelectButton>(parent.transform, "Button" + i);
 				buttons[i].InputID = i;
 			}
 			return buttons;

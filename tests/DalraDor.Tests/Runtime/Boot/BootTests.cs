@@ -12,36 +12,14 @@ using DalraDor.Module.DalraDor2;
 using DalraDor.Module.FeScript;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using DalraDor.Tests.Runtime.Config;
 using Xunit;
 
 namespace DalraDor.Tests.Runtime.Boot
 {
 	/// <summary>The start through the host's loop, on a copy of sample/ in temp.</summary>
-	public sealed class BootTests : IDisposable
+	public sealed class BootTests : SampleGame
 	{
-		readonly string game = Path.Combine(Path.GetTempPath(), "boot-" + Guid.NewGuid().ToString("N")[..8]);
-
-		public BootTests()
-		{
-			var sample = Sample();
-			foreach (var f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".cstx") && !f.EndsWith(".cslb")))
-			{
-				var to = Path.Combine(game, "DalraDor", Path.GetRelativePath(sample, f));
-				Directory.CreateDirectory(Path.GetDirectoryName(to));
-				System.IO.File.Copy(f, to);
-			}
-			EngineReset.Fresh();
-		}
-
-
-		static string Sample([CallerFilePath] string src = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(src), "../../../../sample/DalraDor"));
-
-		public void Dispose()
-		{
-			EngineReset.Fresh();
-			try { Directory.Delete(game, true); } catch (IOException) { }
-		}
-
 		[Fact]
 		public void EngineBootsOnTheSample()
 		{
@@ -99,7 +77,7 @@ namespace DalraDor.Tests.Runtime.Boot
 		[Fact]
 		public void SceneSelectStartsTheChosenSceneUnderTheTitleScript()
 		{
-			System.IO.File.WriteAllText(Path.Combine(game, "DalraDor", "scene", "s02.txt"), "#s02\n\t二つ目\n");
+			Write("scene/s02.txt", "#s02\n\t二つ目\n");
 			GameHost.Build(game);
 			string Message() => ((ScriptFlow.Instance.MainTask as TaskFeScript)?.fesPlayer.ChildScriptTask as TaskCs2Scene)?.GetPlayer().GetCs2Data().messageWindow.currentMessage;
 			for (int f = 0; f < 300 && Message() is null or ""; f++) PlayerLoop.RunFrame();
