@@ -33,7 +33,7 @@ namespace DalraDor.UI
 		{
 			if (Task != null)
 			{
-				Task.Release();
+				luaGroup.RemoveTask(Task.FileName);
 			}
 			base.Dispose();
 		}

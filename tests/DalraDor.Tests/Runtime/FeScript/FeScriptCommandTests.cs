@@ -150,15 +150,16 @@ namespace DalraDor.Tests.Runtime.FeScript
 			Assert.Equal((1, 1, 0, 1), (player.GetPrivateVariable(0), player.GetPrivateVariable(1), player.GetPrivateVariable(2), player.GetPrivateVariable(3)));
 		}
 
-		// A Lua UI run as the child script hands the code it exits with to _EXITCODE_.
+		// A Lua UI run as the child script hands the code it exits with to _EXITCODE_, the second time too.
 		[Fact]
 		public void LuaUIChildExitCodeReachesExitCode()
 		{
 			engine.Write("lua/UI/quit.jsonc", "{ \"default\": {}, \"file\": {} }");
 			engine.Write("lua/UI/quit.lua", "function onLoad() cs.exit(7) end\n");
-			var player = engine.Start("uiexit", "#START\n\texecscript lua quit\n\twait 3\n\t\\0 = _EXITCODE_\n\twait 600\n");
-			FesEngine.Frames(6);
-			Assert.Equal(7, player.GetPrivateVariable(0));
+			var player = engine.Start("uiexit", "#START\n\texecscript lua quit\n\twait 3\n\t\\0 = _EXITCODE_\n\texitscript\n"
+				+ "\texecscript lua quit\n\twait 3\n\t\\1 = _EXITCODE_\n\twait 600\n");
+			FesEngine.Frames(12);
+			Assert.Equal((7, 7), (player.GetPrivateVariable(0), player.GetPrivateVariable(1)));
 			Assert.Empty(PlayerLoop.Errors);
 		}
 	}
