@@ -129,6 +129,7 @@ public class ScriptFlow : MonoBehaviour
             DalraDor.DalraDor.Instance.returnTitle = false;
             
             MainTask.EndTask();
+            if (MainTask is LuaTask lua) LuaManager.Instance.RemoveScript("Flow", lua.FileName);
             MainTask = null;
             isStart = false;
             

@@ -112,6 +112,21 @@ namespace DalraDor.Tests.Runtime.Boot
 			Assert.Empty(PlayerLoop.Errors);
 		}
 
+		// The ended Lua main task leaves the "Flow" group, so main loads again (#513 = 1) and its exit quits the game.
+		[Fact]
+		public void ReturnTitleFromAnFesUnderALuaMainScriptRunsMainAgain()
+		{
+			Write("config/BootScript.json", "{ \"main\": \"lua\" }");
+			Write("lua/main.lua", "function Start()\n cs.log('main #513=' .. cs.getFlag(513))\n if cs.getFlag(513) == 1 then cs.exit(0) else cs.load('rt', 'fes') end\n"
+				+ " while true do cs.waitFrame(1) end\nend\n");
+			Write("fes/rt.txt", "#START\n\treturntitle\n\tgoto IDLE\n#IDLE\n\twait 60\n");
+			GameHost.Build(game);
+			int frames = GameHost.Run(60);
+			Assert.True(PlayerLoop.IsQuitting && frames < 60);
+			Assert.Contains("\"main #513=1\"", log.ToString());
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
 		[Fact]
 		public void DataFolderWithoutFolderTableFailsAtStart()
 		{
