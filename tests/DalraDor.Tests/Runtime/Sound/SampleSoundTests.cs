@@ -1,0 +1,32 @@
+using System.IO;
+using System.Linq;
+using DalraDor.Host;
+using DalraDor.Tests.Runtime.Config;
+using UnityEngine;
+using Xunit;
+
+namespace DalraDor.Tests.Runtime.Sound
+{
+	/// <summary>CS2 bgm/se commands on a copy of sample/ with its sound config, through the host's loop.</summary>
+	public sealed class SampleSoundTests : SampleGame
+	{
+		void Ogg(string to) => System.IO.File.Copy(Path.Combine(game, "DalraDor/sound/bgm/bgm01.ogg"), Path.Combine(game, "DalraDor", to));
+
+		// se01 alone in the SE folder: the sample's config gives it the se entry (prefix "se") and bgm01 the bgm entry.
+		[Fact]
+		public void SeAndBgmPlayEachThroughItsOwnEntry()
+		{
+			Directory.CreateDirectory(Path.Combine(game, "DalraDor/sound/se"));
+			Ogg("sound/se/se01.ogg");
+			Write("scene/s01.txt", "#s01\n\tbgm 0 bgm01\n\tse 0 se01\n\t一つ目。\n\n\ttitle\n");
+			GameHost.Build(game);
+			GameHost.Run(60);
+
+			var sources = Object.FindObjectsOfType<AudioSource>();
+			Assert.Equal(("BGM", true), sources.Where(a => a.clip?.name == "bgm01").Select(a => (a.outputAudioMixerGroup.name, a.isPlaying)).Single());
+			Assert.Equal(("SE", true), sources.Where(a => a.clip?.name == "se01").Select(a => (a.outputAudioMixerGroup.name, a.isPlaying)).Single());
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
+	}
+}
