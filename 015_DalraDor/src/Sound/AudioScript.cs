@@ -51,6 +51,12 @@ namespace DalraDor.Sound
         internal void ResetCursor()
         {
             Cursor = 0;
+            // 先頭のwhileはMoveNextで踏まれないので、ここで回数を入れる
+            if (!IsEnd() && StatementList[0].command == Command.While)
+            {
+                LoopCount = StatementList[0].prm1-1;
+                StatementList[0].script?.ResetCursor();
+            }
         }
 
         internal bool IsEnd()
@@ -91,7 +97,8 @@ namespace DalraDor.Sound
             if (null == stmt) return null;
 
             // A While hands out statements from its own body script. LoopCount, set to prm1 - 1 by
-            // MoveNext, counts the extra passes, so "while 3" runs the body three times.
+            // MoveNext (at statement 0 by ResetCursor), counts the extra passes, so "while 3" runs
+            // the body three times.
             if (stmt.command == Command.While)
             {
                 if (stmt.script != null)

@@ -60,6 +60,8 @@ namespace DalraDor.Sound
 				}
 			}
 
+			// 先頭のwhileの回数を入れる
+			script.ResetCursor();
 			return script;
 		}
 

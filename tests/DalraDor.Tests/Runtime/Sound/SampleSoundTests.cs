@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using DalraDor.Host;
 using DalraDor.Tests.Runtime.Config;
 using UnityEngine;
@@ -28,5 +29,21 @@ namespace DalraDor.Tests.Runtime.Sound
 			Assert.Empty(PlayerLoop.Errors);
 		}
 
+		// "while 3" runs its body three times at the start of a sound script as after a first line. (A "%" name matches no
+		// prefix, so the script gets the catch-all pcm entry and its files come from the voice folder.)
+		[Fact]
+		public void SoundScriptThatBeginsWithWhileLoopsItsBody()
+		{
+			Directory.CreateDirectory(Path.Combine(game, "DalraDor/sound/voice"));
+			Ogg("sound/voice/se01.ogg");
+			Write("sound/script/atstart.txt", "while 3\n\tplay se01\n\twait\nend\n");
+			Write("sound/script/second.txt", "volume 100\nwhile 3\n\tplay se01\n\twait\nend\n");
+			Write("scene/s01.txt", "#s01\n\tse 0 %atstart\n\tse 1 %second\n\t一つ目。\n\n\ttitle\n");
+			GameHost.Build(game);
+			GameHost.Run(180);
+
+			Assert.Equal(6, Regex.Matches(log.ToString(), "Sound Play").Count);
+			Assert.Empty(PlayerLoop.Errors);
+		}
 	}
 }
