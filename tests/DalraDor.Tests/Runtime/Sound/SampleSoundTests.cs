@@ -1,0 +1,49 @@
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using DalraDor.Host;
+using DalraDor.Tests.Runtime.Config;
+using UnityEngine;
+using Xunit;
+
+namespace DalraDor.Tests.Runtime.Sound
+{
+	/// <summary>CS2 bgm/se commands on a copy of sample/ with its sound config, through the host's loop.</summary>
+	public sealed class SampleSoundTests : SampleGame
+	{
+		void Ogg(string to) => System.IO.File.Copy(Path.Combine(game, "DalraDor/sound/bgm/bgm01.ogg"), Path.Combine(game, "DalraDor", to));
+
+		// se01 alone in the SE folder: the sample's config gives it the se entry (prefix "se") and bgm01 the bgm entry.
+		[Fact]
+		public void SeAndBgmPlayEachThroughItsOwnEntry()
+		{
+			Directory.CreateDirectory(Path.Combine(game, "DalraDor/sound/se"));
+			Ogg("sound/se/se01.ogg");
+			Write("scene/s01.txt", "#s01\n\tbgm 0 bgm01\n\tse 0 se01\n\t一つ目。\n\n\ttitle\n");
+			GameHost.Build(game);
+			GameHost.Run(60);
+
+			var sources = Object.FindObjectsOfType<AudioSource>();
+			Assert.Equal(("BGM", true), sources.Where(a => a.clip?.name == "bgm01").Select(a => (a.outputAudioMixerGroup.name, a.isPlaying)).Single());
+			Assert.Equal(("SE", true), sources.Where(a => a.clip?.name == "se01").Select(a => (a.outputAudioMixerGroup.name, a.isPlaying)).Single());
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
+		// "while 3" runs its body three times at the start of a sound script as after a first line. (A "%" name matches no
+		// prefix, so the script gets the catch-all pcm entry and its files come from the voice folder.)
+		[Fact]
+		public void SoundScriptThatBeginsWithWhileLoopsItsBody()
+		{
+			Directory.CreateDirectory(Path.Combine(game, "DalraDor/sound/voice"));
+			Ogg("sound/voice/se01.ogg");
+			Write("sound/script/atstart.txt", "while 3\n\tplay se01\n\twait\nend\n");
+			Write("sound/script/second.txt", "volume 100\nwhile 3\n\tplay se01\n\twait\nend\n");
+			Write("scene/s01.txt", "#s01\n\tse 0 %atstart\n\tse 1 %second\n\t一つ目。\n\n\ttitle\n");
+			GameHost.Build(game);
+			GameHost.Run(180);
+
+			Assert.Equal(6, Regex.Matches(log.ToString(), "Sound Play").Count);
+			Assert.Empty(PlayerLoop.Errors);
+		}
+	}
+}
