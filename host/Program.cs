@@ -150,9 +150,16 @@ namespace DalraDor.Host
 			select.AddComponent<SceneSelectView>();
 			dalrador.SceneSelectObject = select;
 
+			// Visual status sets its localPosition from the centre of the screen to its top left corner: it sits in a canvas
+			// at the centre, its pivot at its top left, and starts where its Start puts it (the top left of the screen).
+			var canvas = new GameObject("Canvas").AddComponent<RectTransform>();
+			canvas.position = new Vector3(640, 360, 0);
 			var status = new GameObject("VisualStatus");
 			status.SetActive(false);
-			status.AddComponent<RectTransform>().sizeDelta = new Vector2(480, 320);
+			var statusRect = status.AddComponent<RectTransform>();
+			(statusRect.sizeDelta, statusRect.pivot) = (new Vector2(480, 320), new Vector2(0, 1));
+			statusRect.SetParent(canvas, false);
+			statusRect.localPosition = new Vector3(-640, 360, 0);
 			var view = status.AddComponent<VisualStatusView>();
 			view.children = new UnityUI.InputVector[Enum.GetValues<VisualStatusType>().Length];
 			for (int v = 0; v < view.children.Length; v++)
@@ -162,16 +169,16 @@ namespace DalraDor.Host
 				vector.children = new UnityUI.InputNumber[3];
 				for (int i = 0; i < 3; i++)
 				{
-					vector.children[i] = Ui<UnityEngine.UI.InputField>(vector, "xyz".Substring(i, 1)).gameObject.AddComponent<UnityUI.InputNumber>();
+					vector.children[i] = Ui<UnityEngine.UI.InputField>(vector, "xyz".Substring(i, 1), 160 + 100 * i, 600 - 40 * v, 80, 24).gameObject.AddComponent<UnityUI.InputNumber>();
 					vector.children[i].InputID = i;
 				}
 			}
 			var texts = Array.ConvertAll(new[] { "Text", "File", "Color", "Tone", "Display", "Target" }, name => Ui<UnityEngine.UI.Text>(status.transform, name));
 			(view.ViewText, view.ViewFile, view.ViewColor, view.ViewTone, view.ViewDisplay, view.ViewTarget) = (texts[0], texts[1], texts[2], texts[3], texts[4], texts[5]);
 			var bank = Ui<UnityUI.SelectBank>(status.transform, "SelectBank");
-			(bank.VisualStatusView, bank.Buttons) = (view, Buttons(bank.gameObject, 32));
+			(bank.VisualStatusView, bank.Buttons) = (view, Buttons(bank.gameObject, 32, 30, 670));
 			var target = Ui<UnityUI.SelectTargetStatus>(status.transform, "SelectTargetStatus");
-			(target.VisualStatusView, target.SelectBank, target.Buttons) = (view, bank, Buttons(target.gameObject, 7));
+			(target.VisualStatusView, target.SelectBank, target.Buttons) = (view, bank, Buttons(target.gameObject, 7, 60, 700));
 			dalrador.VisualStatusViewObject = status;
 
 			var log = new GameObject("MessageLog");
@@ -180,14 +187,19 @@ namespace DalraDor.Host
 			dalrador.MessageLogViewObject = log;
 		}
 
-		/// <summary>Buttons whose InputID is their place (a target or a bank); a click on one calls its OnButtonDown.</summary>
-		static UnityUI.SelectButton[] Buttons(GameObject parent, int count)
+		/// <summary>
+		/// Buttons whose InputID is their place (a target or a bank), width wide from the left of the screen in rows of 16 from
+		/// y down; a click on one calls its OnButtonDown, as the editor wires a Button.
+		/// </summary>
+		static UnityUI.SelectButton[] Buttons(GameObject parent, int count, float width, float y)
 		{
 			var buttons = new UnityUI.SelectButton[count];
 			for (int i = 0; i < count; i++)
 			{
-				buttons[i] = Ui<UnityUI.SelectButton>(parent.transform, "Button" + i);
+				var button = Ui<UnityEngine.UI.Button>(parent.transform, "Button" + i, width * (i % 16 + 0.5f), y - 30 * (i / 16), width, 24);
+				buttons[i] = button.gameObject.AddComponent<UnityUI.SelectButton>();
 				buttons[i].InputID = i;
+				button.onClick.AddListener(buttons[i].OnButtonDown);
 			}
 			return buttons;
 		}
