@@ -20,7 +20,7 @@ using Xunit;
 namespace DalraDor.Tests.Runtime.Develop
 {
 	/// <summary>
-	/// The sample game copied to a temp folder with more CS2 scenes (each showing bg 1), booted by the host with TestFes
+	/// The sample game copied to a temp folder with more CS2 scenes (each showing bg 1 and fg 1), booted by the host with TestFes
 	/// (which starts 0_02_06) while a pipe server plays the developer tool that the engine's pipe client connects to.
 	/// </summary>
 	public sealed class DevelopGame : IDisposable
@@ -38,7 +38,7 @@ namespace DalraDor.Tests.Runtime.Develop
 				Write(Path.GetRelativePath(sample, f), "");
 				System.IO.File.Copy(f, Path.Combine(data, Path.GetRelativePath(sample, f)), true);
 			}
-			foreach (var scene in new[] { "0_02_06", "s02", "s03" }) Write($"scene/{scene}.txt", $"#{scene}\n\tbg 1 bg01\n\tdraw\n\t{scene} です\n");
+			foreach (var scene in new[] { "0_02_06", "s02", "s03" }) Write($"scene/{scene}.txt", $"#{scene}\n\tbg 1 bg01\n\tfg 1 bg01\n\tdraw\n\t{scene} です\n");
 
 			EngineReset.Fresh();
 			PipeConnected = Pipe.WaitForConnectionAsync();
@@ -117,28 +117,27 @@ namespace DalraDor.Tests.Runtime.Develop
 			Assert.Empty(PlayerLoop.Errors);
 		}
 
-		// Q opens the visual status view (it wakes when first shown); its target and bank buttons pick bg 1 and a new x in
-		// its position field goes to the status CS2's get reads and moves the graphic; Q again closes it and puts the
-		// status back. P opens and closes the VRAM view's camera.
+		// Q opens the visual status view (it wakes when first shown); clicks at the host's layout on its FG target and bank 1
+		// pick fg 1, and 100 typed into its position's x field goes to the status CS2's get reads and moves the graphic; Q
+		// again closes it and puts the status back. P opens and closes the VRAM view's camera.
 		[Fact]
 		public void VisualStatusViewMovesTheChosenGraphicAndPFlipsTheVramView()
 		{
 			var status = DalraDor.Instance.VisualStatusViewObject;
 			Press(Key.Q);
 			Assert.True(status.activeSelf);
-			status.GetComponentInChildren<UnityUI.SelectTargetStatus>().Buttons[0].OnButtonDown();
-			status.GetComponentInChildren<UnityUI.SelectBank>().Buttons[1].OnButtonDown();
+			var input = new Dictionary<int, List<Action>>();
+			Host.GameHost.QueueClick(input, 1, new Vector2(210, 700));
+			Host.GameHost.QueueClick(input, 3, new Vector2(45, 670));
+			Host.GameHost.QueueClick(input, 5, new Vector2(160, 560));
+			foreach (var (key, f) in new[] { (Key.Digit1, 7), (Key.Digit0, 9), (Key.Digit0, 11), (Key.Enter, 13) }) Host.GameHost.QueueKey(input, f, key);
+			Host.GameHost.Run(16, input);
 			var view = status.GetComponent<VisualStatusView>();
-			Assert.Equal(("BG 1", "bg01"), (view.ViewText.text, view.ViewFile.text));
-
-			var x = view.children[(int)VisualStatusType.Position].children[0].GetComponent<UnityEngine.UI.InputField>();
-			x.text = "100";
-			x.onEndEdit.Invoke(x.text);
-			DevelopGame.Frames(1);
-			var bg = KeyManager<GraphicManager, CsGraphic>.Instance["bg 1"];
-			Assert.Equal((100f, 100f), (bg.Status.Position.x, bg.GraphicBaseGameObject.transform.localPosition.x));
+			Assert.Equal(("FG 1", "bg01"), (view.ViewText.text, view.ViewFile.text));
+			var fg = KeyManager<GraphicManager, CsGraphic>.Instance["fg 1"];
+			Assert.Equal((100f, 100f), (fg.Status.Position.x, fg.GraphicBaseGameObject.transform.localPosition.x));
 			Press(Key.Q);
-			Assert.Equal((false, 0f), (status.activeSelf, bg.Status.Position.x));
+			Assert.Equal((false, 0f), (status.activeSelf, fg.Status.Position.x));
 
 			Press(Key.P);
 			Assert.NotNull(GameObject.Find("VramViewCamera"));
