@@ -114,6 +114,8 @@ namespace DalraDor.Module.DalraDor2
             ModuleDalraDor2.DalraDor2.SetMainCs2Task(task);
             // Initialize ran before the task's label was set: the first step's route (ApendLog reads it) is recorded here
             novelCommand.ChangeLabelBlocks(task.LabelBlocks);
+            // バックログ情報セットアップ（最初のステップの終わりに ApendLog が書き込めるように）
+            if (cs2Data.logInfo == null) cs2Data.logInfo = new Cs2LogInfo(this, ConfigData.Instance.SystemSetting.LogLineLimit);
             if (flowManager.GetFlowStackCount() == 0)
             {
                 flowManager.PushFlow(Flow.Scene);

@@ -238,16 +238,18 @@ namespace DalraDor.Tests.Runtime.Cs2
 		}
 
 		[Fact]
-		public void BacklogOpenedAtTheFirstStepTakesItsTextOnTheNextStep()
+		public void BacklogOpenedAtTheThirdStepHoldsTheFirstTwoMessages()
 		{
 			var player = engine.Start("s05").GetPlayer();
 			Cs2Engine.Frames(3);
-			// PageUp opens the backlog (its script is missing, so it closes at once), which creates the log from the route.
+			Cs2Engine.Press();
+			Cs2Engine.Press();
+			// PageUp opens the backlog (its script is missing, so it closes at once). The scene start made the log, so the
+			// first step's text went in when that step ended (newest first).
 			Cs2Engine.Press(Key.PageUp);
 			Cs2Engine.Frames(10);
-			Cs2Engine.Press();
-			var node = Assert.Single(player.GetCs2Data().logInfo.Log);
-			Assert.Equal((2, 0, 1, "一つ目\\n;"), (player.GetCurrentStepNo(), node.routeIndex, node.step, node.message));
+			Assert.Equal(3, player.GetCurrentStepNo());
+			Assert.Equal(new[] { (2, "二つ目\\n;"), (1, "一つ目\\n;") }, player.GetCs2Data().logInfo.Log.Select(n => (n.step, n.message)));
 			Assert.Empty(PlayerLoop.Errors);
 		}
 
