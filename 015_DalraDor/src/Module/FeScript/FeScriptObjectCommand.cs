@@ -220,6 +220,7 @@ namespace DalraDor.Module.FeScript
 			Add<FeScriptObjectString>("addprof", (x, p, f) => x.AddProf(p.GetString(1)[0]));
 			Add<FeScriptObjectString>("delprof", (x, p, f) => x.DeleteProf(p.GetString(1)[0]));
 			Add<FeScriptObjectString>("speed", (x, p, f) => x.scrollSpeed = p.GetInt(1));
+			Add<FeScriptObjectNvString>("speed", (x, p, f) => x.scrollSpeed = p.GetInt(1));
 			Add<FeScriptObjectLogString>("getmax", (x, p, f) => Out(p, 1, x.GetMax()));
 			Add<FeScriptObjectLogString>("scrollpos", (x, p, f) => x.SetPos(p.GetInt(1)));
 			Add<FeScriptObjectLogString>("getscrollpos", (x, p, f) => Out(p, 1, x.GetPos()));

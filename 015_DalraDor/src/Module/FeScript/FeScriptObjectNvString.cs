@@ -50,10 +50,10 @@ namespace DalraDor.Module.FeScript
                 /// </summary>
                 public int _scrollSpeed = 0;
                 /// <summary>
-                /// Copied into each new line's message when that line is created; changing it later
-                /// does not reach lines that already exist.
+                /// Copied into each new line's message when that line is created, and pushed to the
+                /// lines that already exist.
                 /// </summary>
-                public int scrollSpeed { get => _scrollSpeed; set => _scrollSpeed = value; }
+                public int scrollSpeed { get => _scrollSpeed; set { _scrollSpeed = value; foreach (LineInfo entry in arrayLine) entry.objMessage.scrollSpeed = value; } }
 
                 /// <summary>
                 /// 文字色
