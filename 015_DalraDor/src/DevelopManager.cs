@@ -163,8 +163,6 @@ namespace DalraDor
         {
             if (layerInput[(int)KeyCode.SceneSelect].Down())
             {
-                // A view hidden from the start has had no Update to make its input layer yet.
-                if (sceneSelectView != null && sceneSelectView.LayerInput == null) sceneSelectView.Initialize();
                 sceneSelectView?.DisplayToggle();
             }
             if (layerInput[(int)KeyCode.VisualStatus].Down())

@@ -281,6 +281,8 @@ namespace DalraDor
 
         public void Display(bool isActive)
         {
+            // 非表示で始まったビューはまだUpdateを受けていない
+            if (!isInitialized) Initialize();
             if (isActive)
             {
                 gameObject.SetActive(true);

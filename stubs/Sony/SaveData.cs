@@ -1,13 +1,12 @@
 // Stand-in for the PS4 save-data plugin (Sony.PS4.SaveData and its FileOps, Mounting, Icon parts),
-// which cannot be had here. Plain work over a local folder: SaveDataMounter.Mount gives a MountPoint for a
-// folder, a FileOperationRequest works on it, SaveDataIcon.SaveIcon writes icon0.png there.
-using System.IO;
+// which cannot be had here: the types the project takes (a MountPoint with its folder, a FileOperationRequest
+// that works on it); Mounting and Icon are only imported.
 
 namespace Sony.PS4.SaveData
 {
 	public class MountPointName
 	{
-		public string Data { get; internal set; }
+		public string Data { get; }
 	}
 
 	public class MountPoint
@@ -16,19 +15,7 @@ namespace Sony.PS4.SaveData
 	}
 }
 
-namespace Sony.PS4.SaveData.Mounting
-{
-	public static class SaveDataMounter
-	{
-		/// <summary>Mounts a save-data folder, creating it when absent.</summary>
-		public static MountPoint Mount(string folder)
-		{
-			var mp = new MountPoint();
-			mp.PathName.Data = Directory.CreateDirectory(folder).FullName;
-			return mp;
-		}
-	}
-}
+namespace Sony.PS4.SaveData.Mounting { internal static class NamespaceMarker { } }
 
 namespace Sony.PS4.SaveData.FileOps
 {
@@ -42,14 +29,4 @@ namespace Sony.PS4.SaveData.FileOps
 	}
 }
 
-namespace Sony.PS4.SaveData.Icon
-{
-	public static class SaveDataIcon
-	{
-		/// <summary>Writes the save-data icon (PNG bytes) into the mounted folder.</summary>
-		public static void SaveIcon(MountPoint mp, byte[] pngBytes)
-		{
-			File.WriteAllBytes(Path.Combine(mp.PathName.Data, "icon0.png"), pngBytes);
-		}
-	}
-}
+namespace Sony.PS4.SaveData.Icon { internal static class NamespaceMarker { } }

@@ -82,25 +82,21 @@ namespace UnityEngine.InputSystem
 	public enum GamepadButton
 	{
 		DpadUp, DpadDown, DpadLeft, DpadRight, North, East, South, West, LeftStick, RightStick, LeftShoulder, RightShoulder, Start, Select,
-		LeftTrigger = 32, RightTrigger, Y = North, B = East, A = South, X = West
+		LeftTrigger = 32, RightTrigger
 	}
 
-	/// <summary>The host presses buttons (this[button].Press()) and tilts the sticks (Tilt); the next frame sees them.</summary>
+	/// <summary>The host presses buttons (this[button].Press()); the next frame sees them. The sticks stay at rest.</summary>
 	public class Gamepad : InputDevice
 	{
 		readonly ButtonControl[] m_buttons = new ButtonControl[(int)GamepadButton.RightTrigger + 1];
-		Vector2 m_left, m_right;
 		public static Gamepad current { get; private set; } = new Gamepad();
 		Gamepad() { for (int i = 0; i < m_buttons.Length; i++) m_buttons[i] = new ButtonControl(); }
 		public ButtonControl this[GamepadButton button] => m_buttons[(int)button];
 		public Vector2Control leftStick { get; } = new Vector2Control();
 		public Vector2Control rightStick { get; } = new Vector2Control();
-		public void Tilt(GamepadButton stick, Vector2 value) { if (stick == GamepadButton.LeftStick) m_left = value; else m_right = value; }
 		internal override void Update()
 		{
 			foreach (var b in m_buttons) b.Update();
-			leftStick.value = m_left;
-			rightStick.value = m_right;
 		}
 	}
 }

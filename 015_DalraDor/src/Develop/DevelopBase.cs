@@ -42,9 +42,6 @@ namespace DalraDor.Develop
         /// <summary>選択中のスクリプト</summary>
         public ScriptModel CurrentScriptModel { get; private set; }
 
-        /// <summary>WriteLine の記録</summary>
-        public DebugLog Log { get; private set; } = new DebugLog();
-
         /// <summary>起動からの経過秒数</summary>
         public float Time { get; private set; }
 
@@ -59,19 +56,17 @@ namespace DalraDor.Develop
         }
 
         /// <summary>
-        /// 経過時間を付けて記録し、コンソールに出す
+        /// 経過時間を付けてコンソールに出す
         /// </summary>
         public void WriteLine(string message, LogMessageType type = LogMessageType.Normal)
         {
             var line = $"[{Time:0.00}] {message}";
             if (type == LogMessageType.Warning)
             {
-                Log.Add(line, DebugInfoLevel.Warning);
                 UnityEngine.Debug.LogWarning(line);
             }
             else
             {
-                Log.Add(line, DebugInfoLevel.Info);
                 UnityEngine.Debug.Log(line);
             }
         }

@@ -120,7 +120,7 @@ namespace DalraDor.Sound
                 }
                 if (isEndFlag == true)
                 {
-                    cmd.CommandFade(key, endFlag, 0, 0);
+                    cmd.CommandEnd(key, endFlag);
                 }
             }
 

@@ -79,7 +79,7 @@ namespace DalraDor.Tests.FileSystem
 			return ms.ToArray();
 		}
 
-		static void Block(BinaryWriter w, string name, int id, int x, int y, int width, int height, int ax, int ay, string blend)
+		internal static void Block(BinaryWriter w, string name, int id, int x, int y, int width, int height, int ax, int ay, string blend)
 		{
 			w.Write(name);
 			foreach (var v in new[] { id, id, x, y, width, height, ax, ay, 0 }) w.Write(v);

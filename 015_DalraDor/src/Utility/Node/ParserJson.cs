@@ -35,15 +35,5 @@ namespace DalraDor.Utility
 			}
 			return null;
 		}
-
-		/// <summary>
-		/// '\' の次の文字から読む (ParserYaml と共用)
-		/// </summary>
-		internal static char Unescape(string text, ref int pos) => JsonReader.Unescape(text, ref pos);
-
-		/// <summary>
-		/// 数値として読めなければ null (ParserYaml と共用)
-		/// </summary>
-		internal static NodeNumberValue Number(string word) => JsonReader.Number(word) is double d ? new NodeNumberValue(d) : null;
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using DalraDor.JsonDictionary;
 
 namespace DalraDor.Utility
 {
@@ -302,7 +303,7 @@ namespace DalraDor.Utility
 				}
 				else if (c == '\\' && quote == '"')
 				{
-					c = ParserJson.Unescape(text, ref pos);
+					c = JsonReader.Unescape(text, ref pos);
 				}
 				else if (c == '\n')
 				{
@@ -324,7 +325,7 @@ namespace DalraDor.Utility
 				case "false": case "False": case "FALSE":
 					return new NodeBoolValue(false);
 			}
-			return (NodeToken)ParserJson.Number(value) ?? new NodeStringValue(value);
+			return JsonReader.Number(value) is double d ? new NodeNumberValue(d) : new NodeStringValue(value);
 		}
 	}
 }

@@ -171,12 +171,7 @@ namespace DalraDor.Tests.Runtime.AddOn
 			w.Write(12);
 			for (int b = 0; b < 3; b++)
 				for (int state = 0; state < 4; state++)
-				{
-					w.Write("minigame_result_tr");
-					foreach (var v in new[] { (b + 1) * 100 + state, 0, b * 440, 0, 400, 720, 0, 0, 0 }) w.Write(v);
-					w.Write("norm");
-					foreach (var v in new[] { 0f, 1f, 1f, 0f }) w.Write(v);
-				}
+					DataRoot.Block(w, "minigame_result_tr", (b + 1) * 100 + state, b * 440, 0, 400, 720, 0, 0, "norm");
 			w.Write(0);
 			w.Write(1);
 			w.Write("t0"); w.Write(DataRoot.Png.Length); w.Write(DataRoot.Png);

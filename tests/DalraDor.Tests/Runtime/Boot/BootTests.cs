@@ -68,8 +68,7 @@ namespace DalraDor.Tests.Runtime.Boot
 			// The scene ends with title, the title screen exits with 0 and ScriptFlow quits.
 			int frames = GameHost.Run(600, input);
 			Assert.True(PlayerLoop.IsQuitting && frames < 600);
-			var saved = Path.Combine(game, "savedata", "GraphicConfig.json");
-			Assert.Contains("\"WindowWidth\":1280", System.Text.Encoding.UTF8.GetString(new Utility.BinaryFile(saved).LoadWithHash()));
+			Assert.Contains("\"WindowWidth\":1280", Saved("GraphicConfig.json"));
 			Assert.Empty(PlayerLoop.Errors);
 		}
 
@@ -80,7 +79,7 @@ namespace DalraDor.Tests.Runtime.Boot
 			Write("scene/s02.txt", "#s02\n\t二つ目\n");
 			GameHost.Build(game);
 			string Message() => ((ScriptFlow.Instance.MainTask as TaskFeScript)?.fesPlayer.ChildScriptTask as TaskCs2Scene)?.GetPlayer().GetCs2Data().messageWindow.currentMessage;
-			for (int f = 0; f < 300 && Message() is null or ""; f++) PlayerLoop.RunFrame();
+			NextMessage();
 			Tests.Runtime.Cs2.Cs2Engine.Press(Key.S);
 			var view = DalraDor.Instance.SceneSelectObject.GetComponent<SceneSelectView>();
 			for (int i = view.Contents.FindIndex(c => c.Text == "s02"); i > 0; i--) Tests.Runtime.Cs2.Cs2Engine.Press(Key.DownArrow);
@@ -93,18 +92,14 @@ namespace DalraDor.Tests.Runtime.Boot
 		[Fact]
 		public void ReturnTitleFromTheConfigScreenBootsTheTitleAgainWithVariable513()
 		{
-			var fes = Path.Combine(game, "DalraDor", "fes");
-			System.IO.File.WriteAllText(Path.Combine(fes, "config.txt"), "#START\n\treturntitle\n\texit 0\n");
-			var title = Path.Combine(fes, "title.txt");
-			System.IO.File.WriteAllText(title, System.IO.File.ReadAllText(title).Replace("#START\n", "#START\n\t#601 = #601 + 1\n\t#602 = #513\n"));
+			Write("fes/config.txt", "#START\n\treturntitle\n\texit 0\n");
+			Write("fes/title.txt", System.IO.File.ReadAllText(Path.Combine(game, "DalraDor", "fes", "title.txt")).Replace("#START\n", "#START\n\t#601 = #601 + 1\n\t#602 = #513\n"));
 			GameHost.Build(game);
-			for (int f = 0; f < 300 && ((ScriptFlow.Instance.MainTask as TaskFeScript)?.fesPlayer.ChildScriptTask as TaskCs2Scene)?.GetPlayer().GetCs2Data().messageWindow.currentMessage is null or ""; f++)
-				PlayerLoop.RunFrame();
+			NextMessage();
 			var first = ScriptFlow.Instance.MainTask;
 
-			Tests.Runtime.Cs2.Cs2Engine.Frames(30);
 			Tests.Runtime.Cs2.Cs2Engine.Press(Key.Escape);
-			Tests.Runtime.Cs2.Cs2Engine.Frames(60);
+			Host.GameHost.Run(60);
 			// The title script ran twice, the second time with #513 = 1 (ScriptFlow sets it for a return to the title).
 			Assert.NotSame(first, ScriptFlow.Instance.MainTask);
 			var vars = GlobalData.Instance.globalVariableSet.intVariable;

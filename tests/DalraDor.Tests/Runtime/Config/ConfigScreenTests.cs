@@ -11,8 +11,6 @@ namespace DalraDor.Tests.Runtime.Config
 	/// <summary>The config screen (FES config, opened by Escape during a message) through the host's loop on a copy of sample/.</summary>
 	public sealed class ConfigScreenTests : SampleGame
 	{
-		string Saved(string name) => System.Text.Encoding.UTF8.GetString(new Utility.BinaryFile(Path.Combine(game, "savedata", name)).LoadWithHash());
-
 		[Fact]
 		public void ConfigScreenChangesSettingsThatTheNextStartReadsBack()
 		{
@@ -23,7 +21,7 @@ namespace DalraDor.Tests.Runtime.Config
 			try
 			{
 				Cs2Engine.Press(Key.Escape);
-				Cs2Engine.Frames(60);
+				Host.GameHost.Run(60);
 				Assert.Equal((3, true, SleepTimeout.NeverSleep), (GlobalData.Instance.globalVariableSet.intVariable[600], Application.runInBackground, Screen.sleepTimeout));
 				Assert.Equal((960, 540), (Screen.width, Screen.height));
 				// Written when the screen closes (updateconfig), read by the next start.
@@ -57,7 +55,7 @@ namespace DalraDor.Tests.Runtime.Config
 			Assert.Equal("二つ目。", NextMessage("一つ目。"));
 			// The shown message is drawn again in English when the language changes.
 			Cs2Engine.Press(Key.Escape);
-			Cs2Engine.Frames(120);
+			Host.GameHost.Run(120);
 			Cs2Engine.Press(Key.Enter);
 			Assert.Equal("Third.", NextMessage("Second."));
 			Assert.Equal("{\"current\":2}", System.IO.File.ReadAllText(Path.Combine(game, "savedata", "LanguageSeting.json")));

@@ -33,12 +33,15 @@ namespace DalraDor.Tests.Runtime.Config
 		}
 
 		/// <summary>Writes a file under the data root (DalraDor/), replacing the sample's.</summary>
-		protected void Write(string path, string text)
+		public void Write(string path, string text)
 		{
 			path = Path.Combine(game, "DalraDor", path);
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
 			System.IO.File.WriteAllText(path, text);
 		}
+
+		/// <summary>A config file the engine saved (savedata/, with its hash), as text.</summary>
+		protected string Saved(string name) => System.Text.Encoding.UTF8.GetString(new Utility.BinaryFile(Path.Combine(game, "savedata", name)).LoadWithHash());
 
 		static string Sample([CallerFilePath] string src = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(src), "../../../../sample/DalraDor"));
 
@@ -55,7 +58,7 @@ namespace DalraDor.Tests.Runtime.Config
 		}
 
 
-		public void Dispose()
+		public virtual void Dispose()
 		{
 			Console.SetOut(console);
 			EngineReset.Fresh();

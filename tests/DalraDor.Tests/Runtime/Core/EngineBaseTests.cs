@@ -35,8 +35,7 @@ namespace DalraDor.Tests.Runtime.Core
 			Assert.Equal(new Color32[] { new(0, 0, 255, 255), new(255, 255, 255, 128), new(255, 0, 0, 255), new(0, 255, 0, 255) }, tex.GetPixels32());
 
 			Assert.Null(LoaderWebP.Loader("bad", webp[..30], true));
-			var png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAYAAABytg0kAAAAE0lEQVR42mP4z8DwHwyBNAgwAABIyQj4xTT9BQAAAABJRU5ErkJggg==");
-			Assert.Equal(2, new FileMem("png", png).ReadTexture2D().width);
+			Assert.Equal(2, new FileMem("png", global::DalraDor.Tests.FileSystem.DataRoot.Png).ReadTexture2D().width);
 		}
 
 		// dic_reg marks an append only for a new entry; the global save keeps the table through Export/Import.

@@ -21,21 +21,6 @@ namespace DalraDor.Tests.Runtime.Cs2
 	public sealed class Cs2Engine : IDisposable
 	{
 		readonly string root = Path.Combine(Path.GetTempPath(), "cs2-" + Guid.NewGuid().ToString("N")[..8]);
-		readonly List<(FieldInfo field, object value)> singletons = new List<(FieldInfo, object)>();
-
-		void SetAsideSingletons()
-		{
-			var kinds = new[] { typeof(SingletonClass<>), typeof(KeyManager<,>), typeof(Manager<,>) };
-			foreach (var type in typeof(DalraDor).Assembly.GetReferencedAssemblies().Select(Assembly.Load).Append(typeof(DalraDor).Assembly).SelectMany(a => a.GetTypes()))
-				for (var b = type.BaseType; b != null; b = b.BaseType)
-				{
-					var field = b.IsGenericType && !b.ContainsGenericParameters && kinds.Contains(b.GetGenericTypeDefinition()) ? b.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic) : null;
-					if (field == null || singletons.Any(s => s.field == field)) continue;
-					singletons.Add((field, field.GetValue(null)));
-					field.SetValue(null, null);
-				}
-		}
-
 		public Cs2Engine()
 		{
 			var dirs = new[] { ("CONFIG", "", "config"), ("SCENE", "txt", "scene"), ("FESCRIPT", "fes", "fes"), ("LOCALIZE", "txt", "loc"), ("", "", "etc") };
@@ -59,9 +44,7 @@ namespace DalraDor.Tests.Runtime.Cs2
 			Write("scene/s06.txt", "#s06\n\t最後\n");
 			Write("config/SaveConfig.json", "{\"SavePath\":\"%APP%/savedata\",\"ThumbnailWidth\":32,\"ThumbnailHeight\":18,\"QuickSaveNo\":5000,\"QuickSaveCount\":10}");
 
-			PlayerLoop.Reset();
-			PlayerLoop.Errors.Clear();
-			SetAsideSingletons();
+			EngineReset.Fresh();
 			Host.GameHost.Build(root);
 			for (int i = 0; i < 3 && !DalraDor.Instance.isModuleInitialized; i++) PlayerLoop.RunFrame();
 			Assert.True(DalraDor.Instance.isModuleInitialized, string.Join("\n", PlayerLoop.Errors));
@@ -85,25 +68,18 @@ namespace DalraDor.Tests.Runtime.Cs2
 			return task;
 		}
 
-		public static void Frames(int count)
-		{
-			for (int i = 0; i < count; i++) PlayerLoop.RunFrame();
-		}
-
 		/// <summary>Presses the key for one frame (Enter is decide); the player sees it on the frame after.</summary>
 		public static void Press(Key key = Key.Enter)
 		{
 			Keyboard.current.Press(key);
-			Frames(1);
+			Host.GameHost.Run(1);
 			Keyboard.current.Release(key);
-			Frames(2);
+			Host.GameHost.Run(2);
 		}
 
 		public void Dispose()
 		{
-			DevelopManager.Instance.End();
-			PlayerLoop.Reset();
-			foreach (var (field, value) in singletons) field.SetValue(null, value);
+			EngineReset.Fresh();
 			try { Directory.Delete(root, true); } catch (IOException) { }
 		}
 	}
@@ -120,17 +96,17 @@ namespace DalraDor.Tests.Runtime.Cs2
 		{
 			var task = engine.Start("s01");
 			var player = task.GetPlayer();
-			Cs2Engine.Frames(3);
+			Host.GameHost.Run(3);
 			// The first step waits for input with the name and the message shown.
 			Assert.True(player.novelCommand.IsInputWait);
 			Assert.Equal((1, "太郎", "「こんにちは」"), (player.GetCurrentStepNo(), player.CurrentName, player.GetCs2Data().messageWindow.currentMessage));
 			Assert.Equal(3, Var(10));
-			Cs2Engine.Frames(3);
+			Host.GameHost.Run(3);
 			Assert.Equal(1, player.GetCurrentStepNo());
 
 			// Decide runs the condition: next loads s02 in a new task whose player takes over the scene data.
 			Cs2Engine.Press();
-			Cs2Engine.Frames(2);
+			Host.GameHost.Run(2);
 			var next = ModuleDalraDor2.DalraDor2.cs2Player;
 			Assert.NotSame(player, next);
 			Assert.True(task.IsEnd);
@@ -150,7 +126,7 @@ namespace DalraDor.Tests.Runtime.Cs2
 			// Skip stops at unread text unless the config allows it (the config is the engine's own).
 			ConfigData.Instance.Text.EnableSkipUnreadMessage = true;
 			engine.Start("s01").GetPlayer().ChangePlayMode(Cs2Player.PlayMode.Skip);
-			Cs2Engine.Frames(10);
+			Host.GameHost.Run(10);
 			// The mode is kept in the scene data, so it carries on through the jump to s02.
 			var last = ModuleDalraDor2.DalraDor2.cs2Player;
 			Assert.True(last.isQuit);
@@ -162,14 +138,14 @@ namespace DalraDor.Tests.Runtime.Cs2
 		public void JumpToAMissingStepIsRefusedAndAnExistingOneIsReached()
 		{
 			var task = engine.Start("s02");
-			Cs2Engine.Frames(3);
+			Host.GameHost.Run(3);
 			Assert.False(task.JumpLabel("s02.9"));
 			Assert.Equal(Cs2FlowManager.Flow.Scene, task.GetPlayer().flowManager.GetCurrentFlow());
 			Assert.Equal(1, task.GetPlayer().GetCurrentStepNo());
 
 			Assert.True(task.JumpLabel("s02.2"));
 			Assert.Equal(Cs2FlowManager.Flow.LabelJump, task.GetPlayer().flowManager.GetCurrentFlow());
-			Cs2Engine.Frames(120);
+			Host.GameHost.Run(120);
 			Assert.True(task.GetPlayer().isQuit);
 			Assert.Empty(PlayerLoop.Errors);
 		}
@@ -178,11 +154,11 @@ namespace DalraDor.Tests.Runtime.Cs2
 		public void CancelKeyOpensTheConfigAndPauseHoldsTheSceneUntilEachReturns()
 		{
 			var player = engine.Start("s01").GetPlayer();
-			Cs2Engine.Frames(3);
+			Host.GameHost.Run(3);
 			Cs2Engine.Press(Key.Escape);
 			Assert.Equal(Cs2FlowManager.Flow.Config, player.flowManager.GetCurrentFlow());
 			// The config script exits at once and the flow fades back; the key did not advance the scene.
-			Cs2Engine.Frames(90);
+			Host.GameHost.Run(90);
 			Assert.Equal((Cs2FlowManager.Flow.Scene, 1), (player.flowManager.GetCurrentFlow(), player.GetCurrentStepNo()));
 
 			ModuleDalraDor2.DalraDor2.OnToggleDevelopView(true);
@@ -199,7 +175,7 @@ namespace DalraDor.Tests.Runtime.Cs2
 		public void CallReturnsToTheLineAfterItAndAMissingLabelSkipsNothing()
 		{
 			var player = engine.Start("s03").GetPlayer();
-			Cs2Engine.Frames(3);
+			Host.GameHost.Run(3);
 			Assert.True(player.novelCommand.IsInputWait);
 			Assert.Equal((1, 1, 1), (Var(15), Var(13), Var(14)));
 			Assert.Empty(PlayerLoop.Errors);
@@ -212,7 +188,7 @@ namespace DalraDor.Tests.Runtime.Cs2
 			last?.Quit();
 			last?.Dispose();
 			var fes = (TaskFeScript)ScriptManager.Instance.LoadScript("fes", "kcs");
-			Cs2Engine.Frames(3);
+			Host.GameHost.Run(3);
 			var player = ModuleDalraDor2.DalraDor2.cs2Player;
 			Assert.Equal((1, "一つ目"), (player.GetCurrentStepNo(), player.GetCs2Data().messageWindow.currentMessage));
 			// F1 before any step change (no step buffer yet), Enter, F2: a new task replays the first step, child of the FES.
@@ -221,7 +197,7 @@ namespace DalraDor.Tests.Runtime.Cs2
 			Assert.Equal(2, player.GetCurrentStepNo());
 			Cs2Engine.Press(Key.F2);
 			// The load flow fades out, loads and fades in, half a second each.
-			Cs2Engine.Frames(100);
+			Host.GameHost.Run(100);
 			var loaded = ModuleDalraDor2.DalraDor2.cs2Player;
 			Assert.Equal(Cs2FlowManager.Flow.Scene, loaded.flowManager.GetCurrentFlow());
 			Assert.True(player.GetTask().IsEnd);
@@ -241,13 +217,13 @@ namespace DalraDor.Tests.Runtime.Cs2
 		public void BacklogOpenedAtTheThirdStepHoldsTheFirstTwoMessages()
 		{
 			var player = engine.Start("s05").GetPlayer();
-			Cs2Engine.Frames(3);
+			Host.GameHost.Run(3);
 			Cs2Engine.Press();
 			Cs2Engine.Press();
 			// PageUp opens the backlog (its script is missing, so it closes at once). The scene start made the log, so the
 			// first step's text went in when that step ended (newest first).
 			Cs2Engine.Press(Key.PageUp);
-			Cs2Engine.Frames(10);
+			Host.GameHost.Run(10);
 			Assert.Equal(3, player.GetCurrentStepNo());
 			Assert.Equal(new[] { (2, "二つ目\\n;"), (1, "一つ目\\n;") }, player.GetCs2Data().logInfo.Log.Select(n => (n.step, n.message)));
 			Assert.Empty(PlayerLoop.Errors);
@@ -257,7 +233,7 @@ namespace DalraDor.Tests.Runtime.Cs2
 		public void SceneFileThatSimplyEndsWaitsAtItsEnd()
 		{
 			var player = engine.Start("s06").GetPlayer();
-			Cs2Engine.Frames(3);
+			Host.GameHost.Run(3);
 			// Each press past the last step finds no label to read ahead from.
 			Cs2Engine.Press();
 			Cs2Engine.Press();
@@ -269,9 +245,9 @@ namespace DalraDor.Tests.Runtime.Cs2
 		public void MovieHoldsTheScriptUntilItEnds()
 		{
 			var player = engine.Start("s04").GetPlayer();
-			for (int i = 0; i < 10 && player.flowManager.GetCurrentFlow() != Cs2FlowManager.Flow.Movie; i++) Cs2Engine.Frames(1);
+			for (int i = 0; i < 10 && player.flowManager.GetCurrentFlow() != Cs2FlowManager.Flow.Movie; i++) Host.GameHost.Run(1);
 			Assert.Equal(("ma", 0), (player.GetCs2Data().playMovieFileName, Var(16)));
-			for (int i = 0; i < 300 && !player.novelCommand.IsInputWait; i++) Cs2Engine.Frames(1);
+			for (int i = 0; i < 300 && !player.novelCommand.IsInputWait; i++) Host.GameHost.Run(1);
 			Assert.Equal(("mb", 1), (player.GetCs2Data().playMovieFileName, Var(16)));
 			Assert.Empty(PlayerLoop.Errors);
 		}

@@ -14,7 +14,7 @@ namespace DalraDor.Tests.Runtime.Cs2
 		{
 			int Shown() => Object.FindObjectsOfType<TMPro.TextMeshPro>().Count(t => t.text != "" && t.color.a > 0 && t.gameObject.activeInHierarchy);
 			for (int f = 0; f < 300 && Shown() == 0; f++) PlayerLoop.RunFrame();
-			Cs2Engine.Frames(10);
+			Host.GameHost.Run(10);
 			return Shown();
 		}
 
@@ -28,7 +28,7 @@ namespace DalraDor.Tests.Runtime.Cs2
 			GameHost.Build(game);
 			var first = ShownTenFramesIn();
 			Assert.InRange(first, 1, 39);
-			Cs2Engine.Frames(60);
+			Host.GameHost.Run(60);
 			Cs2Engine.Press();
 			Assert.InRange(ShownTenFramesIn(), 1, first / 2);
 			Assert.Empty(PlayerLoop.Errors);

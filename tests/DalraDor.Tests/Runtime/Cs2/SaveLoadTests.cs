@@ -20,7 +20,7 @@ namespace DalraDor.Tests.Runtime.Cs2
 			// Saved at the first step (no step snapshot yet).
 			// The Save key (not S, the develop scene select); the screen closes with a fade that takes no input.
 			Cs2Engine.Press(Key.F5);
-			Cs2Engine.Frames(120);
+			Host.GameHost.Run(120);
 			Assert.Equal(1, GlobalData.Instance.globalVariableSet.intVariable[600]);
 			Assert.All(new[] { "savedata0003.dat", "previewdata0003.dat" }, f => Assert.True(System.IO.File.Exists(Path.Combine(game, "savedata", f))));
 			Cs2Engine.Press(Key.Enter);

@@ -15,6 +15,8 @@ using DalraDor.MessagePipe;
 using DalraDor.Value;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using DalraDor.Tests.Runtime.Config;
+using DalraDor.Tests.Runtime.Cs2;
 using Xunit;
 
 namespace DalraDor.Tests.Runtime.Develop
@@ -23,52 +25,27 @@ namespace DalraDor.Tests.Runtime.Develop
 	/// The sample game copied to a temp folder with more CS2 scenes (each showing bg 1 and fg 1), booted by the host with TestFes
 	/// (which starts 0_02_06) while a pipe server plays the developer tool that the engine's pipe client connects to.
 	/// </summary>
-	public sealed class DevelopGame : IDisposable
+	public sealed class DevelopGame : SampleGame
 	{
-		readonly string data = Path.Combine(Path.GetTempPath(), "dalradordev-" + Guid.NewGuid().ToString("N"), "DalraDor");
 		public readonly NamedPipeServerStream Pipe = new NamedPipeServerStream("DalraDor", PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
 		public readonly Task PipeConnected;
 		public readonly string FirstScene;
 
 		public DevelopGame()
 		{
-			var sample = Sample();
-			foreach (var f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".cslb")))
-			{
-				Write(Path.GetRelativePath(sample, f), "");
-				System.IO.File.Copy(f, Path.Combine(data, Path.GetRelativePath(sample, f)), true);
-			}
 			foreach (var scene in new[] { "0_02_06", "s02", "s03" }) Write($"scene/{scene}.txt", $"#{scene}\n\tbg 1 bg01\n\tfg 1 bg01\n\tdraw\n\t{scene} です\n");
-
-			EngineReset.Fresh();
 			PipeConnected = Pipe.WaitForConnectionAsync();
-			Host.GameHost.Build(Path.GetDirectoryName(data), typeof(TestFes));
-			Frames(10);
+			Host.GameHost.Build(game, typeof(TestFes));
+			Host.GameHost.Run(10);
 			FirstScene = Scene;
 		}
 
 		public static string Scene => DevelopManager.Instance.DebugInfo.GetDebugText().Split('\n')[0].Trim();
 
-		static string Sample([CallerFilePath] string src = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(src), "../../../../sample/DalraDor"));
-
-		public void Write(string name, string text)
-		{
-			var path = Path.Combine(data, name);
-			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			System.IO.File.WriteAllText(path, text);
-		}
-
-		public static void Frames(int n)
-		{
-			for (int i = 0; i < n; i++) PlayerLoop.RunFrame();
-		}
-
-		public void Dispose()
+		public override void Dispose()
 		{
 			Pipe.Dispose();
-			DalraDor.Instance.Develop.EndDebug();
-			EngineReset.Fresh();
-			Directory.Delete(Path.GetDirectoryName(data), true);
+			base.Dispose();
 		}
 	}
 
@@ -76,14 +53,6 @@ namespace DalraDor.Tests.Runtime.Develop
 	{
 		readonly DevelopGame game;
 		public DevelopToolTests(DevelopGame game) { this.game = game; }
-
-		static void Press(Key key)
-		{
-			Keyboard.current.Press(key);
-			PlayerLoop.RunFrame();
-			Keyboard.current.Release(key);
-			DevelopGame.Frames(2);
-		}
 
 		static string Scene => DevelopGame.Scene;
 
@@ -96,24 +65,24 @@ namespace DalraDor.Tests.Runtime.Develop
 			Assert.Equal("#0_02_06", game.FirstScene);
 			var view = DalraDor.Instance.SceneSelectObject.GetComponent<SceneSelectView>();
 			Assert.False(view.gameObject.activeSelf);
-			Press(Key.S);
+			Cs2Engine.Press(Key.S);
 			Assert.True(view.gameObject.activeSelf);
 			Assert.Subset(view.Contents.Select(c => c.Text).ToHashSet(), new HashSet<string> { "0_02_06", "s01", "s02", "s03" });
 
 			int index = view.Contents.FindIndex(c => c.Text == "s02");
-			for (int i = 0; i < index; i++) Press(Key.DownArrow);
+			for (int i = 0; i < index; i++) Cs2Engine.Press(Key.DownArrow);
 			Assert.Equal(index, view.SelectedIndex);
-			Press(Key.Enter);
+			Cs2Engine.Press(Key.Enter);
 			Assert.Equal("#s02", Scene);
 			Assert.False(view.gameObject.activeSelf);
 
 			game.Write("scene/s03.txt", "#s03\n\tbg 1 bg01\n\tdraw\n\ts03 です\n#s04\n\tさらに\n");
-			Press(Key.L);
-			Press(Key.S);
+			Cs2Engine.Press(Key.L);
+			Cs2Engine.Press(Key.S);
 			Assert.True(SpinWait.SpinUntil(() => { PlayerLoop.RunFrame(); return view.Contents.Any(c => c.Text == "s04"); }, 5000));
-			Press(Key.C);
+			Cs2Engine.Press(Key.C);
 			Assert.StartsWith("#s02", GUIUtility.systemCopyBuffer);
-			Press(Key.S);
+			Cs2Engine.Press(Key.S);
 			Assert.Empty(PlayerLoop.Errors);
 		}
 
@@ -124,7 +93,7 @@ namespace DalraDor.Tests.Runtime.Develop
 		public void VisualStatusViewMovesTheChosenGraphicAndPFlipsTheVramView()
 		{
 			var status = DalraDor.Instance.VisualStatusViewObject;
-			Press(Key.Q);
+			Cs2Engine.Press(Key.Q);
 			Assert.True(status.activeSelf);
 			var input = new Dictionary<int, List<Action>>();
 			Host.GameHost.QueueClick(input, 1, new Vector2(210, 700));
@@ -136,12 +105,12 @@ namespace DalraDor.Tests.Runtime.Develop
 			Assert.Equal(("FG 1", "bg01"), (view.ViewText.text, view.ViewFile.text));
 			var fg = KeyManager<GraphicManager, CsGraphic>.Instance["fg 1"];
 			Assert.Equal((100f, 100f), (fg.Status.Position.x, fg.GraphicBaseGameObject.transform.localPosition.x));
-			Press(Key.Q);
+			Cs2Engine.Press(Key.Q);
 			Assert.Equal((false, 0f), (status.activeSelf, fg.Status.Position.x));
 
-			Press(Key.P);
+			Cs2Engine.Press(Key.P);
 			Assert.NotNull(GameObject.Find("VramViewCamera"));
-			Press(Key.P);
+			Cs2Engine.Press(Key.P);
 			Assert.Null(GameObject.Find("VramViewCamera"));
 		}
 

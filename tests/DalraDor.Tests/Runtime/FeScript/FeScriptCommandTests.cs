@@ -26,17 +26,7 @@ namespace DalraDor.Tests.Runtime.FeScript
 				+ "{\"tag\":\"LUA\",\"ext\":\"lua\",\"sub\":[{\"prefix\":\"\",\"path\":\"lua\"}]}]}");
 			Write("scene/none.txt", "");
 			EngineReset.Fresh();
-			Application.dataPath = Path.Combine(game, "Game_Data").Replace('\\', '/');
-			var main = new GameObject("Main Camera") { tag = "MainCamera" };
-			main.AddComponent<Camera>();
-			main.AddComponent<AspectCamera>();
-			new GameObject("Camera2D").AddComponent<Camera>();
-			new GameObject("Camera3D").AddComponent<Camera>();
-			new GameObject("DalraDor").AddComponent<DalraDor>();
-			new GameObject("Cs2InputManager").AddComponent<Cs2InputManager>();
-			new GameObject("AudioManager").AddComponent<AudioManager>();
-			var font = new GameObject("font").AddComponent<global::DalraDor.Text.TextMeshProFont>();
-			(font.DisplayName, font.FontKeyName, font.Asset) = ("Font", "font", new TMPro.TMP_FontAsset());
+			Host.GameHost.Build(game);
 			PlayerLoop.RunFrame();
 		}
 
@@ -56,11 +46,6 @@ namespace DalraDor.Tests.Runtime.FeScript
 			task.fesPlayer.Initialize(SystemData.ReferenceVram.Game, 1000);
 			task.fesPlayer.Start();
 			return task.fesPlayer;
-		}
-
-		public static void Frames(int count)
-		{
-			for (int i = 0; i < count; i++) PlayerLoop.RunFrame();
 		}
 
 		public void Dispose()
@@ -86,14 +71,14 @@ namespace DalraDor.Tests.Runtime.FeScript
 			Assert.NotNull(img);
 			Assert.Equal(2, player.ObjectManager.GetDimention("txt"));
 			Assert.Equal(new Vector3(10, 20, 0), img.Status.Position);
-			FesEngine.Frames(5);
+			Host.GameHost.Run(5);
 			Assert.Equal(0, player.GetPrivateVariable(1));
 			Assert.NotEqual(new Vector3(10, 20, 0), img.Status.Position);
-			FesEngine.Frames(10);
+			Host.GameHost.Run(10);
 			Assert.Equal(new Vector3(100, 200, 0), img.Status.Position);
 			Assert.Equal((1, 100, 200), (player.GetPrivateVariable(1), player.GetPrivateVariable(4), player.GetPrivateVariable(5)));
 			Assert.Equal(0, player.GetPrivateVariable(0));
-			FesEngine.Frames(35);
+			Host.GameHost.Run(35);
 			Assert.Equal(5, player.GetPrivateVariable(0));
 			Assert.Equal(6, player.GetPrivateVariable(2));
 			Assert.Equal(new Vector3(100, 200, 0), img.Status.Position);
@@ -108,7 +93,7 @@ namespace DalraDor.Tests.Runtime.FeScript
 		{
 			var player = engine.Start("btn", "#DEFINE\nPLANE pl\nBUTTON btn\n#OBJECT POS SIZE\npl 50,0 1280,720\n#OBJECT POS SIZE PRI PL\nbtn 50,100 200,40 10 pl\n"
 				+ "#START\n\twaitkey\n\t\\0 = \\0 + 1\n\t\\2 = _CLICK_L_\n#btn.PUSH_L\n\t\\1 = \\1 + 1\n");
-			FesEngine.Frames(3);
+			Host.GameHost.Run(3);
 			Assert.Equal((0, 0), (player.GetPrivateVariable(0), player.GetPrivateVariable(1)));
 			int id = player.ObjectManager.GetObject("btn").objectID;
 			foreach (var (x, expected) in new[] { (50, (1, 0, -1)), (200, (2, 1, id)) })
@@ -116,9 +101,9 @@ namespace DalraDor.Tests.Runtime.FeScript
 				var mouse = Mouse.current;
 				mouse.Move(new Vector2(x, 600));
 				mouse.leftButton.Press();
-				FesEngine.Frames(2);
+				Host.GameHost.Run(2);
 				mouse.leftButton.Release();
-				FesEngine.Frames(3);
+				Host.GameHost.Run(3);
 				Assert.Equal(expected, (player.GetPrivateVariable(0), player.GetPrivateVariable(1), player.GetPrivateVariable(2)));
 			}
 			Assert.Empty(PlayerLoop.Errors);
@@ -131,7 +116,7 @@ namespace DalraDor.Tests.Runtime.FeScript
 		{
 			var player = engine.Start("nvs", "#DEFINE\nNVSTRING msg\n#OBJECT POS SIZE\nmsg 80,550 100,40\n"
 				+ "#START\n\tmsg fontsize 20\n\tmsg text あいうえおかきくけこさしすせそ\n\tmsg draw\n\tgoto IDLE\n#IDLE\n\twait 1\n\tmsg endpos \\0 \\1\n");
-			FesEngine.Frames(3);
+			Host.GameHost.Run(3);
 			Assert.Equal((90, 50), (player.GetPrivateVariable(0), player.GetPrivateVariable(1)));
 			var chars = UnityEngine.Object.FindObjectsOfType<TMPro.TextMeshPro>().Where(t => t.text != "").Select(t => t.transform.position).ToList();
 			Assert.Equal(10, chars.Count);
@@ -146,7 +131,7 @@ namespace DalraDor.Tests.Runtime.FeScript
 		{
 			var player = engine.Start("ifelse", "#START\n\twait 1\n\t\\0 = \\0 + 1\n\tif \\0==1 \\1 = 1\n\telse \\1 = 2\n\tif \\0==5\n\t\\2 = 1\n\tendif\n"
 				+ "\t\\3 = 1\n\tif \\0==5\n\twait 600\n");
-			FesEngine.Frames(5);
+			Host.GameHost.Run(5);
 			Assert.Equal((1, 1, 0, 1), (player.GetPrivateVariable(0), player.GetPrivateVariable(1), player.GetPrivateVariable(2), player.GetPrivateVariable(3)));
 		}
 
@@ -158,7 +143,7 @@ namespace DalraDor.Tests.Runtime.FeScript
 			engine.Write("lua/UI/quit.lua", "function onLoad() cs.exit(7) end\n");
 			var player = engine.Start("uiexit", "#START\n\texecscript lua quit\n\twait 3\n\t\\0 = _EXITCODE_\n\texitscript\n"
 				+ "\texecscript lua quit\n\twait 3\n\t\\1 = _EXITCODE_\n\twait 600\n");
-			FesEngine.Frames(12);
+			Host.GameHost.Run(12);
 			Assert.Equal((7, 7), (player.GetPrivateVariable(0), player.GetPrivateVariable(1)));
 			Assert.Empty(PlayerLoop.Errors);
 		}

@@ -45,5 +45,20 @@ namespace DalraDor.Tests.Runtime.Sound
 			Assert.Equal(6, Regex.Matches(log.ToString(), "Sound Play").Count);
 			Assert.Empty(PlayerLoop.Errors);
 		}
+
+		// The sample's scene starts bgm01 (0.25 s long); with both loop boundaries in table/LoopPoint.json the decoder loops
+		// between them and the BGM plays on.
+		[Fact]
+		public void BgmWithBothLoopBoundariesPlaysOn()
+		{
+			Write("table/LoopPoint.json", @"{ ""loopPoint"": [ { ""name"": ""bgm01.ogg"",
+				""timeIntroBoundary"": 0.02, ""timeLoopingBoundary"": 0.04, ""sampleIntroBoundary"": 800, ""sampleLoopingBoundary"": 1600 } ] }");
+			GameHost.Build(game);
+			GameHost.Run(120);
+
+			var bgm = Object.FindObjectsOfType<AudioSource>().Single(a => a.clip?.name == "bgm01");
+			Assert.True(bgm.isPlaying && bgm.time > 1f, string.Join("\n", PlayerLoop.Errors));
+			Assert.Empty(PlayerLoop.Errors);
+		}
 	}
 }

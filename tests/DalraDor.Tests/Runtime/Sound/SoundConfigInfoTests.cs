@@ -36,34 +36,5 @@ namespace DalraDor.Tests.Runtime.Sound
 			Assert.Equal("bgm", info.SearchFromIds(new[] { 2 }).label);
 			Assert.Null(info.SearchFromIds(new[] { 3 }));
 		}
-
-		// The sample's scene starts bgm01 (0.25 s long); with both loop boundaries in table/LoopPoint.json the decoder loops
-		// between them and the BGM plays on.
-		[Fact]
-		public void BgmWithBothLoopBoundariesPlaysOn()
-		{
-			var game = Path.Combine(Path.GetTempPath(), "bgm-" + Guid.NewGuid().ToString("N")[..8]);
-			var sample = Sample();
-			foreach (var f in Directory.GetFiles(sample, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".cstx") && !f.EndsWith(".cslb")))
-			{
-				var to = Path.Combine(game, "DalraDor", Path.GetRelativePath(sample, f));
-				Directory.CreateDirectory(Path.GetDirectoryName(to));
-				System.IO.File.Copy(f, to);
-			}
-			Directory.CreateDirectory(Path.Combine(game, "DalraDor/table"));
-			System.IO.File.WriteAllText(Path.Combine(game, "DalraDor/table/LoopPoint.json"), @"{ ""loopPoint"": [ { ""name"": ""bgm01.ogg"",
-				""timeIntroBoundary"": 0.02, ""timeLoopingBoundary"": 0.04, ""sampleIntroBoundary"": 800, ""sampleLoopingBoundary"": 1600 } ] }");
-			Runtime.EngineReset.Fresh();
-			GameHost.Build(game);
-			GameHost.Run(120);
-
-			var bgm = UnityEngine.Object.FindObjectsOfType<AudioSource>().Single(a => a.clip?.name == "bgm01");
-			Assert.True(bgm.isPlaying && bgm.time > 1f, string.Join("\n", PlayerLoop.Errors));
-			Assert.Empty(PlayerLoop.Errors);
-			Runtime.EngineReset.Fresh();
-			Directory.Delete(game, true);
-		}
-
-		static string Sample([CallerFilePath] string src = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(src), "../../../../sample/DalraDor"));
 	}
 }

@@ -19,19 +19,12 @@ namespace DalraDor.Tests.Runtime.Text
 		public NovelTextObjectTests(DataRoot data) { PlayerLoop.Reset(); }
 		public void Dispose() => PlayerLoop.Reset();
 
-		static TMP_FontAsset AddFont(string key, bool isRubi, int priority)
-		{
-			var font = new GameObject(key).AddComponent<TextMeshProFont>();
-			(font.DisplayName, font.FontKeyName, font.IsRubi, font.Priority, font.Asset) = (key, key, isRubi, priority, new TMP_FontAsset());
-			return font.Asset;
-		}
-
 		[Fact]
 		public void RubyLineAndEmojiBecomeTextObjectsUnderTheNovelLayer()
 		{
-			var body = AddFont("novel-body", false, -100);
-			var ruby = AddFont("novel-ruby", true, -100);
-			AddFont("novel-late", false, 5);
+			var body = TextMeshProFontTests.Add("novel-body", "novel-body", false, -100).Asset;
+			var ruby = TextMeshProFontTests.Add("novel-ruby", "novel-ruby", true, -100).Asset;
+			TextMeshProFontTests.Add("novel-late", "novel-late", false, 5);
 			PlayerLoop.RunFrame();  // fonts register at Start; the lowest priority of each kind is the default
 			EmojiManager.Instance.Add("★", FileManager.Instance.ReadAtxImage("IMAGE", "ev01a"), "ev01,a,2", 1);
 			// Initialize would park released emoji under the engine's reuse object; without the engine, one of its own.
@@ -68,7 +61,7 @@ namespace DalraDor.Tests.Runtime.Text
 		[Fact]
 		public void ParameterEscapesSetColourSizeAndTimingOfWhatFollows()
 		{
-			AddFont("novel-body", false, -100);
+			TextMeshProFontTests.Add("novel-body", "novel-body", false, -100);
 			PlayerLoop.RunFrame();
 			var layer = new NovelLayer();
 			layer.SetTextArea(new Vector2(0, 0), new Vector2(800, 300));

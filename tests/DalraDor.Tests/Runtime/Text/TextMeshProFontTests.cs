@@ -6,10 +6,11 @@ namespace DalraDor.Tests.Runtime.Text
 {
 	public class TextMeshProFontTests
 	{
-		static TextMeshProFont Add(string key, string name, bool isRubi, int priority)
+		/// <summary>A scene font (blank asset) that registers at its Start.</summary>
+		internal static TextMeshProFont Add(string key, string name, bool isRubi, int priority)
 		{
 			var font = new GameObject(name).AddComponent<TextMeshProFont>();
-			(font.DisplayName, font.FontKeyName, font.IsRubi, font.Priority) = (name, key, isRubi, priority);
+			(font.DisplayName, font.FontKeyName, font.IsRubi, font.Priority, font.Asset) = (name, key, isRubi, priority, new TMPro.TMP_FontAsset());
 			return font;
 		}
 
