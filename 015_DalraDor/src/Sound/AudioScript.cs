@@ -103,9 +103,11 @@ namespace DalraDor.Sound
             {
                 if (stmt.script != null)
                 {
+                    // A body that ends with a While reaches its end while it is asked; then this While counts its pass
+                    Statement inner = stmt.script.IsEnd() ? null : stmt.script.GetStatement();
                     if (!stmt.script.IsEnd())
                     {
-                        return stmt.script.GetStatement();
+                        return inner;
                     }
                     else
                     {
