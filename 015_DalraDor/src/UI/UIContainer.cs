@@ -10,7 +10,7 @@ namespace DalraDor.UI
 	/// </summary>
 	public abstract class UIContainer
 	{
-		protected UIManager Manager;
+		protected internal UIManager Manager;
 
 		public string Name { get; protected set; }
 		public bool IsActive { get; protected set; } = true;
@@ -38,6 +38,7 @@ namespace DalraDor.UI
 
 		public virtual void Dispose()
 		{
+			UIManager.Process.Release(this);
 			RootLayer?.Dispose();
 			RootLayer = null;
 

@@ -130,6 +130,15 @@ namespace DalraDor.UI
 
 
 		/// <summary>
+		/// Forgets a closing container's objects, so the next move or click goes to what is under the cursor.
+		/// </summary>
+		internal void Release(UIContainer container)
+		{
+			if (FocusUI?.ParentContainer == container) FocusUI = null;
+			if (TouchUI?.ParentContainer == container) TouchUI = null;
+		}
+
+		/// <summary>
 		/// タッチ状態の更新
 		/// </summary>
 		private void CheckTouch()

@@ -79,6 +79,23 @@ namespace DalraDor.Tests.FileSystem
 			return ms.ToArray();
 		}
 
+		/// <summary>An image of count buttons side by side, gap apart, each in 4 states (ids (b + 1) * 100 + state).</summary>
+		internal static byte[] Buttons(string name, int count, int width, int height, int gap)
+		{
+			var ms = new MemoryStream();
+			var w = new BinaryWriter(ms);
+			w.Write(AtxImageBase.Signature);
+			w.Write(count * (width + gap) - gap); w.Write(height);
+			w.Write(count * 4);
+			for (int b = 0; b < count; b++)
+				for (int state = 0; state < 4; state++)
+					Block(w, name, (b + 1) * 100 + state, b * (width + gap), 0, width, height, 0, 0, "norm");
+			w.Write(0);
+			w.Write(1);
+			w.Write("t0"); w.Write(Png.Length); w.Write(Png);
+			return ms.ToArray();
+		}
+
 		internal static void Block(BinaryWriter w, string name, int id, int x, int y, int width, int height, int ax, int ay, string blend)
 		{
 			w.Write(name);

@@ -1246,6 +1246,8 @@ namespace DalraDor.Module.FeScript
 		{
 			if (UIScript != null)
 			{
+				// Closed as the UI's own exit does, so a later execscript loads it again
+				UIScript.Manager.RemoveContainer(UIScript);
 				UIScript.Dispose();
 				UIScript = null;
 				PrivateVariableSet.IntVariable.SetValue("_EXITCODE_", -1, true);

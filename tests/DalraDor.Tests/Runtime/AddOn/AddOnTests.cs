@@ -146,7 +146,7 @@ namespace DalraDor.Tests.Runtime.AddOn
 			Write("table/voice1.json", "{\"voiceTable\":[]}");
 			Write("table/stage1.json", "{\"pointTable\":[{\"ID\":-1,\"Point\":100,\"Tension\":1,\"Pleasure\":0,\"Love\":0}],\"chainTable\":[]}");
 			Write("python/stage1.py", "# the stage script (PythonInstance runs none)\n");
-			System.IO.File.WriteAllBytes(Path.Combine(game, "DalraDor", "image", "minigame_result_tr.atx"), ResultButtons());
+			System.IO.File.WriteAllBytes(Path.Combine(game, "DalraDor", "image", "minigame_result_tr.atx"), DataRoot.Buttons("minigame_result_tr", 3, 400, 720, 40));
 
 			var fes = Boot("#START\n\texecaddon LP02MiniGameObject stage1\n" + Wait);
 			// Clicks over the result screen's exit button: during Main each one scores, on the result screen the first
@@ -159,23 +159,6 @@ namespace DalraDor.Tests.Runtime.AddOn
 			Assert.Equal(5, GlobalData.Instance.globalVariableSet.intVariable[641]);
 			Assert.Null(AddOn("LP02MiniGameObject").Find("LP02MiniGameMain"));
 			Assert.Empty(PlayerLoop.Errors);
-		}
-
-		/// <summary>The result screen's image: retry, tweet and exit buttons (4 states each) side by side, full height.</summary>
-		static byte[] ResultButtons()
-		{
-			var ms = new MemoryStream();
-			var w = new BinaryWriter(ms);
-			w.Write(AtxImageBase.Signature);
-			w.Write(1280); w.Write(720);
-			w.Write(12);
-			for (int b = 0; b < 3; b++)
-				for (int state = 0; state < 4; state++)
-					DataRoot.Block(w, "minigame_result_tr", (b + 1) * 100 + state, b * 440, 0, 400, 720, 0, 0, "norm");
-			w.Write(0);
-			w.Write(1);
-			w.Write("t0"); w.Write(DataRoot.Png.Length); w.Write(DataRoot.Png);
-			return ms.ToArray();
 		}
 	}
 }

@@ -135,16 +135,17 @@ namespace DalraDor.Tests.Runtime.FeScript
 			Assert.Equal((1, 1, 0, 1), (player.GetPrivateVariable(0), player.GetPrivateVariable(1), player.GetPrivateVariable(2), player.GetPrivateVariable(3)));
 		}
 
-		// A Lua UI run as the child script hands the code it exits with to _EXITCODE_, the second time too.
+		// A Lua UI run as the child script hands the code it exits with to _EXITCODE_. Closed by exitscript while open, or
+		// after it closed itself, it loads again.
 		[Fact]
 		public void LuaUIChildExitCodeReachesExitCode()
 		{
 			engine.Write("lua/UI/quit.jsonc", "{ \"default\": {}, \"file\": {} }");
-			engine.Write("lua/UI/quit.lua", "function onLoad() cs.exit(7) end\n");
+			engine.Write("lua/UI/quit.lua", "function onLoad() local n = cs.getFlag(101) + 1 cs.setFlag(101, n) if n > 1 then cs.exit(5 + n) end end\n");
 			var player = engine.Start("uiexit", "#START\n\texecscript lua quit\n\twait 3\n\t\\0 = _EXITCODE_\n\texitscript\n"
-				+ "\texecscript lua quit\n\twait 3\n\t\\1 = _EXITCODE_\n\twait 600\n");
-			Host.GameHost.Run(12);
-			Assert.Equal((7, 7), (player.GetPrivateVariable(0), player.GetPrivateVariable(1)));
+				+ "\texecscript lua quit\n\twait 3\n\t\\1 = _EXITCODE_\n\texitscript\n\texecscript lua quit\n\twait 3\n\t\\2 = _EXITCODE_\n\twait 600\n");
+			Host.GameHost.Run(18);
+			Assert.Equal((-1, 7, 8), (player.GetPrivateVariable(0), player.GetPrivateVariable(1), player.GetPrivateVariable(2)));
 			Assert.Empty(PlayerLoop.Errors);
 		}
 	}

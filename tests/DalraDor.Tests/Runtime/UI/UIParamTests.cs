@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using DalraDor.Host;
+using DalraDor.Tests.FileSystem;
 using DalraDor.Tests.Runtime.Config;
 using DalraDor.UI;
 using DalraDor.Utility;
@@ -41,30 +42,32 @@ namespace DalraDor.Tests.Runtime.UI
 	/// <summary>A Lua UI (UI/menu.jsonc + UI/menu.lua) loaded by the Lua main script and clicked through the host's 2D camera.</summary>
 	public sealed class LuaUITests : SampleGame
 	{
-		// A click outside closes the menu with exit code 9; its task leaves the "UI" group, so the main script opens it again.
+		// A click on button two closes the menu with exit code 2; its task leaves the "UI" group, so the main script opens it
+		// again, and the pointer moving off the closed menu's button reaches the new menu.
 		[Fact]
 		public void ClickOnEachButtonRunsItsOnClickAndOutsideOnCancelTwice()
 		{
 			Write("config/BootScript.json", "{ \"main\": \"lua\" }");
 			Write("lua/main.lua", "function Start()\n for i = 1, 2 do\n  ui.load('menu')\n  while ui.getActive('menu') ~= nil do cs.waitFrame(1) end\n end\n while true do cs.waitFrame(1) end\nend\n");
-			// sys_meswnd is 1200x180: button one covers screen y 0-180 (window y 720-540), two y 300-480 (window 420-240).
-			Write("lua/UI/menu.jsonc", "{ \"default\": { \"layer\": \"base\", \"disp\": true }, \"file\": { \"win\": \"sys_meswnd\" }, \"layerTree\": { \"base\": {} },\n"
+			// The buttons are 1200x180 in 4 states: one covers screen y 0-180 (window y 720-540), two y 300-480 (window 420-240).
+			System.IO.File.WriteAllBytes(System.IO.Path.Combine(game, "DalraDor/image/btn.atx"), DataRoot.Buttons("btn", 1, 1200, 180, 0));
+			Write("lua/UI/menu.jsonc", "{ \"default\": { \"layer\": \"base\", \"disp\": true, \"id\": \"100-103\" }, \"file\": { \"win\": \"btn\" }, \"layerTree\": { \"base\": {} },\n"
 				+ " \"button\": { \"one\": { \"file\": \"win\" }, \"two\": { \"file\": \"win\", \"pos\": \"0 300\" } } }");
-			Write("lua/UI/menu.lua", "function onLoad() cs.setEvent('onCancel', function(e) cs.setFlag(100, 9) cs.exit(9) end) end\n"
-				+ "function one.onClick() cs.setFlag(100, 1) end\nfunction two.onClick() cs.setFlag(100, 2) end\n");
+			Write("lua/UI/menu.lua", "function onLoad() cs.setEvent('onCancel', function(e) cs.setFlag(100, 9) end) end\n"
+				+ "function one.onClick() cs.setFlag(100, 1) end\nfunction two.onClick() cs.setFlag(100, 2) cs.exit(2) end\n");
 			GameHost.Build(game);
 			GameHost.Run(15);
 			for (int open = 0; open < 2; open++)
 			{
 				var menu = Assert.IsType<LuaContainerUI>(UIManager.GetManager("lua")["menu"]);
-				foreach (var (y, flag) in new[] { (700f, 1), (340f, 2), (100f, 9) })
+				foreach (var (y, flag) in new[] { (700f, 1), (100f, 9), (340f, 2) })
 				{
 					var input = new Dictionary<int, List<Action>>();
 					GameHost.QueueClick(input, 1, new Vector2(600, y));
 					GameHost.Run(5, input);
 					Assert.Equal(flag, VariableData.Instance.Data.IntVariable[100]);
 				}
-				Assert.Equal(9, menu.Task.ExitCode);
+				Assert.Equal(2, menu.Task.ExitCode);
 			}
 			Assert.Empty(PlayerLoop.Errors);
 		}
