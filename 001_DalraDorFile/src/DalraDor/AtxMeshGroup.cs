@@ -40,7 +40,7 @@ namespace DalraDor
 				if (rect == Rect.zero) {
 					rect = boundingBox;
 				} else {
-					RectExtension.Union(rect, boundingBox);
+					rect.Union(boundingBox);
 				}
 			}
 
