@@ -15,6 +15,9 @@ namespace DalraDor.File
 		/** キャッシュ順番リスト */
 		private LinkedList<CacheFileInfo> CacheOrder = new LinkedList<CacheFileInfo>();
 
+		/** キャッシュ操作の排他用 */
+		private readonly object SyncObject = new object();
+
 		/** キャッシュサイズ */
 		public int CacheSize { get; protected set; } = 0;
 		/** １キャッシュメモリ上限値 */
@@ -100,6 +103,7 @@ namespace DalraDor.File
 			}
 			var key = CacheFileInfo.FilenameToKey(fileName);
 			
+			lock (SyncObject) {
 			// キャッシュを探す
 			var info = Find(key);
 			if (info == null) {
@@ -112,9 +116,11 @@ namespace DalraDor.File
 				// Size is added to CacheSize only when loading finishes, on the loading task, and
 				// eviction runs there too. Entries still loading do not count toward the limit.
 				info.Load(new Action(()=> {
-					int size = info.Size;
-					CacheSize += size;
-					AdjustmentCacheSize();
+					lock (SyncObject) {
+						int size = info.Size;
+						CacheSize += size;
+						AdjustmentCacheSize();
+					}
 				}));
 			}
 
@@ -122,6 +128,7 @@ namespace DalraDor.File
 			// evictable only after every Open is matched by a Close.
 			info.CountUp();
 			ToFirst(info);
+			}
 			
 			return fileName;
 		}
@@ -132,11 +139,13 @@ namespace DalraDor.File
 		 */
 		public void Close(string fileName)
 		{
-			var info = Find(fileName);
+			var info = Find(CacheFileInfo.FilenameToKey(fileName));
 			if (info == null) {
 				return;
 			}
+			lock (SyncObject) {
 			info.CountDown();
+			}
 		}
 
 		/**
@@ -149,8 +158,10 @@ namespace DalraDor.File
 			// Only lower-cases the argument. Entries are stored under FilenameToKey form, so
 			// callers must pass that form to match.
 			string key = path.ToLower();
+			lock (SyncObject) {
 			if (Files.TryGetValue(key, out var info)) {
 				return info;
+			}
 			}
 			return null;
 		}
@@ -162,8 +173,10 @@ namespace DalraDor.File
 		private void ToFirst(CacheFileInfo info)
 		{
 			// The most recently used entry sits at the front. Eviction walks from the back.
+			lock (SyncObject) {
 			CacheOrder.Remove(info);
 			CacheOrder.AddFirst(info);
+			}
 		}
 
 		/**
