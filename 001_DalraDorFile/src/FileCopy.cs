@@ -85,7 +85,7 @@ namespace DalraDor.File
 
 			// ディレクトリはここまで
 			//
-			if (IsDirectory) {
+			if (IsDirectory || !IsExist) {
 				return;
 			}
 
