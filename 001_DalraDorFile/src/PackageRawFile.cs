@@ -155,6 +155,10 @@ namespace DalraDor.File
 				{
 					GetChildDirectoryList( subDir, ref list, false );
 				}
+				else
+				{
+					list.Add( subDir.Replace( '\\', '/' ) );
+				}
 			}
 		}
 
@@ -214,22 +218,23 @@ namespace DalraDor.File
 
 			foreach ( var data in dirList )
 			{
-				// The first segment is dropped, so results are relative to one level below the
-				// root; with searchChild false only two-segment paths count.
-				var list = data.Split( '/' );
+				// Results are relative to dir; with searchChild false only direct children count.
+				if ( dir.Length > 0 && data.Length <= dir.Length )
+					continue;
+				var rel = dir.Length > 0 ? data.Remove( 0, dir.Length + 1 ) : data;
+				if ( rel.Length == 0 )
+					continue;
+				var list = rel.Split( '/' );
 
 				if ( searchChild )
 				{
-					if ( list.Length >= 2 )
-					{
-						result.Add( string.Join( "/", list, 1, list.Length - 1 ) );
-					}
+					result.Add( rel );
 				}
 				else
 				{
-					if ( list.Length == 2 )
+					if ( list.Length == 1 )
 					{
-						result.Add( list[1] );
+						result.Add( rel );
 					}
 				}
 			}
