@@ -89,7 +89,7 @@ namespace DalraDor.File
                 if (cacheFile.CountDown(1))
                 {
                     files.Remove(key);
-                    file.Dispose();
+                    cacheFile.Dispose();
                     return true;
                 }
                 return false;
