@@ -245,9 +245,8 @@ namespace DalraDor.File
                 // protbufで処理する
                 using (Stream ms = new MemoryStream(data))
                 {
-                    // This branch is taken only when T can hold an ISaveData value, meaning T is
-                    // ISaveData itself or object.
-                    if (typeof(T).IsAssignableFrom(typeof(ISaveData)))
+                    // This branch is taken only when T implements ISaveData.
+                    if (typeof(ISaveData).IsAssignableFrom(typeof(T)))
                     {
                         SaveBuffer buffer = Serializer.Deserialize<SaveBuffer>(ms);
                         T t = new T();
@@ -909,7 +908,7 @@ namespace DalraDor.File
         /// <returns></returns>
         public int[] GetIntArray(string key)
         {
-            if (DataBuffer.TryGetValue(key, out var bytes))
+            if (DataBuffer.TryGetValue(key, out var bytes) && bytes != null)
             {
                 int componentSize = sizeof(int);
                 // Trailing bytes that do not fill a whole element are ignored. Example: 10 bytes
@@ -982,7 +981,7 @@ namespace DalraDor.File
         public float[] GetFloatArray(string key)
         {
 
-            if (DataBuffer.TryGetValue(key, out var bytes))
+            if (DataBuffer.TryGetValue(key, out var bytes) && bytes != null)
             {
                 int componentSize = sizeof(float);
                 // Same rounding down as the int array: a partial trailing element is dropped.
