@@ -40,7 +40,12 @@ namespace DalraDor.File
 				return true;
 			}
 			// write memory
-			if (StreamData.Length == 0) return false;
+			if (StreamData.Length == 0)
+			{
+				zip.PutNextEntry(new ZipEntry(zipPath));
+				zip.CloseEntry();
+				return true;
+			}
 			using (Stream streamToZip = new MemoryStream(StreamData))
 			{
 				var zipEntry = new ZipEntry(zipPath);
