@@ -97,7 +97,8 @@ namespace DalraDor.File
         }
         
         /// <summary>
-        /// path is this level's folder inside the archive, and subfolders get "path/key". Always
+        /// path is this level's folder inside the archive, and subfolders get "path/key" (just "key"
+        /// when path is empty). Always
         /// returns true; results from individual entries are not collected.
         /// </summary>
         public bool WriteZip(ZipOutputStream zip, string path)
@@ -105,7 +106,7 @@ namespace DalraDor.File
             var result = true;
             foreach (var d in Folders)
             {
-                var folderPath = path + "/" + d.Key;
+                var folderPath = string.IsNullOrEmpty(path) ? d.Key : path + "/" + d.Key;
                 d.Value.WriteZip(zip, folderPath?? "");
             }
             foreach (var d in Files)
