@@ -76,6 +76,7 @@ namespace DalraDor.File
             // original path, so its casing is kept. For example, ("Save", "save/a.bin") gives
             // "a.bin".
             if (src != dst.Substring(0,len)) return null;
+            if (len >= dst.Length) return null;
             if (dst[len] == '/')
             {
                 if (++len >= dst.Length) return null;
