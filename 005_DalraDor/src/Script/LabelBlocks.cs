@@ -694,14 +694,23 @@ namespace DalraDor.Script {
 		}
 
 		protected bool BinaryLoad (DalraDor.Utility.BinaryBuffer buffer) {
-			// Bounds by label are not saved, so after loading, TryGetLastLabel always uses the key
-			// scan.
+			// Bounds by label are not saved, so they are rebuilt from the loaded keys.
 			Clear ();
 			int blockCount = buffer.ReadInt();
 			for (int i = 0; i < blockCount; i++) {
 				string labelName = buffer.ReadString();
 				Block block = new Block (buffer);
 				flowBlocks[labelName] = block;
+				var name = SplitName (labelName);
+				if (name.Count == 2 && int.TryParse (name[1], out int value)) {
+					int currentValue;
+					if (!labelLimits.TryGetValue (name[0], out currentValue)) {
+						currentValue = 0;
+					}
+					if (value >= currentValue) {
+						labelLimits[name[0]] = value;
+					}
+				}
 			}
 
 			ScriptText = new MacroExpandedText (buffer);
