@@ -131,18 +131,19 @@ namespace DalraDor.Script
 
 			loadingFlag = true;
 
-			// LoadingTask is cleared before the callback and Save run, so IsLoading is already
-			// false while the cache is being written.
+			// LoadingTask is cleared after Save and before the callback, so IsLoading stays
+			// true while the cache is being written.
 			LoadingTask = EnumerateLabelsTask(files, () =>
 			{
 				IsOK = true;
 				loadingFlag = false;
+
+				Save();
+
 				LoadingTask = null;
 
 				loadingEndCallback?.Invoke();
 				loadingEndCallback = null;
-
-				Save();
 			});
 
 			// new Task creates an unstarted task, so it has to be started here.
@@ -155,9 +156,10 @@ namespace DalraDor.Script
 
 		public void LoadingWait()
 		{
-			if (LoadingTask != null)
+			var task = LoadingTask;
+			if (task != null)
 			{
-				LoadingTask.Wait();
+				task.Wait();
 			}
 		}
 
