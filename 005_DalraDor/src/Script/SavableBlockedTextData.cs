@@ -51,7 +51,7 @@ namespace DalraDor.Script
             }
 
             IsLoadOK = false;
-            return Load(FileBuffer);
+            return false;
         }
 
         public bool Load(byte[] data)
