@@ -23,6 +23,7 @@ namespace DalraDor.TaskUtility
         public int Count => this.Queue.Count;
 
         private readonly ConcurrentQueue<object> Queue = new ConcurrentQueue<object>(); //创建一个队列。
+        private readonly object SyncRoot = new object();
 
         public delegate void AddQueueEventHandler(object sender, AddQueueEventArgs e); //添加队列事件代理
         public event AddQueueEventHandler AddQueueEvent; //添加队列事件
@@ -67,7 +68,7 @@ namespace DalraDor.TaskUtility
             while (true)
             {
                 // Runs until the queue is empty, so items added during the loop are handled too.
-                if (!this.Queue.TryDequeue(out var bridge)) break;
+                if (!this.TryDequeue(out var bridge)) break;
                 callFunction(bridge);
             }
             return;
@@ -81,6 +82,7 @@ namespace DalraDor.TaskUtility
         /// <param name="callFunction"></param>
         public void Call(Func<object, bool> callFunction)
         {
+            lock (this.SyncRoot)
             while (true)
             {
                 // The head is only peeked, so the handler sees the item while it is still queued.
@@ -101,7 +103,7 @@ namespace DalraDor.TaskUtility
         /// <returns></returns>
         public bool TryDequeue(out object bridge)
         {
-            return this.Queue.TryDequeue(out bridge);
+            lock (this.SyncRoot) return this.Queue.TryDequeue(out bridge);
         }
         
         /// <summary>
@@ -144,7 +146,7 @@ namespace DalraDor.TaskUtility
         /// </summary>
         public void Clear()
         {
-            while (this.Queue.TryDequeue(out var bridge)) ;
+            while (this.TryDequeue(out var bridge)) ;
         }
 
     }
