@@ -22,6 +22,8 @@ namespace DalraDor.TaskUtility
 		private CancellationTokenSource expandingCancelSource;
 		private CancellationToken expandingCancelToken;
 
+		private readonly object startLock = new object();
+
 		//BridgeBuffer
 		private BridgeBuffer LoadingBridgeBuffer = new BridgeBuffer();
 		private BridgeBuffer ExpandingBridgeBuffer = new BridgeBuffer();
@@ -110,6 +112,8 @@ namespace DalraDor.TaskUtility
 		/// </summary>
 		public async void StartLoadingTaskAsync()
 		{
+			lock ( startLock )
+			{
 			if ( LoadingTask != null ) return;
 
 			loadingCancelSource = new CancellationTokenSource();
@@ -120,12 +124,23 @@ namespace DalraDor.TaskUtility
 				{
 					LoadingTaskMain();
 				} );
+			}
 
 			await LoadingTask;
 
+			bool loadingCancelled;
+			lock ( startLock )
+			{
+			loadingCancelled = loadingCancelSource.IsCancellationRequested;
 			LoadingTask = null;
 			loadingCancelSource.Dispose();
 			loadingCancelSource = null;
+			}
+
+			if ( !loadingCancelled && LoadingBridgeBuffer.Count > 0 )
+			{
+				StartLoadingTaskAsync();
+			}
 		}
 
 		/// <summary>
@@ -206,8 +221,11 @@ namespace DalraDor.TaskUtility
 		/// </summary>
 		private async void StartExpandingTaskAsync()
 		{
+			lock ( startLock )
+			{
 			if ( IsExpanding ) return;
 			IsExpanding = true;
+			}
 
 			expandingCancelSource = new CancellationTokenSource();
 			expandingCancelToken = expandingCancelSource.Token;
@@ -219,11 +237,17 @@ namespace DalraDor.TaskUtility
 
 			await ExpandingTask;
 
+			bool expandingCancelled = expandingCancelToken.IsCancellationRequested;
 			expandingCancelSource?.Dispose();
 			expandingCancelSource = null;
 
 			ExpandingTask = null;
 			IsExpanding = false;
+
+			if ( !expandingCancelled && ExpandingBridgeBuffer.Count > 0 )
+			{
+				StartExpandingTaskAsync();
+			}
 		}
 
 		private void ExpandingTaskMain()
