@@ -140,7 +140,7 @@ namespace DalraDor.Text
       float offsetPosX = 0;
       float offsetPosY = 0;
 
-      var offset = src.LineText[i].OffsetPosition;
+      var offset = src.OffsetPosition(i);
       IsVertical = src.IsVertical;
       if (!IsVertical)
       {
