@@ -507,7 +507,7 @@ namespace DalraDor.Text
 		{
 			if (row < 0) 
 			{
-				int textRow = GetTextRows(isWithoutRubi);
+				int textRow = GetTextRows(true);
 				row += textRow;
 			}
 			for (int index = 0; index < TextLines.Count; index++)
