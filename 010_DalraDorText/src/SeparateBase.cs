@@ -50,7 +50,8 @@ namespace DalraDor.Text
 			if(null == currentNode)
 			{
 				currentNode = Texts.First;
-				return true;
+				IsEnd = null == currentNode;
+				return !IsEnd;
 			}
 			
 			currentNode = currentNode.Next;
@@ -558,6 +559,7 @@ namespace DalraDor.Text
 		public SeparateEscape()
 		{
 			this.Type = SeparateType.Escape;
+			this.Text = new TextEnumerator();
 			EscapeString = new StringBuilder();
 		}
 
