@@ -5,7 +5,7 @@ namespace DalraDor
   public static class RectExtension
   {
     /// <summary>正常化</summary>
-    public static void Normalize(this Rect rect)
+    public static void Normalize(this ref Rect rect)
     {
       if (rect.width < 0)
       {
@@ -43,7 +43,7 @@ namespace DalraDor
     }
 
     /// <summary>联合</summary>
-    public static void Union(this Rect dstRect, Rect srcRect)
+    public static void Union(this ref Rect dstRect, Rect srcRect)
     {
       dstRect.xMin = Mathf.Min(dstRect.xMin, srcRect.xMin);
       dstRect.yMin = Mathf.Min(dstRect.yMin, srcRect.yMin);
