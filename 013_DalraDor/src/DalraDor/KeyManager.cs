@@ -21,9 +21,10 @@ namespace DalraDor
                 {
                     lock (syncObj)
                     {
-                        // The null check is not repeated inside the lock, so concurrent first
-                        // access can construct more than one instance.
-                        instance = new TClassName();
+                        // The null check is repeated inside the lock, so concurrent first
+                        // access constructs only one instance.
+                        if (instance == null)
+                            instance = new TClassName();
                     }
                 }
                 return instance;
