@@ -101,7 +101,7 @@ namespace DalraDor
                 }
             }
 
-            var strList = str.Split(new[] { separate }, System.StringSplitOptions.None);
+            var strList = separate.Length > 0 ? str.Split(new[] { separate }, System.StringSplitOptions.None) : new[] { str };
             list.AddRange(strList);
 
             return list;
