@@ -290,7 +290,7 @@ namespace DalraDor.Utility
             // IsLineEnd.
             if (IsLineEnd || !func(this.CurrentChar))
             {
-                IsLineEnd = CurrentColumn >= CurrentLineText.Length;
+                IsLineEnd = CurrentColumn >= LineLength;
                 return null;
             }
             var start = CurrentColumn;
