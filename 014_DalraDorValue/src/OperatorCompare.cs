@@ -73,7 +73,7 @@ namespace DalraDor.Value
             ValueData = valueData;
 
             var right = enumerator.Pop();
-            var left = enumerator.Pop();
+            var left = enumerator.Count > 0 ? enumerator.Pop() : null;
 
             if (left == null)
             {
