@@ -68,8 +68,8 @@ namespace DalraDor.Value
         {
             ValueData = valueData;
 
-            var right = enumerator.Pop();
-            var left = enumerator.Pop();
+            var right = enumerator.Count > 0 ? enumerator.Pop() : null;
+            var left = enumerator.Count > 0 ? enumerator.Pop() : null;
 
             if (left == null)
             {
