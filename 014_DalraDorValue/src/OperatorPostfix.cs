@@ -55,7 +55,7 @@ namespace DalraDor.Value
         {
             ValueData = valueData;
 
-            var left = enumerator.Pop();
+            var left = enumerator.Count > 0 ? enumerator.Pop() : null;
 
             if (left == null)
             {
