@@ -77,7 +77,7 @@ namespace DalraDor.Value
         {
             ValueData = valueData;
 
-            var right = enumerator.Pop();
+            var right = enumerator.Count > 0 ? enumerator.Pop() : null;
 
             if (right == null)
             {
