@@ -61,8 +61,8 @@ namespace DalraDor.Value
             // prefix '+'.
             if (prefix == "+" || prefix == "-")
             {
-                str = str.Substring(0, str.Length - 1);
-                if (ConvertSingleOperator(enumerator, str, left, right, false))
+                string head = str.Substring(0, str.Length - 1);
+                if (ConvertSingleOperator(enumerator, head, left, right, false))
                 {
                     // Step past the replaced operator first, so that the unary operator is
                     // inserted after it, next to the right operand.
