@@ -102,7 +102,7 @@ namespace DalraDor.Value
         {
             ValueData = valueData;
             ValueBase right = enumerator.Pop();
-            ValueBase left = enumerator.Pop();
+            ValueBase left = enumerator.Count > 0 ? enumerator.Pop() : null;
             if (left == null)
             {
                 ValueNumber vn = right as ValueNumber;
