@@ -336,12 +336,16 @@ namespace DalraDor.Value
 					break;
 				}
 
+				int errorCount = Errors.Count;
 				var nextOp = GetOperatorFromString(str);
 				if (nextOp == null) {
 					// Inside brackets anything that is not an operator is an error; at top level
 					// it simply ends the expression.
 					if (rightBracketChar != '\0') {
 						AddError(str, "式の途中に無効な文字があります");
+						return false;
+
+					} else if (Errors.Count > errorCount) {
 						return false;
 
 					} else {
@@ -704,7 +708,7 @@ namespace DalraDor.Value
 					// message.
 					return new ValueInt (int.Parse (val));
 				} else {
-					return new ValueFloat (float.Parse (val));
+					return new ValueFloat (float.Parse (val, CultureInfo.InvariantCulture));
 				}
 
 			} else {
@@ -714,7 +718,7 @@ namespace DalraDor.Value
 				isFloat |= BaseValue.IsFloat;
 				if (isFloat) {
 					BaseValue.GetFloat (out float baseValue);
-					float valueF = float.Parse (val);
+					float valueF = float.Parse (val, CultureInfo.InvariantCulture);
 					return new ValueFloat (baseValue * valueF / 100f);
 				} else {
 					BaseValue.GetInt (out int baseValue);
@@ -1377,7 +1381,7 @@ namespace DalraDor.Value
 			}
 
 			if (flagFloat) {
-				if (float.TryParse (str.GetRange(startIndex), out float value)) {
+				if (float.TryParse (str.GetRange(startIndex), NumberStyles.Float, CultureInfo.InvariantCulture, out float value)) {
 					expressionStack.Push(new ValueFloat(value));
 					expressionStack.Current.Colmn = startIndex;
 					return (true);
