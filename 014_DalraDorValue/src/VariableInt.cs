@@ -21,12 +21,11 @@ namespace DalraDor.Value
             IsInt = true;
         }
         /// <summary>
-        /// Named references report Type Int, not VariableInt; only numbered ones report
-        /// VariableInt.
+        /// Named references report Type VariableInt, the same as numbered ones.
         /// </summary>
         public VariableInt(ValueData valueData, Variable<int> variable, string key) : base()
         {
-            Type = ValueType.Int;
+            Type = ValueType.VariableInt;
             ValueData = valueData;
             intVariable = variable;
             VariableKey = key;
