@@ -21,7 +21,7 @@ namespace DalraDor.AddOn
         {
             string text = FileAcc.Read(configFile);
             if (text != null) {
-                text.Replace("encoding=\"Shift_JIS\"", "encoding =\"UTF-8\"");
+                text = text.Replace("encoding=\"Shift_JIS\"", "encoding =\"UTF-8\"");
                 XmlReader xml = new XmlReader(text, "document");
                 if (xml != null) {
                     foreach (String name in xml.GetChildTag("")) {
