@@ -168,7 +168,7 @@ namespace DalraDor.AddOn
                         // Downloads are fetched by the file name key and saved under the same key,
                         // which is what CheckData later reads.
                         var info = dlinfo.dlList[downloadList[downloadIndex]];
-                        StartDownload(info.outfile, downloadList[downloadIndex]);
+                        StartDownload(downloadList[downloadIndex], downloadList[downloadIndex]);
                         progress.SetMessage(String.Format("{0} ({1}/{2})", downloadList[downloadIndex], downloadIndex + 1, downloadList.Count));
                         progress.SetMax(info.size);
                         flowStep = FlowStep.WaitDownload;
