@@ -348,7 +348,7 @@ namespace DalraDor.AddOn.MiniGameLP02 {
 					ResetChain(true);
 					// A wrong step restarts the chain search with this input, so it can begin a
 					// new chain.
-					checkChain(id, press);
+					checkChain(id, false);
 				}
 			}
 			return ret;
