@@ -197,7 +197,9 @@ namespace DalraDor.AddOn.MiniGameLP02
 					uiResult.EnableButton( true );
 					flow = Flow.Wait;
 				} else {
-					uiResult.EnableButton( true );
+					if( uiResult != null ){
+						uiResult.EnableButton( true );
+					}
 					flow = Flow.Wait;
 				}
 				break;
