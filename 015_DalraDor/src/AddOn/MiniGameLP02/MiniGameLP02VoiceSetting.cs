@@ -156,6 +156,7 @@ namespace DalraDor.AddOn.MiniGameLP02
 				AudioManager.Instance.Play( channel, false );
 				AudioManager.Instance.SetVolume( channel, 1.0f );
 				chId[nextIndex] = channel;
+				Priority[nextIndex] = prioriy;
 				Time[nextIndex] = time;
 				MinTime[nextIndex] = mintime;
 			}
@@ -171,6 +172,8 @@ namespace DalraDor.AddOn.MiniGameLP02
 				AudioManager.Instance.Stop( chId[index] );
 				AudioManager.Instance.Close( chId[index] );
 				chId[index] = -1;
+				Remain[index] = 0.0f;
+				Priority[index] = 0;
 			}
 		}
 
