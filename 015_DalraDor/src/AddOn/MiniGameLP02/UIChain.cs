@@ -225,10 +225,9 @@ public class UIChain : UIBase {
 				}
 			}
 			for (int mode = 0; mode < 5; mode++) {
-				if (imgChain5[mode] != null && !imgChain5[mode].Status.IsDisplay) {
-					// This touches only marks that are already hidden, clearing their timers so
-					// none of them can start animating; marks of the other row that are on screen
-					// stay visible.
+				if (imgChain5[mode] != null) {
+					// This hides every mark of the other row, clearing their timers so
+					// none of them can start animating.
 					imgChain5[mode].Status.IsDisplay = false;
 					Remain5[mode] = 0f;
 					RemainOut5[mode] = 0f;
@@ -248,7 +247,7 @@ public class UIChain : UIBase {
 				}
 			}
 			for (int mode = 0; mode < 3; mode++) {
-				if (imgChain3[mode] != null && !imgChain3[mode].Status.IsDisplay) {
+				if (imgChain3[mode] != null) {
 					imgChain3[mode].Status.IsDisplay = false;
 					Remain3[mode] = 0f;
 					RemainOut3[mode] = 0f;
