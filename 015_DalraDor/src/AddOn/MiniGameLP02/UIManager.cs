@@ -384,7 +384,7 @@ namespace DalraDor.AddOn.MiniGameLP02
 				{
 					// The as cast gives null if the Bonus part was never added. This check then
 					// skips the bonus.
-					UIBonus bonus = (uiContents[UI.Bonus] as UIBonus);
+					UIBonus bonus = (GetUI(UI.Bonus) as UIBonus);
 					if (bonus != null)
 					{
 						bonus.DispBonus();
