@@ -70,11 +70,16 @@ namespace DalraDor.AddOn.MiniGameLP02
 				pos.x = 1920/2;
 				pos.y = 1080/2;
 			}
-			// The running pointCount gives each number its own range of mesh ids in imgPacking. It
-			// returns to 0 only in Reset.
+			// The running pointCount, cycling through 0 to 9, gives each live number its own range
+			// of mesh ids in imgPacking. It also returns to 0 in Reset.
+			if (PointList.Count >= 10)
+			{
+				PointList[0].Dispose();
+				PointList.RemoveAt(0);
+			}
 			Node add = new Node(uiManager, type, point, atxImage, pos, pointCount);
 			PointList.Add(add);
-			pointCount++;
+			pointCount = (pointCount + 1) % 10;
 		}
 
 		public override void SetAlpha(float alpha)
@@ -133,8 +138,8 @@ namespace DalraDor.AddOn.MiniGameLP02
 
 				int imgId = (int)UIManager.ImgID.Point + type * 100;
 				int priorityOffset = (int)UIManager.ImgPri.Point + type * 100;
-				// Mesh id = 1000 + type*100 + count*10 + digit. Once count reaches 10, these ids
-				// enter the range of the next type.
+				// Mesh id = 1000 + type*100 + count*10 + digit. Count stays below 10, so these ids
+				// stay within the range of this type.
 				imageId = imgId + (int)count * 10;
 
 				// The digits are taken from the lowest one first, so for 305, image[0] is 5,
