@@ -176,6 +176,10 @@ namespace DalraDor.AddOn.MiniGameLP02
 			currentScore = 0L;
 
 			imgBg.Status.IsDisplay = false;
+			foreach (var container in imgScore)
+			{
+				container.Status.IsDisplay = false;
+			}
 
 			SetScore(currentScore);
 			CheckUpdateImage();
