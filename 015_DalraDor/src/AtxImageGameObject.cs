@@ -548,7 +548,19 @@ namespace DalraDor
                 SetSubRendererLayer(0);
             }
 
+            bool hadComposite = (compositedTexture != null);
             DestroyComposite();
+
+            // The original mesh and materials come back once the composite is gone.
+            if (hadComposite && (this.AtxFileInfo != null) && (this.AtxFileInfo.atxImage != null) && (meshFilter != null))
+            {
+                meshFilter.mesh = CreateMesh(this.AtxFileInfo);
+                var materials = new Material[TextureCount];
+                ReloadMaterials(materials);
+                meshRenderer.materials = materials;
+                this.materials = materials;
+                SetStencil(Stencil);
+            }
 
             if (OwnerGraphic.GetBlurLevel() > 1.0f)
             {
