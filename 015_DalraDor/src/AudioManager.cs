@@ -733,21 +733,21 @@ namespace DalraDor
 			foreach (var sn in channelMap.Values)
 			{
 				var label = GetSoundLabel(sn);
-				// The BGM volume is read once per node; a BGM volume of 0 makes the ratio
-				// infinite.
+				// The BGM volume is read once per node; a BGM volume of 0 leaves the node
+				// unducked.
 				var bgmVolume = config.GetVolume("bgm", null);
 				var voicePlayingRatio = config.GetFinalVoicePlayingRatio(label, sn.soundName);
 
 				if (voicePlayingRatio != 1f)
 				{
 					// With a ratio of 0.5 and a BGM volume of 1 the target becomes half the user
-					// volume; on stop the target is the plain user volume.
-					var ratio = voicePlayingRatio / bgmVolume;
+					// volume; on stop the target is the configured user volume.
+					var ratio = bgmVolume > 0f ? voicePlayingRatio / bgmVolume : 1f;
 					if (ratio != 1f)
 					{
 						sn.fade = true;
 						sn.fadeStartVolume = GetCurrentVolume(sn);
-						sn.fadeTargeVolume = sn.volume;
+						sn.fadeTargeVolume = sn.configMute ? 0f : sn.volume * sn.configVolume;
 						if (play)
 						{
 							sn.fadeTargeVolume *= ratio;
