@@ -100,8 +100,8 @@ namespace DalraDor
 					return 0;
 				}
 				string nextKey = list[id[i]].next;
-				// A null next key throws here, because Dictionary rejects null keys.
-				if(Map.ContainsKey(nextKey) == false){
+				// A null next key is checked first, because Dictionary rejects null keys.
+				if(nextKey == null || Map.ContainsKey(nextKey) == false){
 					return 0;
 				}
 				list = Map[nextKey];
