@@ -107,9 +107,8 @@ namespace DalraDor
 					return 0;
 				}
 				string nextString = nowList[index[i]].next;
-				// An entry with no next name reaches ContainsKey with null, which throws
-				// ArgumentNullException.
-				if(DiffCollection.ContainsKey(nextString) == false){
+				// An entry with no next name has no nested list, so the count is 0.
+				if(nextString == null || DiffCollection.ContainsKey(nextString) == false){
 					return 0;
 				}
 				nowList = DiffCollection[nextString];
