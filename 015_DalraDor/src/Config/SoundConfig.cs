@@ -480,7 +480,7 @@ namespace DalraDor.Config
 		// ２つの設定情報をマージする（現状DefaultとSaveの想定）
 		private void MargeInfo( SoundConfigInfo to, SoundConfigInfo from)
 		{
-            // Copies volume, mute, play, voice and vpratio. voicemute, mixer, prefix and filetag
+            // Copies volume, mute, play, voice, voicemute and vpratio. mixer, prefix and filetag
             // keep their default values.
             foreach (KeyValuePair<string, SoundConfigInfo.InfoTreeNode> current in to.InfoMap)
             {
@@ -493,6 +493,7 @@ namespace DalraDor.Config
                     current.Value.play      = find.play;
                     current.Value.voice     = find.voice;
                     current.Value.vpratio   = find.vpratio;
+                    current.Value.voicemute = find.voicemute;
                 }
             }
 
