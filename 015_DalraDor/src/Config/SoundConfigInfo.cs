@@ -75,8 +75,11 @@ namespace DalraDor.Config
                 {
                     foreach(var childSrc in from.childs)
                     {
-                        var child = new InfoTreeNode();
-                        child.CopyMixer(childSrc);
+                        var child = (childs != null) ? childs.Find(c => c.label == childSrc.label) : null;
+                        if (child != null)
+                        {
+                            child.CopyMixer(childSrc);
+                        }
                     }
                 }
             }
