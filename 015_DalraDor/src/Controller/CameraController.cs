@@ -129,8 +129,10 @@ namespace DalraDor.Controller
                 {
                     camera.InitialSetting(key);
                     // The full command string becomes the key. An existing entry is overwritten
-                    // here without Dispose.
+                    // here and then disposed.
+                    var oldCamera = cameraManager[key];
                     cameraManager[key] = camera;
+                    if(oldCamera != null && oldCamera != camera) oldCamera.Dispose();
                 }
             }
         }
