@@ -223,8 +223,7 @@ namespace DalraDor.Controller
         }
 
         /// <summary>
-        /// Only CsEfkPlane instances are removed from the manager, but the plane is disposed in
-        /// every case.
+        /// The plane is removed from the manager and disposed, whatever its type.
         /// </summary>
         public void CommandRemove(string key)
         {
@@ -233,6 +232,8 @@ namespace DalraDor.Controller
                 var efk = plane as CsEfkPlane;
                 if (efk != null) {
                     planeManager.Remove( efk );
+                } else {
+                    planeManager.Remove( plane );
                 }
                 plane.Dispose();
             }
