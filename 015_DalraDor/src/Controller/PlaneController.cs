@@ -834,11 +834,10 @@ namespace DalraDor.Controller
 			List<CsMotion> motions = null;
 
 			// 引き継ぎ情報を拾う
-			if (planeManager[key] == null)
+			if (planeManager[key] != null)
 			{
-				// This branch runs only when the key has no plane, so links and motions are
-				// carried over only from an entry that is registered but null; an existing plane
-				// is replaced without disposing it or carrying anything over.
+				// This branch runs only when the key already holds a plane; its links and motions
+				// are carried over and it is removed before the new plane is made.
 				if (planeManager.ContainsKey(key))
 				{
 					CsLayerBase oldData = planeManager[key];
