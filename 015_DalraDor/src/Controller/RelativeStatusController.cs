@@ -159,8 +159,11 @@ namespace DalraDor.Controller
 		{
 			var panel = relativeStatusManager[key];
 
-			// No null check here, unlike CommandStop, so the key must already exist.
-			ClearCamera(panel);
+			// Keys that were never created are skipped, as in CommandStop.
+			if (panel != null)
+			{
+				ClearCamera(panel);
+			}
 		}
 
 		/// <summary>
