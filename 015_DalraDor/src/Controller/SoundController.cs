@@ -158,7 +158,7 @@ namespace DalraDor.Controller
 		{
 			foreach (var it in soundManager.Values)
 			{
-				if (!it.IsIncludeContinuation)
+				if (it != null && !it.IsIncludeContinuation)
 				{
 					// The first zero-time update applies any pending step. The second one, after
 					// termination, applies the final values before the list is cleared and the
@@ -170,7 +170,7 @@ namespace DalraDor.Controller
 
 					it.ClearMotion();
 
-					it.UpdateStatus();
+					UpdateStatus(it);
 				}
 			}
 		}
