@@ -13,6 +13,7 @@ namespace DalraDor
 	public class CsButtonPlane : CsLayerBase
 	{
 		private Vector2 plSize = new Vector2(0.0F, 0.0F);
+		private readonly System.Threading.SynchronizationContext mainContext = System.Threading.SynchronizationContext.Current;
 
 		//============================================================
 		// 初期化
@@ -44,7 +45,11 @@ namespace DalraDor
 		}
 		~CsButtonPlane()
 		{
-			Dispose();
+			// Unity objects may only be destroyed on the main thread.
+			if (isDispose == false && mainContext != null)
+			{
+				mainContext.Post(_ => Dispose(), null);
+			}
 		}
 		private void DestroyObject()
 		{
