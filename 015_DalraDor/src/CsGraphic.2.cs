@@ -386,6 +386,8 @@ namespace DalraDor
 			if (result)
 			{
 				Vector3 updateAnchor = this.AtxImageGameObject.anchor;
+				this.GetUpdateAnchor(out Vector3 anchor);
+				updateAnchor.z = anchor.z;
 				this.SetStatusAnchor(updateAnchor);
 
 				this.SetRectangles();
@@ -470,6 +472,11 @@ namespace DalraDor
 				return false;
 			}
 
+			if (anmPattern != null)
+			{
+				DeleteAnmAllPattern();
+				AtxImageGameObject = originalAtxImageGameObject;
+			}
 			AtxImageGameObject?.ClearObject();
 			// The current object is emptied and kept as the original, so it can be restored when
 			// the animation is removed. Every pattern is then added as a further component on the
@@ -859,16 +866,16 @@ namespace DalraDor
 		public override CsGraphic MakeClone()
 		{
 			var res = base.MakeClone();
-			// The reload runs on this instance, not on the clone that is returned.
-			if (res is CsGraphicAtrasTexture)
+			// The reload runs on the clone that is returned.
+			if (res is CsGraphicAtrasTexture clone)
 			{
 				if (atxImage != null)
 				{
-					this.ReadFile(atxImage, this.FileName, this.imageID);
+					clone.ReadFile(atxImage, this.FileName, this.imageID);
 				}
 				else
 				{
-					this.ReadFile(this.FileName);
+					clone.ReadFile(this.FileName);
 				}
 			}
 			return res;
