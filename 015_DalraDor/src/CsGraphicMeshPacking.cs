@@ -156,9 +156,10 @@ namespace DalraDor
 		private void UnionBoundingBox(CsGraphicMeshContainer mesh)
 		{
 			Rect rect = mesh.GetBoundingBox();
-			// Rect.Union is called on the copy returned by the property, so the result is
-			// discarded.
-			boundingBox.Union(rect);
+			// The union result is stored back into the property.
+			Rect box = boundingBox;
+			box.Union(rect);
+			boundingBox = box;
 		}
 
 		//色調モードを設定
