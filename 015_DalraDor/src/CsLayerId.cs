@@ -48,10 +48,12 @@ namespace DalraDor
 				return;
 			}
 
-			layerId = freeId;
-			// A clash with an existing ID still sets layerId but leaves the earlier layer
+			// A clash with an existing ID leaves layerId unknown and the earlier layer
 			// registered.
-			AddId(freeId, layer);
+			if (AddId(freeId, layer))
+			{
+				layerId = freeId;
+			}
 		}
 
 		public void SetFreeId(CsLayerBase layer)
