@@ -357,6 +357,7 @@ namespace DalraDor
             TargetModeFromSaveKey(targetKeyName);
             SetBlendMode(blendMode);
             SetMask(maskTextureName);
+            SetColorMode(colorMode);
 
             return result;
         }
