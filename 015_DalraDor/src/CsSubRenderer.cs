@@ -37,6 +37,11 @@ namespace DalraDor
         {
             // Order matters: CreateMesh reads the texture size and sets the camera target, and
             // CreateMaskRenderer adds components to the objects CreateMesh made.
+            if (OwnerGraphic.GetLinkPlane() as CsPlane == null)
+            {
+                return;
+            }
+
             CreateCamera();
             CreateTexture();
             CreateMesh();
@@ -278,6 +283,7 @@ namespace DalraDor
 
         public override void Enable(bool enable)
         {
+            base.Enable(enable);
             for (int i = 0; i < 3; ++i)
             {
                 if (blurCameraGameObject[i] != null)
@@ -294,6 +300,7 @@ namespace DalraDor
 
         public override void SetRenderingOrder(int order)
         {
+            base.SetRenderingOrder(order);
             if (blurRenderer[0] != null)
             {
                 blurRenderer[0].sortingOrder = order;
@@ -812,6 +819,7 @@ namespace DalraDor
 
         public override void Enable(bool enable)
         {
+            base.Enable(enable);
             // Only the quad is toggled. The camera stays inactive and draws only inside
             // Invalidate.
             if (maskRenderGameObject != null)
