@@ -414,8 +414,8 @@ namespace DalraDor
 
 		public void ChangeWindowResolution( Vector2 windowResolution, bool fullScreen = false )
 		{
-			// Returns without doing anything when the requested window size equals the stored one.
-			if ( SystemData.WindowResolution == windowResolution ) { return; }
+			// Returns without doing anything when the requested window size and screen mode equal the current ones.
+			if ( SystemData.WindowResolution == windowResolution && Screen.fullScreen == fullScreen ) { return; }
 
 			Vector2 screenResolution = SystemData.ScreenResolution;
 
