@@ -89,7 +89,7 @@ namespace DalraDor
 
                 if (type == LayerType.EplPlane)
                 {
-                    newPlane = new CsEfkPlane();
+                    newPlane = new CsEplPlane();
                 }
                 else if (type == LayerType.EfkPlane)
                 {
