@@ -93,7 +93,8 @@ namespace DalraDor
                     // Errors are checked before isDone, so a finished but failed request is
                     // reported as an error with IsDone left false.
                     if (request.result == UnityWebRequest.Result.ProtocolError
-                        || request.result == UnityWebRequest.Result.ConnectionError)
+                        || request.result == UnityWebRequest.Result.ConnectionError
+                        || request.result == UnityWebRequest.Result.DataProcessingError)
                     {
                         Debug.Log(request.error);
                         this.ErrorText = request.error;
