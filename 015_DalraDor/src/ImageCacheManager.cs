@@ -31,6 +31,7 @@ namespace DalraDor
 				if (null != data.Atx) data.Atx.Dispose();
 			}
 			Cache.Clear();
+			dataSizeCurrent = 0;
 		}
 
 		/// <summary>
