@@ -144,7 +144,8 @@ namespace DalraDor
 
 		private IEnumerable<string> GetDifferencePaths(Localize.LocalizePath newPaths, Localize.LocalizePath oldPaths)
 		{
-			// Both null throws here; SetLanguage calls this whenever the two languages differ.
+			// Both null yields no paths; SetLanguage calls this whenever the two languages differ.
+			if (null == oldPaths && null == newPaths) return Enumerable.Empty<string>();
 			if (null == oldPaths) return newPaths.ConvertPaths.Keys;
 			if (null == newPaths) return oldPaths.ConvertPaths.Keys;
 
