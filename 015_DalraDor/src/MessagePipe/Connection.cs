@@ -141,8 +141,14 @@ namespace DalraDor.MessagePipe
                 Tag = Server.Host
             };
 
-            await PublishAsync(client, data);
-            RemoveClient(name);
+            try
+            {
+                await PublishAsync(client, data);
+            }
+            finally
+            {
+                RemoveClient(name);
+            }
         }
 
         /// <summary>
@@ -173,7 +179,7 @@ namespace DalraDor.MessagePipe
                         Param = "Request",
                         Tag = Server.Host,
                     };
-                    PublishAsync(client, data);
+                    PublishConnectionRequestAsync(name, key, client, data);
                     return true;
                 }
             }
@@ -181,6 +187,24 @@ namespace DalraDor.MessagePipe
             // callback stays registered.
             callback(false);
             return false;
+        }
+
+        async Task PublishConnectionRequestAsync(string name, string key, ProviderClient<string, ParamObject> client, ParamObject data)
+        {
+            try
+            {
+                await PublishAsync(client, data);
+            }
+            catch (Exception)
+            {
+                ConnectionRequest request;
+                if (ConnectionRequests.TryGetValue(key, out request))
+                {
+                    ConnectionRequests.Remove(key);
+                    RemoveClient(name);
+                    request.Callback(false);
+                }
+            }
         }
 
         public void Publish(string clientName, ParamObject paramObject)
