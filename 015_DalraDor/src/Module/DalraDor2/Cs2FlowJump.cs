@@ -126,9 +126,12 @@ namespace DalraDor.Module.DalraDor2
 				}
 				fadeColor.a = this.fadePass / this.fadeTime;
 				this.fadeMesColor.a = this.fadePass / this.fadeTime;
-				// mesPlane is only created when the "jump" VRAM entry exists, so this call assumes
-				// that entry is present.
-				this.mesPlane.SetStatusColor(this.fadeMesColor);
+				// mesPlane is only created when the "jump" VRAM entry exists, so this call is
+				// skipped when that entry is absent.
+				if (this.mesPlane != null)
+				{
+					this.mesPlane.SetStatusColor(this.fadeMesColor);
+				}
 				if (this.fadePass >= fadeTime)
 				{
 					SetBoost();
@@ -176,7 +179,10 @@ namespace DalraDor.Module.DalraDor2
 				// The jump image fades out first while the mask stays black.
 				fadeColor.a = 1.0f - fadePass / fadeTime;
 				this.fadeMesColor.a = 1.0f - fadePass / fadeTime;
-				this.mesPlane.SetStatusColor(this.fadeMesColor);
+				if (this.mesPlane != null)
+				{
+					this.mesPlane.SetStatusColor(this.fadeMesColor);
+				}
 				if (fadePass >= fadeTime)
 				{
 					fadePass = 0.0f;
@@ -519,10 +525,12 @@ namespace DalraDor.Module.DalraDor2
 
 			// シーンスタートする
 			Debug.Log("LogJump start " + this.cs2Data.logReturnInitializeNode.SceneName);
-			// If the scene fails to load, this goes straight to fade-in without the finishing
-			// steps of LogRet2.
+			// If the scene fails to load, this releases the update hold, resumes play and goes
+			// to fade-in without the other finishing steps of LogRet2.
 			if (!this.cs2Data.novelCommand.LoadScene(this.cs2Data.logReturnInitializeNode.SceneName))
 			{
+				GraphicController.Instance.StayUpdateStatus(false);
+				this.cs2Data.novelCommand.ResumePlay();
 				this.localFlow = LocalFlow.FadeIn1;
 				return;
 			}
