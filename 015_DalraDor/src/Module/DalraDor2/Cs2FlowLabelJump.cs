@@ -106,7 +106,7 @@ namespace DalraDor.Module.DalraDor2
 				// image fades in.
 				fadeColor.a = this.fadePass / this.fadeTime;
 				this.fadeMesColor.a = this.fadePass / this.fadeTime;
-				this.mesPlane.SetStatusColor(this.fadeMesColor);
+				this.mesPlane?.SetStatusColor(this.fadeMesColor);
 				if (this.fadePass >= fadeTime)
 				{
 					SetBoost();
@@ -132,7 +132,7 @@ namespace DalraDor.Module.DalraDor2
 				}
 				fadeColor.a = 1.0f - fadePass / fadeTime;
 				this.fadeMesColor.a = 1.0f - fadePass / fadeTime;
-				this.mesPlane.SetStatusColor(this.fadeMesColor);
+				this.mesPlane?.SetStatusColor(this.fadeMesColor);
 				if (fadePass >= fadeTime)
 				{
 					fadePass = 0.0f;
