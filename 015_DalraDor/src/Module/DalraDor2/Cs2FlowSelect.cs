@@ -253,8 +253,8 @@ namespace DalraDor.Module.DalraDor2
 
 			var		csha = ModuleDalraDor2.DalraDor2;
 			cs2Player.novelCommand.IncrementReadInformation();
-			// If the branch scene fails to load, the global mode is set to Wait.
-			if(!cs2Player.novelCommand.LoadScene(cs2Data.selectParam[selectNo].next))
+			// If no choice was made or the branch scene fails to load, the global mode is set to Wait.
+			if(selectNo < 0  ||  !cs2Player.novelCommand.LoadScene(cs2Data.selectParam[selectNo].next))
 			{
 				cs2Data.GlobalMode.Set(GlobalMode.StatusType.Wait);
 			}
