@@ -26,11 +26,14 @@ namespace DalraDor.Module.DalraDor2
                 buttonState[i] = 1;
             }
             WndSet wndSet = cs2Data.wndInfo.GetCurrentSet();
-            // When there is no current window set, the arrays stay null, and ReleaseWindow, IsOpen
-            // and the other methods that index them would throw.
+            // When there is no current window set, the arrays are empty, so ReleaseWindow, IsOpen
+            // and the other methods that index them do nothing.
             if (wndSet != null) {
                 taskMenuWindow = new TaskFeScript[wndSet.Menu.Length];
                 fesPlayer = new FeScriptPlayer[wndSet.Menu.Length];
+            } else {
+                taskMenuWindow = new TaskFeScript[0];
+                fesPlayer = new FeScriptPlayer[0];
             }
             ChangeWindow();
         }
