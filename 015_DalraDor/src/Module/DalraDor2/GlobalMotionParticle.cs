@@ -121,6 +121,8 @@ public class GlobalMotionParticle : GlobalMotionBase
 		{
 			cs2Particle.Dispose();
 			cs2Particle = null;
+			AttachPlane = null;
+			execMotion = false;
 			return false;
 		}
 		cs2Particle.Play();
