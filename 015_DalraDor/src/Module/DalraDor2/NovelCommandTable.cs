@@ -138,9 +138,8 @@ namespace DalraDor.Module.DalraDor2
                 return key;
             }
 
-            // An empty second token, as from two spaces in a row, throws here because index 0 is
-            // read without a length check.
-            if ('#' == keys[1][0])
+            // An empty second token, as from two spaces in a row, is left unexpanded.
+            if (0 < keys[1].Length && '#' == keys[1][0])
             {
                 var _key = VariableData.Instance.GetParamInt(-1, keys[1]);
                 // A result of -1 is treated as unresolved and leaves the key unchanged.
