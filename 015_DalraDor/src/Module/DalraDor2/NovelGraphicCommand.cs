@@ -1056,7 +1056,7 @@ namespace DalraDor.Module.DalraDor2
             if (flipIndex != -1)
             {
                 //反転フラグがあれば反転フラグより前までが座標指定
-                posEndIndex = flipIndex;
+                posEndIndex = flipIndex - 1;
             }
 
             //座標補正
