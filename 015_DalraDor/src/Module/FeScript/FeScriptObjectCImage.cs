@@ -484,7 +484,10 @@ namespace DalraDor.Module.FeScript
 			imageAttribute = src.imageAttribute;
 			if (csGraphic != null)
 			{
-				csGraphic.Dispose();
+				if (!modeReference)
+				{
+					csGraphic.Dispose();
+				}
 				csGraphic = null;
 			}
 			modeReference = src.modeReference;
