@@ -230,6 +230,7 @@ namespace DalraDor.Module.FeScript
 			File = src.File;
 			containLangMacro = scriptPlayer.IsLangMacroInclude(File);
 			currentIdIndex = src.currentIdIndex;
+			setInitIds = src.setInitIds;
 			Initialize();
 			return true;
 		}
