@@ -334,6 +334,8 @@ namespace DalraDor.Module.FeScript
             foreach (var key in attachKeyBlock)
             {
                 var att = SearchAttribute(key.Value);
+                if (att == null)
+                    continue;
                 rect.x = att.x;
                 rect.y = att.y;
                 rect.width = att.width;
