@@ -1315,6 +1315,7 @@ namespace DalraDor.Module.FeScript
                                 // NUMBER takes the fixed value set through SetPropNumber or
                                 // GetPTypeParam, not a value from the save slot.
                                 num = loopProp.Value.number;
+                                str = string.Format("{0}", num);
                                 set = true;
                                 break;
 
