@@ -324,7 +324,7 @@ namespace DalraDor.Module.FeScript
                 position.x += marginX1;
                 position.y += marginY1;
                 position2.y -= marginY2;
-				novelLayer.SetTextArea(position, Size);
+				novelLayer.SetTextArea(position, position2);
 				novelLayer.SetKinsokuMargin(KinsokuMargin);
 			}
 		}
@@ -342,7 +342,7 @@ namespace DalraDor.Module.FeScript
                 position.x += (float)this.marginX1;
                 position.y += (float)this.marginY1;
                 position2.y -= (float)this.marginY2;
-                this.novelLayer.SetTextArea(position, this.Size);
+                this.novelLayer.SetTextArea(position, position2);
                 this.novelLayer.SetKinsokuMargin(KinsokuMargin);
                 this.AlignSize = this.Size;
                 this.SetBounds(this.AlignSize);
