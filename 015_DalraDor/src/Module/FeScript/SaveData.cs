@@ -38,9 +38,9 @@ namespace DalraDor.Module.FeScript
 		}
 		public static bool IsBrokenSaveData(int no)
 		{
-			// A cached slot is also reported as broken, because this check runs before the file
+			// A cached slot is reported as not broken, because this check runs before the file
 			// check.
-			if (SaveCache.Instance.Search(no) != null) return true;
+			if (SaveCache.Instance.Search(no) != null) return false;
 			if (ModuleDalraDor2.DalraDor2.SaveManager.IsBrokenSaveFile(no)) return true;
 			return false;
 		}
