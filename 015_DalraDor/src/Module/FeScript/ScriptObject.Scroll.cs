@@ -902,6 +902,11 @@ namespace DalraDor.Module.FeScript
                 {
                     barLength = underLength;
                 }
+                // The bar and its caps never exceed the track length.
+                if (barLength > barLengthMax - underLength)
+                {
+                    barLength = Mathf.Floor(barLengthMax - underLength);
+                }
                 // The bar's end caps take underLength on top of barLength, so they are subtracted
                 // from the travel as well.
                 enableMoveAreaMax = barLengthMax - barLength - underLength;
@@ -1222,7 +1227,7 @@ namespace DalraDor.Module.FeScript
 
                         // On release the knob snaps from the free drag position to the exact spot
                         // of the selected value.
-                        SetBarPosition(currentPosition);
+                        SetBarPosition(GetBarPosition());
                     }
                     break;
             }
@@ -1273,16 +1278,16 @@ namespace DalraDor.Module.FeScript
 
         public void SetBarPosition(int pos)
         {
-            currentPosition = pos;
+            currentPosition = pos - rangeMin;
             // beforePosition is updated too, so setting the value from script does not make the
             // next drag frame fire the scroll handler.
-            beforePosition = pos;
+            beforePosition = currentPosition;
             SetSliderPositionFromParam();
         }
 
         public int GetBarPosition()
         {
-            return currentPosition;
+            return currentPosition + rangeMin;
         }
 
         /// <summary>
