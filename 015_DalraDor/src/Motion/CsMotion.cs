@@ -586,7 +586,7 @@ public class CsMotion : ISaveData
             {
                 splineData[0].c[i] = splineData[2].c[i] / (splineData[3].x[i] - splineData[1].x[i]) - splineData[1].c[i] / (splineData[2].x[i] - splineData[0].x[i]);
                 splineData[num].c[i] = splineData[num - 1].c[i] / (splineData[num].x[i] - splineData[num - 2].x[i]) - splineData[num - 2].c[i] / (splineData[num - 1].x[i] - splineData[num - 3].x[i]);
-                splineData[0].c[i] = splineData[0].c[i] * Mathf.Pow(splineData[0].d[i], 2f) / (splineData[3].x[i] - splineData[1].x[i]);
+                splineData[0].c[i] = splineData[0].c[i] * Mathf.Pow(splineData[0].d[i], 2f) / (splineData[3].x[i] - splineData[0].x[i]);
                 splineData[num].c[i] = (0f - splineData[num].c[i]) * Mathf.Pow(splineData[num - 1].d[i], 2f) / (splineData[num].x[i] - splineData[num - 3].x[i]);
             }
 
