@@ -217,6 +217,7 @@ namespace DalraDor.Motion
 				// With a single parameter, y goes back to the default, and x is parsed as an
 				// integer using the current x, truncated, as the fallback.
 				Pos.y = DefaultStatus.Position.y;
+				Pos.z = defaultZ;
 				Pos.x = CalculateParamIntAt((int)TargetStatus.Position.x, param[0]);
 			}
 			else if (paramLength < 3)
