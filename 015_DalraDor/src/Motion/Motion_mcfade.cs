@@ -34,10 +34,11 @@ namespace DalraDor.Motion
 			float totalTime = Delay + endTime;
 			// Only the first EndTime of each cycle animates; during the Delay part the color is
 			// left as it is.
-			if (CsMotion.Modulo(nowTime, totalTime) < endTime)
+			float cycleTime = CsMotion.Modulo(nowTime, totalTime);
+			if (cycleTime < endTime)
 			{
 				// With period EndTime*2, the wave covers one full rise or fall over EndTime.
-				float alpha = CsMotion.TriWave(nowTime, EndTime*2);
+				float alpha = CsMotion.TriWave(cycleTime, EndTime*2);
 				alpha = Mathf.Abs(alpha);
 				// Example: StartAlpha 0, EndAlpha 255, wave 0.5 gives 127.5, which rounds to 128.
 				alpha = alpha * (EndAlpha - StartAlpha) + StartAlpha;
