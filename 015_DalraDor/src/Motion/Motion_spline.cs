@@ -120,7 +120,7 @@ namespace DalraDor.Motion
 			buffer.Write(StartPosition.ToArray());
 			buffer.Write(EndPosition.ToArray());
 			// StartScale is not written here. It only needs to hold its value of one, which
-			// Initialize sets.
+			// Initialize and Deserialize set.
 			buffer.Write(splineData);
 		}
 		protected override void Deserialize(SerializeBuffer buffer)
@@ -129,6 +129,7 @@ namespace DalraDor.Motion
 			StartPosition = default(Vector3).FromArray(buffer.Read<float[]>());
 			EndPosition = default(Vector3).FromArray(buffer.Read<float[]>());
 			splineData = buffer.Read<ParamSpline[]>();
+			StartScale = Vector3.one;
 		}
 		protected override void DebugDeserialize(SerializeBuffer buffer, SaveDebugText text)
 		{
