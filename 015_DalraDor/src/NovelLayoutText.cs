@@ -165,13 +165,14 @@ namespace DalraDor
 		}
 
 		/// <summary>
-		/// A default Bounds means no clipping, so every character is visible. Otherwise only
+		/// A default Bounds means no bounds clipping, so every character within Width/Height is visible. Otherwise only
 		/// characters whose position lies inside the bounds are shown.
 		/// </summary>
 		void UpdateBounds()
 		{
 			var bounds = this.TextBounds;
 			bool isValidBounds = (bounds != default);
+			float maxSize = this.IsVertical ? Width : Height;
 
 			foreach (var line in TextLines)
 			{
@@ -181,7 +182,8 @@ namespace DalraDor
 					textObject.SetOffsetPosition(this.OffsetPosition);
 
 					bool isVisible = layoutChar.IsVisible;
-					bool canVisible = (isValidBounds) ? (bounds.Contains(textObject.Position)) : true;
+					bool canVisible = ((isValidBounds) ? (bounds.Contains(textObject.Position)) : true)
+						&& (this.IsVertical ? layoutChar.PositionX : layoutChar.PositionY) <= maxSize;
 					// Visibility is written only when it changes.
 					if (isVisible != canVisible)
 					{
