@@ -63,6 +63,7 @@ namespace DalraDor
 			}
 
 			this.maskCamera = null;
+			this.isMaskMode = false;
 
 			if (this.maskRenderer != null)
 			{
@@ -112,8 +113,8 @@ namespace DalraDor
 			this.MakeSprites(atx, difArray, flip);
 			this.gameObject.name = "atxGraphic : " + dif;
 
-			// isMaskMode is only set by GetMaterial and is not reset by ClearObject, so once true
-			// it stays true for later loads. The camera must exist before CreateMask, which
+			// isMaskMode is only set by GetMaterial and is reset by ClearObject, so it reflects
+			// only the current load. The camera must exist before CreateMask, which
 			// dereferences maskCamera.
 			if (this.isMaskMode == true)
 			{
