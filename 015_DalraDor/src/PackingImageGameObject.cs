@@ -70,8 +70,7 @@ namespace DalraDor
             }
 
             // Materials in node.materials are the shared cached ones, and they are destroyed here.
-            // The material list is then also destroyed, but materialNoStencilList is never
-            // cleared, so it keeps references to destroyed materials.
+            // Both material lists are then also destroyed and cleared.
             foreach (var n in this.meshList.Values)
             {
                 if(n.mesh != null)
@@ -96,6 +95,15 @@ namespace DalraDor
                     GameObject.Destroy(m);
                 }
                 this.materialList.Clear();
+            }
+
+            if (this.materialNoStencilList != null)
+            {
+                foreach (var m in this.materialNoStencilList.Values)
+                {
+                    GameObject.Destroy(m);
+                }
+                this.materialNoStencilList.Clear();
             }
 
             this.gameObject.name = "Cleared Image";
