@@ -446,7 +446,7 @@ public class em_down : Cs2ParticleBaseEx
 			pPtcl.scale.y = scale;
 			alpha = (int)LinearInt(0f, 128f, 0f, m_state0frame + m_state1frame, param.age);
 			pPtcl.col.a = (byte)alpha;
-			if (param.age > m_state1frame)
+			if (param.age > m_state0frame + m_state1frame)
 			{
 				param.state = 2;
 				param.age_temp = param.age;
