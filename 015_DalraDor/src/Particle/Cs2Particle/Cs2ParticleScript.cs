@@ -487,9 +487,9 @@ namespace DalraDor.Particle.Cs2Particle
 
 							for (int no=0; no<4; no++)
 							{
-								particle.p[no].col.r *= (byte)(particle.p[no].col.r * 0.985f);
-								particle.p[no].col.g *= (byte)(particle.p[no].col.g * 0.985f);
-								particle.p[no].col.b *= (byte)(particle.p[no].col.b * 0.985f);
+								particle.p[no].col.r = (byte)(particle.p[no].col.r * 0.985f);
+								particle.p[no].col.g = (byte)(particle.p[no].col.g * 0.985f);
+								particle.p[no].col.b = (byte)(particle.p[no].col.b * 0.985f);
 								particle.p[no].col.a = (byte)lum;
 							}
 
@@ -517,9 +517,9 @@ namespace DalraDor.Particle.Cs2Particle
 
 							for (int no=0; no<4; no++)
 							{
-								particle.p[no].col.r *= (byte)(particle.p[no].col.r * 0.95f);
-								particle.p[no].col.g *= (byte)(particle.p[no].col.g * 0.95f);
-								particle.p[no].col.b *= (byte)(particle.p[no].col.b * 0.95f);
+								particle.p[no].col.r = (byte)(particle.p[no].col.r * 0.95f);
+								particle.p[no].col.g = (byte)(particle.p[no].col.g * 0.95f);
+								particle.p[no].col.b = (byte)(particle.p[no].col.b * 0.95f);
 								particle.p[no].col.a = (byte)lum;
 							}
 
@@ -738,6 +738,7 @@ namespace DalraDor.Particle.Cs2Particle
 			param.age		= 0;
 			param.state		= 0;
 			param.pos_old	= particle.pos;
+			param.visible	= 1;
 
 			for (int i=0; i<m_pBase[no].numSub; i++)
 			{
