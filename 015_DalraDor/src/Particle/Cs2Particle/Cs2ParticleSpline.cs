@@ -65,6 +65,10 @@ namespace DalraDor.Particle.Cs2Particle
 
 		public void addSpline(cs2ParticleVector3 pos)
 		{
+			if (m_use_size >= m_table_size)
+			{
+				m_use_size = 0;
+			}
 			spline p = new spline();
 
 			p.pos = pos;
