@@ -113,7 +113,7 @@ namespace DalraDor.Particle.Cs2Particle
                 pPtcl.pos.x = ((tx % (p.screen_width + (fclip * 2.0f))) - fclip);
                 if (pPtcl.pos.x < (0.0f - fclip))
                 {
-                    pPtcl.pos.x += (p.screen_width + fclip);
+                    pPtcl.pos.x += (p.screen_width + (fclip * 2.0f));
                 }
 
                 if (pPtcl.pos.y > p.screen_height)
