@@ -101,7 +101,7 @@ namespace DalraDor.Particle.Cs2Particle
 			}
 			else if (rand() % m_add_per_sec == 0)
 			{
-				m_num += m_addnum;
+				m_num = Mathf.Min(m_num + m_addnum, m_numBase);
 			}
 			for (int i = 0; i < m_num; i++)
 			{
