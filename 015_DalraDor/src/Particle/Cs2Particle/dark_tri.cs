@@ -6,11 +6,10 @@ namespace DalraDor.Particle.Cs2Particle
   /// </summary>
   public class dark_tri : Cs2ParticleBaseEx
   {
-    private int RANDOM_MINUS1_1()
+    private float RANDOM_MINUS1_1()
     {
-      // The cast truncates toward zero, so this gives -1 only when frand() is exactly 0 and 0
-      // otherwise, never 1.
-      return (int)(2f * this.frand() - 1f);
+      // Gives a value from -1 to 1.
+      return 2f * this.frand() - 1f;
     }
 
     public dark_tri()
@@ -250,11 +249,10 @@ namespace DalraDor.Particle.Cs2Particle
       param_T.state = 0;
       param_T.age = 0;
       param_T.age_temp = 0;
-      // Phase lengths in frames; with the truncated random term they are mostly 30, 30 and 60, for
-      // a lifetime of 120.
-      param_T.state0frame = 30 + 15 * this.RANDOM_MINUS1_1();
+      // Phase lengths in frames; with the random term they are 15 to 45, then 30, then 40 to 80.
+      param_T.state0frame = 30 + (int)(15f * this.RANDOM_MINUS1_1());
       param_T.state1frame = 30;
-      param_T.state2frame = 60 + 20 * this.RANDOM_MINUS1_1();
+      param_T.state2frame = 60 + (int)(20f * this.RANDOM_MINUS1_1());
       param_T.lifetime = param_T.state0frame + param_T.state1frame + param_T.state2frame;
       for (int i = 0; i < 4; i++)
       {
@@ -313,9 +311,9 @@ namespace DalraDor.Particle.Cs2Particle
       param_T.state = 0;
       param_T.age = 0;
       param_T.age_temp = 0;
-      param_T.state0frame = 40 + 20 * this.RANDOM_MINUS1_1();
+      param_T.state0frame = 40 + (int)(20f * this.RANDOM_MINUS1_1());
       param_T.state1frame = 0;
-      param_T.state2frame = 80 + 40 * this.RANDOM_MINUS1_1();
+      param_T.state2frame = 80 + (int)(40f * this.RANDOM_MINUS1_1());
       param_T.lifetime = param_T.state0frame + param_T.state1frame + param_T.state2frame;
       for (int i = 0; i < 4; i++)
       {
