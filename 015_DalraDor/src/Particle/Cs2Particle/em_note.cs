@@ -261,6 +261,8 @@ namespace DalraDor.Particle.Cs2Particle
             end *= m_length + frand() * m_length;
             end += start;
             cs2ParticleVector3 mid = end;
+            p.spline.addSpline(start);
+            p.spline.addSpline(mid);
 
             p.vel = mid - start;
             p.vel.normalize();
