@@ -253,6 +253,13 @@ namespace DalraDor.Particle.Cs2Particle
 				                m_pBase[ c ].pSub[ i ].pPtcl.p[ 3 ].col.a = pt.p[ 3 ].col.a;
 						    }
 				        }
+						else
+						{
+				            m_pBase[ c ].pSub[ i ].pPtcl.p[ 0 ].col.a = pt.p[ 3 ].col.a;
+				            m_pBase[ c ].pSub[ i ].pPtcl.p[ 1 ].col.a = pt.p[ 3 ].col.a;
+				            m_pBase[ c ].pSub[ i ].pPtcl.p[ 2 ].col.a = pt.p[ 3 ].col.a;
+				            m_pBase[ c ].pSub[ i ].pPtcl.p[ 3 ].col.a = pt.p[ 3 ].col.a;
+						}
 				    }
 				    pp.pos_old = pt.pos;
 				    // Age advances after all the updates for this frame, so a new particle is
