@@ -57,6 +57,7 @@ namespace DalraDor.Particle.Cs2Particle {
 					pptcl.p[1].col.a = (byte) alpha1;
 					pptcl.p[2].col.a = (byte) alpha1;
 					pptcl.p[3].col.a = (byte) alpha1;
+					this.updateMesh = true;
 					pall.mat.identity();
 					pall.mat.RotateX((float) 0.15);
 					pall.mat.RotateY((float) -0.75);
@@ -71,13 +72,13 @@ namespace DalraDor.Particle.Cs2Particle {
 						pptcl.p[c].v.x = out1.x;
 						pptcl.p[c].v.y = out1.y;
 					}
-					// State 1 counts the same age, which is already past 80, so its fade runs from
-					// age 0 to 20.
+					// State 1 counts the same age, which is already past 80, so its fade is measured
+					// from age 80.
 					if(pall.age > 80.0F) pall.state = 1;
 					break;
 				case 1:
-					float Time = (float) pall.age;
-					// With age above 80, this curve is already past its 20-frame span.
+					float Time = (float) (pall.age - 80);
+					// Time counts from the end of the fade-in.
 					int alpha = (int) this.LinearInt(255.0F, 0.0F, 0.0F, 20.0F, Time);
 					pptcl.p[0].col.a = (byte) alpha;
 					pptcl.p[1].col.a = (byte) alpha;
