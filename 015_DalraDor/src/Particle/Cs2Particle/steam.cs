@@ -369,7 +369,7 @@ namespace DalraDor.Particle.Cs2Particle
             // walks it from spawn to fade-out.
             param.spline.build(tot, tot * 0.4f);
 
-            param.blend = m_blend + (frand() * m_blend_alpha - m_blend_alpha / 2.0f);
+            param.blend = Mathf.Clamp(m_blend + (frand() * m_blend_alpha - m_blend_alpha / 2.0f), 0.0f, 255.0f);
             param.age = 0;
             param.state = 0;
 
@@ -404,9 +404,8 @@ namespace DalraDor.Particle.Cs2Particle
             PARAM_T param = (PARAM_T)m_pBase[no].pParam;
             PARTICLE prt = m_pBase[no].pPtcl;
 
-            // Blend is forced to 0, so pre-aged puffs in the hold state show nothing. Only the
+            // Blend keeps the value drawn in ResetPos, so pre-aged puffs show at their own blend. Only the
             // fade-in frames drawn before then use the alpha written below.
-            param.blend = 0.0f;
             param.age = (int)(frand() * (m_visibleframe + m_moveframe + m_outframe));
             if (param.age > m_visibleframe)
             {
