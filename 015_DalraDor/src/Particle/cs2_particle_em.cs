@@ -653,20 +653,20 @@ namespace DalraDor.Particle
                         pPtcl.pos.y = pParam.pos.y;
 
 
-                        // Settles from 2.7x by 2.2x down to 2.5x by 2.0x. This uses the total age,
-                        // not the time spent in the state, so the interpolation starts past its
-                        // range.
-                        xs = LinearInt(m_scale * 2.7f, m_scale * 2.5f, 0, m_state1frame, pParam.age);
+                        // Settles from 2.7x by 2.2x down to 2.5x by 2.0x over the frames spent
+                        // in this state.
+                        int fr = pParam.age - pParam.age_temp;
+                        xs = LinearInt(m_scale * 2.7f, m_scale * 2.5f, 0, m_state1frame, fr);
                         pPtcl.scale.x = xs;
 
-                        ys = LinearInt(m_scale * 2.2f, m_scale * 2.0f, 0, m_state1frame, pParam.age);
+                        ys = LinearInt(m_scale * 2.2f, m_scale * 2.0f, 0, m_state1frame, fr);
                         pPtcl.scale.y = ys;
 
-                        alpha = (int)LinearInt(0, 255, 0, m_state1frame, pParam.age);
+                        alpha = 255;
                         pPtcl.col.a = (Byte)alpha;
 
 
-                        if (pParam.age > m_state1frame)
+                        if (fr > m_state1frame)
                         {
                             pParam.state = 2;
                             pParam.age_temp = pParam.age;
