@@ -75,6 +75,7 @@ namespace DalraDor
 
             if (atxFileInfo.Load() == false)
             {
+                AtxFileInfo = null;
                 return false;
             }
 
@@ -188,6 +189,7 @@ namespace DalraDor
                 Object.Destroy(child.gameObject);
             }
 
+            UnlockAtx();
             AtxFileInfo = null;
 
             SystemResource.Instance.ResourceRelease();
