@@ -329,11 +329,10 @@ namespace DalraDor
                             float BottomY = TopY + 1;
 
                             float UV_TopX = planeTexture.UVOffset.x;
-                            // The strip's V step is 1 / Size.y, not UVSize.y / Size.y, so it
-                            // matches only when UVSize.y is 1.
-                            float UV_TopY = planeTexture.UVOffset.y + (i / planeTexture.Size.y);
+                            // The strip's V step is UVSize.y / Size.y.
+                            float UV_TopY = planeTexture.UVOffset.y + (i / planeTexture.Size.y) * planeTexture.UVSize.y;
                             float UV_BottomX = UV_TopX + planeTexture.UVSize.x;
-                            float UV_BottomY = UV_TopY + (1 / planeTexture.Size.y);
+                            float UV_BottomY = UV_TopY + (planeTexture.UVSize.y / planeTexture.Size.y);
 
                             Vector3 LeftTop = new Vector3(TopX, -TopY, 0);
                             Vector3 RightTop = new Vector3(BottomX, -TopY, 0);
@@ -372,9 +371,9 @@ namespace DalraDor
                             float BottomX = TopX + 1;
                             float BottomY = TopY + planeTexture.Size.y;
 
-                            float UV_TopX = planeTexture.UVOffset.x + (i / planeTexture.Size.x);
+                            float UV_TopX = planeTexture.UVOffset.x + (i / planeTexture.Size.x) * planeTexture.UVSize.x;
                             float UV_TopY = planeTexture.UVOffset.y;
-                            float UV_BottomX = UV_TopX + (1 / planeTexture.Size.x);
+                            float UV_BottomX = UV_TopX + (planeTexture.UVSize.x / planeTexture.Size.x);
                             float UV_BottomY = UV_TopY + planeTexture.UVSize.y;
 
                             Vector3 LeftTop = new Vector3(TopX, -TopY);
