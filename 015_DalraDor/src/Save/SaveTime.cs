@@ -216,7 +216,7 @@ namespace DalraDor.Save
 
             // A side with no entry leaves the other number empty afterwards.
             if (fromInfo != null) { map.Add(to, fromInfo); }
-            if (toInfo != null) { map.Add(from, toInfo); }
+            if (toInfo != null) { map[from] = toInfo; }
         }
 
         /// <summary>
