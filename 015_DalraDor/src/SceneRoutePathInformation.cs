@@ -251,7 +251,7 @@ namespace DalraDor
             for (int i = route_node.IndexInitialize.Count - 1; 0 <= i; i--)
             {
                 int init_index = GetInitIndex(route_node.IndexInitialize[i]);// List.Count を超えた・・・ ゴミデータが有る
-                if (init_index < InitializeList.Count)
+                if (0 <= init_index && init_index < InitializeList.Count)
                 {
                     if (InitializeList[init_index].RootIndex < routeIndex)
                     {
@@ -299,7 +299,7 @@ namespace DalraDor
         public void EraseInitNode(int routeIndex, int step)
         {
             int fit_node_index = SearchInitNodeIndex(routeIndex, step);
-            if(fit_node_index == -1)
+            if(fit_node_index == -1 || InitializeList.Count == 0)
             {
                 return;
             }
@@ -342,7 +342,7 @@ namespace DalraDor
         {
             RawPosition pos;
             pos.Index = RouteQueue.Count - 1;
-            pos.Step = RouteQueue[pos.Index].Step;
+            pos.Step = (0 <= pos.Index) ? RouteQueue[pos.Index].Step : -1;
             return pos;
         }
         public struct RawPosition
