@@ -131,8 +131,11 @@ namespace DalraDor
             
             if (LayerInput[(int)KeyCode.Decide].Down())
             {
-                // Contents[SelectedIndex] throws if the list is empty when Decide is pressed.
-                OnButtonClick(Contents[SelectedIndex]);
+                // Nothing is chosen when the list is empty; the view still closes.
+                if (Contents.Count > 0)
+                {
+                    OnButtonClick(Contents[SelectedIndex]);
+                }
                 Display(false);
             }
             
