@@ -166,8 +166,10 @@ namespace DalraDor.Script
 					var id = ( int )arg.Number;
 					task.AddUseKey( id );
 					var input = task.GetRawInput( id );
-					if( input != null ) {
-						table[id] = input;
+					DynValue value;
+					if( input != null
+						&& Parent.TryNewDynValue( new LuaInputState( input ), out value ) ) {
+						table[id] = value;
 					}
 				}
 			}
