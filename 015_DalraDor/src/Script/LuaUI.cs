@@ -149,16 +149,16 @@ namespace DalraDor.Script
 			if( target is LuaObjectUI obj ) {
 				obj.SetActive( true );
 			}
-			target.Layer?.SetStatusDisplay( true );
+			target?.Layer?.SetStatusDisplay( true );
 		}
 
 		public void hide( DynValue value )
 		{
 			var target = GetUI( value );
 			if( target is LuaObjectUI obj ) {
-				obj.SetActive( true );
+				obj.SetActive( false );
 			}
-			target.Layer?.SetStatusDisplay( false );
+			target?.Layer?.SetStatusDisplay( false );
 		}
 
 		public void motion( DynValue value, string motionString )
