@@ -41,7 +41,7 @@ namespace DalraDor
 			this.rectangleList.Clear();
 			if (this.spriteRenderer != null)
 			{
-				GameObject.Destroy(this.spriteRenderer);
+				GameObject.DestroyImmediate(this.spriteRenderer);
 				this.spriteRenderer = null;
 			}
 

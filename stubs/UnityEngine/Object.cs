@@ -32,6 +32,8 @@ namespace UnityEngine
 			PlayerLoop.QueueDestroy(obj, t);
 		}
 
+		public static void DestroyImmediate(Object obj) { if (!IsDead(obj)) obj.DestroyNow(); }
+
 		/// <summary>Destroys at once: components get OnDisable/OnDestroy, children go too.</summary>
 		internal virtual void DestroyNow() { m_destroyed = true; }
 
