@@ -401,12 +401,12 @@ namespace DalraDor.Sound
 				int bufferSize = buffer.Length;
 				while (bufferSize > 0 && LoadedAllData==false)
 				{
-					int sampleSize = buffer.Length;
+					int sampleSize = bufferSize;
 					if (sampleSize > remainSampleSize) sampleSize = remainSampleSize;
 					int readSampleSize = 0;
 					if (remainSampleSize > 0)
 					{
-						readSampleSize = VorbisReader.ReadSamples(buffer, 0, sampleSize);
+						readSampleSize = VorbisReader.ReadSamples(buffer, nextGetSize, sampleSize);
 					}
 
 					if (readSampleSize >= remainSampleSize || readSampleSize <= 0)
