@@ -174,7 +174,7 @@ namespace DalraDor.Sound
 			{
 				// Seconds become hundredths: "2.5" gives 250. A value that does not parse throws
 				// out of Compile.
-				value = (int)(float.Parse(timeParam) * 100);
+				value = (int)(float.Parse(timeParam, System.Globalization.CultureInfo.InvariantCulture) * 100);
 			}
 
 			return value;
