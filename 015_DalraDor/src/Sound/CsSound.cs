@@ -138,7 +138,7 @@ namespace DalraDor.Sound
         /// </summary>
         public void SetStatusDefault()
         {
-            defaultStatus.CopyStatus(this);
+            CopyStatus(defaultStatus);
         }
  
         /// <summary>
