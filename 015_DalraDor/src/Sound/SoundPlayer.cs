@@ -164,7 +164,11 @@ namespace DalraDor.Sound
 			SoundFile.IsLoop = _Loop;
 
 			AudioSource.clip = SoundFile.AudioClip;
-			AudioSource.volume = 1.0f;
+			AudioSource.volume = _Volume;
+			if( MixerGroup != null )
+			{
+				AudioSource.outputAudioMixerGroup = MixerGroup;
+			}
 
 			AudioSource.loop = true;
 			AudioSource.spatialBlend = 0;
@@ -265,7 +269,7 @@ namespace DalraDor.Sound
 				{
 					if( AudioSource.isPlaying )
 					{
-						if( SoundFile.LoadedAllData && StopDelay > 0.0f )
+						if( SoundFile != null && SoundFile.LoadedAllData && StopDelay > 0.0f )
 						{
 							StopDelay -= Time.deltaTime;
 							if( StopDelay <= 0.0f )
