@@ -94,6 +94,13 @@ namespace DalraDor
                     }
                 }
 
+                // A marker with no digits after it is kept as plain text.
+                if (bindNumber.Length == 0)
+                {
+                    new_src += "$str";
+                    idx = (pos + 4);
+                    continue;
+                }
                 int no = int.Parse(bindNumber);
                 string bindStr = GetVariable(no);
 
