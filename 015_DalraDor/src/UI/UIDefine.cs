@@ -131,6 +131,12 @@ namespace DalraDor.UI
 			{
 				var child_name = string.Format("{0}_{1}", name, index);
 				var _ui = SetObject(child_name, item);
+				if (_ui == null)
+				{
+					AddError(child_name + " : この名前は既に使われています");
+					index++;
+					continue;
+				}
 
 				array.Add(_ui);
 				_ui.SetParentArray(array, index);
@@ -146,7 +152,7 @@ namespace DalraDor.UI
 				currentObjectType == strButton ? Container.CreateButton(name) :
 				currentObjectType == strObject ? Container.CreateObject(name) : null
 				);
-			// Null on a duplicate name. In an array, Add and SetParentArray then receive null.
+			// Null on a duplicate name.
 			if (ui == null) { return null; }
 
 			ui.Name = name;
@@ -179,8 +185,13 @@ namespace DalraDor.UI
 			{
 				// 親レイヤーの設定
 				var parent_name = param.ParentLayerName;
-				// An unknown parent name makes this null, and layer.Layer then throws.
+				// An unknown parent name makes this null, which is recorded as an error.
 				var layer = RootLayer[parent_name];
+				if (layer == null)
+				{
+					AddError(parent_name + " : このレイヤーはlayerTreeで定義されていません");
+					return false;
+				}
 				ui.SetParent(layer.Layer);
 				// Showing pattern 0 runs after the patterns are set. Without patterns it does
 				// nothing.
