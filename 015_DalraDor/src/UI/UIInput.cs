@@ -42,6 +42,7 @@ namespace DalraDor.UI
 				list = new LinkedList<UIContainer>();
 				list.AddLast(container);
 				ButtonEntries[id] = list;
+				return;
 			}
 
 			for(var node = list.Last; node != null; node = node.Previous)
@@ -49,6 +50,7 @@ namespace DalraDor.UI
 				if(node.Value.InputPriority <= p)
 				{
 					list.AddAfter(node, container);
+					return;
 				}
 			}
 
