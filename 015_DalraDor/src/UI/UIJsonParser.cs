@@ -62,7 +62,7 @@ namespace DalraDor.UI
 			{
 				DefaultParam = UIParam.CreateFromNode(node);
 			}, false);
-			container.DefaultParam = DefaultParam.Clone();
+			container.DefaultParam = DefaultParam?.Clone() ?? new UIParam();
 
 			// "file" is the only required node. If it is missing an error is recorded, but the
 			// other nodes are still read.
