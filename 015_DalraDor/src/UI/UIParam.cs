@@ -69,6 +69,7 @@ namespace DalraDor.UI
 			Anchor = org.Anchor;
 			Shift = org.Shift;
 			Color = org.Color;
+			Blend = org.Blend;
 			Size = org.Size;
 
 			if(org.IDs != null)
