@@ -90,6 +90,7 @@ namespace UnityEngine.Video
 		public Renderer targetMaterialRenderer { get; set; }
 		public bool isPrepared => m_prepared;
 		public bool isPlaying => m_playing;
+		public bool isPaused => m_prepared && !m_playing && !m_startPending;
 		public uint width => m_opened?.width ?? 0;
 		public uint height => m_opened?.height ?? 0;
 		public double length => m_opened?.length ?? 0;

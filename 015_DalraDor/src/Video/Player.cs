@@ -90,7 +90,7 @@ namespace DalraDor.Video
 				_isLooping = value;
 			} }
 
-		public bool isPaused { get; set; } = false;
+		public bool isPaused { get => GetVideoPlayer() ?.isPaused ?? _isPaused; set => _isPaused = value; }
 
 		/// <summary>
 		/// When unlinked, this falls back to the virtual state set by Play, Pause and Stop.
@@ -106,7 +106,11 @@ namespace DalraDor.Video
 		public long frame { get => GetVideoPlayer() ?.frame ?? -1; }
 
 		private VideoAudioOutputMode _audioOutputMode = VideoAudioOutputMode.Direct;
-		public VideoAudioOutputMode audioOutputMode { get; set; } = VideoAudioOutputMode.None;
+		public VideoAudioOutputMode audioOutputMode { get => _audioOutputMode; set {
+				var player = GetVideoPlayer();
+				if (player != null) player.audioOutputMode = value;
+				_audioOutputMode = value;
+			} }
 
 		private VideoRenderMode _renderMode = VideoRenderMode.RenderTexture;
 		public VideoRenderMode renderMode { get => _renderMode; set {
@@ -197,6 +201,7 @@ namespace DalraDor.Video
 			var playerGameObject = GetPlayerGameObject();
 			if (playerGameObject != null)
 			{
+				isStarted = true;
 				playerGameObject.Play();
 				return;
 			}
@@ -288,7 +293,9 @@ namespace DalraDor.Video
 			VideoFileName = filename;
 			if (videoPlayer != null)
 			{
-				return ReadVideo(videoPlayer);
+				if (ReadVideo(videoPlayer))
+					return true;
+				DetachVideoPlayer();
 			}
 			else
 			{
@@ -344,6 +351,8 @@ namespace DalraDor.Video
 
 
 			videoPlayer.isLooping = _isLooping;
+
+			videoPlayer.playbackSpeed = _playbackSpeed;
 
 			videoPlayer.waitForFirstFrame = _waitForFirstFrame;
 
