@@ -83,15 +83,24 @@ namespace DalraDor
 
 		private void InitializeCamera()
 		{
-			if (RenderTexture == null)
+			if (RenderTexture == null || RenderTexture.width != VramCameraSize.x || RenderTexture.height != VramCameraSize.y)
 			{
 				// The texture takes the tile size, so SetOffsetAndSize must come before
-				// Initialize; it is created only once and is not resized later.
+				// Initialize; it is recreated whenever the tile size changes.
+				if (RenderTexture != null)
+				{
+					RenderTexture.Release();
+					Destroy(RenderTexture);
+				}
 				RenderTexture = new RenderTexture(VramCameraSize.x, VramCameraSize.y, 24);
 				RenderTexture.Create();
 			}
 
-			Camera = gameObject.AddComponent<Camera>();
+			Camera = gameObject.GetComponent<Camera>();
+			if (Camera == null)
+			{
+				Camera = gameObject.AddComponent<Camera>();
+			}
 
 			Camera.targetTexture = RenderTexture;
 			Camera.orthographic = true;

@@ -98,8 +98,6 @@ namespace DalraDor
 					}
 
 					camera.SetOffsetAndSize(ref position, ref size);
-                    // Initialize adds another Camera component each time, so a reused camera
-                    // object gains another Camera on every rebuild.
                     camera.Initialize(this);
 
                     camera.gameObject.name = string.Format("({0}, {1})-({2}, {3})"
