@@ -53,8 +53,9 @@ namespace DalraDor
                 area.Min = new Vector3(SystemData.Instance.VramBasePosition.x + vramPosition.x, 
                     SystemData.Instance.VramBasePosition.y - vramPosition.y, 0);
                 // The size is converted through Vector3Int, so any fraction is dropped before
-                // being added to Min.
-                area.Max = area.Min + (Vector3)(Vector3Int)vram.VramSize;
+                // being applied to Min; the height extends downward like the Vram position.
+                var vramSize = (Vector3)(Vector3Int)vram.VramSize;
+                area.Max = new Vector3(area.Min.x + vramSize.x, area.Min.y - vramSize.y, area.Min.z + vramSize.z);
 
                 vram.OnChangeWorldMap(area);
             }
