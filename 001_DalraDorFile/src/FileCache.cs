@@ -56,7 +56,7 @@ namespace DalraDor.File
 		 */
 		public FileMem Read(string path)
 		{
-			var info = Find(path);
+			var info = Find(CacheFileInfo.FilenameToKey(path));
 			if (info == null) {
 				// 見つからなかった
 				return null;
@@ -74,7 +74,7 @@ namespace DalraDor.File
 		 */
 		public CacheFileInfo ReadInfo(string path)
 		{
-			var info = Find(path);
+			var info = Find(CacheFileInfo.FilenameToKey(path));
 			if (info == null) {
 				// 見つからなかった
 				return null;
