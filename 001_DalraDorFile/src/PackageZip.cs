@@ -262,24 +262,24 @@ namespace DalraDor.File
 		public override HashSet<string> GetDirectoryList( string dir, bool searchChild )
 		{
 			HashSet<string> result = new();
+			dir = dir.ToLower();
 			var arr = GetSearchFolderList( dir, true );
+			var baseLen = dir.Length > 0 ? dir.Length + 1 : 0;
 
 			foreach ( var data in arr )
 			{
-				var list = data.Split( '/' );
+				if ( data.Length <= baseLen ) continue;
+				var list = data.Remove( 0, baseLen ).Split( '/' );
 
 				if ( searchChild )
 				{
-					if ( list.Length >= 2 )
-					{
-						result.Add( string.Join( "/", list, 1, list.Length - 1 ) );
-					}
+					result.Add( string.Join( "/", list ) );
 				}
 				else
 				{
-					if ( list.Length == 2 )
+					if ( list.Length == 1 )
 					{
-						result.Add( list[1] );
+						result.Add( list[0] );
 					}
 				}
 			}
