@@ -55,6 +55,8 @@ namespace DalraDor.Script
 
         public override bool StepLine(int stepLine = 1)
         {
+            if (CurrentBlock == null)
+                return false;
             CurrentBlockLine += stepLine;
             if(CurrentBlockLine < 0 || CurrentBlockLine >= CurrentBlock.TextCount)
             {
@@ -75,13 +77,13 @@ namespace DalraDor.Script
                 {
                     while (CurrentBlockLine < 0)
                     {
-                        CurrentBlockLine += CurrentBlock.TextCount;
                         if (--CurrentBlockIndex < 0)
                         {
                             CurrentBlockIndex = textBlocks.Count;
                             CurrentBlockLine = 0;
                             return false;
                         }
+                        CurrentBlockLine += CurrentBlock.TextCount;
                     }
                 }
             }
