@@ -94,5 +94,19 @@ namespace DalraDor.Tests.Script
 			Assert.Equal(new[] { "\t#b = 1" }, blocks.GetBlockText("COMMON.0"));
 			Assert.Equal(new[] { "\t#a = 640 ", "if (#a==640)  goto END", "\t$str1 = #[2]" }, blocks.GetBlockText("MAIN.0"));
 		}
+
+		[Fact]
+		public void CompiledLabelBlocksKeepTheHighestStepAfterReload()
+		{
+			var text = new MacroExpandedText((IncludedSourceText)null);
+			text.AddProcessingText(new[] { "\tあ" }, 0);
+			var blocks = new LabelBlocks(text);
+			Assert.True(blocks.SetBlock(new[] { "s01", "9" }, 0, 1));
+			Assert.True(blocks.SetBlock(new[] { "s01", "10" }, 0, 1));
+			// As a scene read back from its .cstx: "s01.9" sorts after "s01.10" as text.
+			var loaded = new LabelBlocks(blocks.Save());
+			Assert.True(loaded.TryGetLastLabel("s01", out int last));
+			Assert.Equal(10, last);
+		}
 	}
 }
