@@ -249,13 +249,7 @@ namespace DalraDor.Controller
 			CsPlaneBase plane = planeManager[key];
 			if (plane != null)
 			{
-				// Only CsPlane instances are removed from the manager here; other plane types are
-				// disposed but stay registered under their key.
-				CsPlane planeChild = plane as CsPlane;
-				if (planeChild != null)
-				{
-					planeManager.Remove(planeChild);
-				}
+				planeManager.Remove(plane);
 				plane.Dispose();
 			}
 		}
