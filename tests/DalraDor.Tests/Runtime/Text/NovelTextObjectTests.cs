@@ -78,5 +78,23 @@ namespace DalraDor.Tests.Runtime.Text
 			Assert.Equal(40f + 10f, time[5] - time[4], 3);
 			layer.Dispose();
 		}
+
+		// Characters laid out past the area's height are hidden, and stay hidden when the text offset is set again.
+		[Fact]
+		public void CharactersPastTheAreaHeightStayHiddenAfterAnOffset()
+		{
+			TextMeshProFontTests.Add("novel-body", "novel-body", false, -100);
+			PlayerLoop.RunFrame();
+			var layer = new NovelLayer();
+			layer.SetTextArea(new Vector2(0, 0), new Vector2(800, 60));
+			layer.SetText("一\\n二\\n三\\n四\\n五");
+
+			bool[] Visible() => Enumerable.Range(0, 5).Select(r => ((NovelLayoutChar)layer.GetTextChar(r, 0)).IsVisible).ToArray();
+			var atLayout = Visible();
+			Assert.Contains(false, atLayout);
+			layer.SetTextOffsetPosition();
+			Assert.Equal(atLayout, Visible());
+			layer.Dispose();
+		}
 	}
 }
