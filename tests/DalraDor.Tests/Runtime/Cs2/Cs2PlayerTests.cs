@@ -42,6 +42,8 @@ namespace DalraDor.Tests.Runtime.Cs2
 			Write("fes/kcs.fes", "#START\n\texeckcs s05\n\tgoto WAIT\n#WAIT\n\twait 1\n\tif _EXITCODE_!=-1 exit 0\n");
 			// s06: one message, and the file ends (no title).
 			Write("scene/s06.txt", "#s06\n\t最後\n");
+			// s07: a message with a string-variable marker that has no number, and one that has.
+			Write("scene/s07.txt", "#s07\n\t$strと$str1\n\ttitle\n");
 			Write("config/SaveConfig.json", "{\"SavePath\":\"%APP%/savedata\",\"ThumbnailWidth\":32,\"ThumbnailHeight\":18,\"QuickSaveNo\":5000,\"QuickSaveCount\":10}");
 
 			EngineReset.Fresh();
@@ -238,6 +240,16 @@ namespace DalraDor.Tests.Runtime.Cs2
 			Cs2Engine.Press();
 			Cs2Engine.Press();
 			Assert.Equal((false, true), (player.GetTask().IsEnd, player.novelCommand.IsInputWait));
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
+		[Fact]
+		public void MessageMarkerWithoutANumberStaysAsText()
+		{
+			GlobalData.Instance.stringVariable.SetVariable(1, "花子");
+			var player = engine.Start("s07").GetPlayer();
+			Host.GameHost.Run(3);
+			Assert.Equal((1, "$strと花子"), (player.GetCurrentStepNo(), player.GetCs2Data().messageWindow.currentMessage));
 			Assert.Empty(PlayerLoop.Errors);
 		}
 
