@@ -14,7 +14,7 @@ namespace DalraDor.Tests.Runtime.Config
 		[Fact]
 		public void ConfigScreenChangesSettingsThatTheNextStartReadsBack()
 		{
-			Write("fes/config.txt", "#START\n\tsndvolume bgm 25\n\tsndmute se 1\n\tsetconfig Text MessageScrollSpeed 5\n\tgetconfig Text AutoModeSpeed #600\n"
+			Write("fes/config.txt", "#START\n\tsndvolume bgm 25\n\tsndmute se 1\n\tsndvoicemute voice 1\n\tsetconfig Text MessageScrollSpeed 5\n\tgetconfig Text AutoModeSpeed #600\n"
 				+ "\toperateinactive 1\n\tpreventscreensaver 1\n\twindowsize 960 540\n\tupdateconfig\n\texit 0\n");
 			GameHost.Build(game);
 			NextMessage();
@@ -34,6 +34,7 @@ namespace DalraDor.Tests.Runtime.Config
 				GameHost.Run(3);
 				var config = ConfigData.Instance;
 				Assert.Equal((0.25f, true, false, 5, 960), (config.Sound.GetVolume("bgm"), config.Sound.GetMute("se"), config.Sound.GetMute("bgm"), config.Text.MessageScrollSpeed, config.Graphic.WindowWidth));
+				Assert.True(config.Sound.GetVoiceMute("voice", null));
 			}
 			finally
 			{
@@ -71,6 +72,22 @@ namespace DalraDor.Tests.Runtime.Config
 			Assert.Equal("Second.", NextMessage("First."));
 			Cs2Engine.Press(Key.Escape);
 			Assert.Equal("First.", NextMessage("Second."));
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
+		[Fact]
+		public void LanguageChangesInAGameWithoutPathTables()
+		{
+			System.IO.File.Delete(Path.Combine(game, "DalraDor", "localize", "path_EN.txt"));
+			System.IO.File.Delete(Path.Combine(game, "DalraDor", "localize", "path_JP.txt"));
+			Write("scene/s01.txt", "#s01\n\t一つ目。\n\n\t二つ目。\n\n\ttitle\n");
+			Write("localize/en_s01.txt", "\tFirst.\n\n\tSecond.\n");
+			Write("fes/config.txt", "#START\n\tlanguage 2\n\tupdateconfig\n\texit 0\n");
+			GameHost.Build(game);
+			Assert.Equal("一つ目。", NextMessage());
+			Cs2Engine.Press(Key.Escape);
+			Host.GameHost.Run(120);
+			Assert.Equal("First.", NextMessage("一つ目。"));
 			Assert.Empty(PlayerLoop.Errors);
 		}
 	}
