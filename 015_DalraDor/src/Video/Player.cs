@@ -101,7 +101,11 @@ namespace DalraDor.Video
 
 		private bool _waitForFirstFrame = true;
 
-		public bool waitForFirstFrame { get; set; }
+		public bool waitForFirstFrame { get => _waitForFirstFrame; set {
+				var player = GetVideoPlayer();
+				if (player != null) player.waitForFirstFrame = value;
+				_waitForFirstFrame = value;
+			} }
 
 		public long frame { get => GetVideoPlayer() ?.frame ?? -1; }
 
