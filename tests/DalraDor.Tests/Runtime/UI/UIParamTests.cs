@@ -71,5 +71,23 @@ namespace DalraDor.Tests.Runtime.UI
 			}
 			Assert.Empty(PlayerLoop.Errors);
 		}
+
+		// A menu with no "default" node loads; its onLoad defines a button from plain parameters and hides the other one.
+		[Fact]
+		public void UIWithoutDefaultLoadsAndHideHidesItsButton()
+		{
+			Write("config/BootScript.json", "{ \"main\": \"lua\" }");
+			Write("lua/main.lua", "function Start()\n ui.load('menu')\n while true do cs.waitFrame(1) end\nend\n");
+			System.IO.File.WriteAllBytes(System.IO.Path.Combine(game, "DalraDor/image/btn.atx"), DataRoot.Buttons("btn", 1, 1200, 180, 0));
+			Write("lua/UI/menu.jsonc", "{ \"file\": { \"win\": \"btn\" }, \"layerTree\": { \"base\": {} },\n"
+				+ " \"button\": { \"one\": { \"file\": \"win\", \"layer\": \"base\", \"disp\": true, \"id\": \"100-103\" } } }");
+			Write("lua/UI/menu.lua", "function onLoad()\n ui.defineButton('two', { file = 'win', layer = 'base', disp = true, id = '100-103', pos = { 0, 300 } })\n ui.hide('one')\nend\n");
+			GameHost.Build(game);
+			GameHost.Run(15);
+
+			var menu = Assert.IsType<LuaContainerUI>(UIManager.GetManager("lua")["menu"]);
+			Assert.Equal((false, true), (((IObjectUI)menu.GetFromName("one")).BaseLayer.IsDisplay, ((IObjectUI)menu.GetFromName("two")).BaseLayer.IsDisplay));
+			Assert.Empty(PlayerLoop.Errors);
+		}
 	}
 }
