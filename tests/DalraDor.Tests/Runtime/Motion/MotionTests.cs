@@ -38,6 +38,28 @@ namespace DalraDor.Tests.Runtime.Motion
 			Assert.False(plane.UpdateMotion(1f / 60));
 		}
 
+		// A spline through knots of a cubic follows that cubic: the end conditions fit the third differences at each end.
+		[Fact]
+		public void SplineThroughCubicKnotsFollowsTheCubic()
+		{
+			var plane = new CsPlaneBase();
+			Assert.True(plane.SetMotion("spline 10,10 10,80 10,270 10,640"));
+			Frames(plane, 6);
+			// t = 5 frames is half a knot step: 10 * 0.5^3.
+			Assert.Equal(1.25f, plane.Status.Position.x, 2);
+		}
+
+		// A looping fade with a delay starts each cycle from its start alpha again.
+		[Fact]
+		public void LoopingFadeWithDelayRestartsEachCycle()
+		{
+			var plane = new CsPlaneBase();
+			Assert.True(plane.SetMotion("mcfade 20 0 200 10"));
+			// t = 32 frames is 2 frames into the second 30-frame cycle: a fifth of the way up.
+			Frames(plane, 33);
+			Assert.Equal(40, plane.Status.Color.a);
+		}
+
 		// An unknown name, or no name at all, makes no motion and leaves the status alone.
 		[Fact]
 		public void UnknownOrMissingMotionNameSetsNothing()
