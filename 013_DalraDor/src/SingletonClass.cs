@@ -17,9 +17,10 @@ public class SingletonClass<T>
             {
                 lock (syncObj)
                 {
-                    // The null check is not repeated under the lock, so concurrent first calls may
-                    // construct more than one instance.
-                    instance = new T();
+                    // The null check is repeated under the lock, so concurrent first calls
+                    // construct only one instance.
+                    if (instance == null)
+                        instance = new T();
                 }
             }
             return instance;
