@@ -22,9 +22,10 @@ public class Manager<TClassName, TObjectType>
             {
                 lock (syncObj)
                 {
-                    // The null check is not repeated inside the lock, so two threads that both saw
-                    // null can each create an instance and the last one wins.
-                    instance = new TClassName();
+                    // The null check is repeated inside the lock, so two threads that both saw
+                    // null create only one instance.
+                    if (instance == null)
+                        instance = new TClassName();
                 }
             }
             return instance;
