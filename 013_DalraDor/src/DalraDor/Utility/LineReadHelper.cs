@@ -120,7 +120,7 @@ namespace DalraDor.Utility
             // Advances by the number of characters trimmed, e.g. "  ab" at column 0 moves to
             // column 2.
             CurrentColumn += len;
-            IsLineEnd = CurrentColumn >= CurrentLineText.Length;
+            IsLineEnd = CurrentColumn >= LineLength;
             // The result reports whether characters remain after the skip.
             return !IsLineEnd;
         }
