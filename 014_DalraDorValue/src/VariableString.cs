@@ -21,11 +21,11 @@ namespace DalraDor.Value
             IsString = true;
         }
         /// <summary>
-        /// As with VariableInt, named references report Type String rather than VariableString.
+        /// As with VariableInt, named references report Type VariableString, the same as numbered ones.
         /// </summary>
         public VariableString(ValueData valueData, Variable<string> variable, string key) : base()
         {
-            Type = ValueType.String;
+            Type = ValueType.VariableString;
             ValueData = valueData;
             strVariable = variable;
             VariableKey = key;
