@@ -1,3 +1,4 @@
+using System.Globalization;
 using DalraDor.Value;
 using Xunit;
 
@@ -79,10 +80,27 @@ namespace DalraDor.Tests.Core
 		}
 
 		[Fact]
+		public void FloatLiteralsReadTheSameUnderAnyCulture()
+		{
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Assert.True(Calc("1.5 * 2", out _), string.Join("\n", data.Errors));
+				Assert.True(data.ResultValue.GetFloat(out float f));
+				Assert.Equal(3f, f);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
+		}
+
+		[Fact]
 		public void MalformedExpressionsFailWithoutSideEffects()
 		{
 			Int("#1 = 3");
-			foreach (var bad in new[] { "#1 = 1 +", "#1 = \"x\" * 2", "#1 = 1 / 0", "#1 = \"abc" })
+			foreach (var bad in new[] { "#1 = 1 +", "#1 = \"x\" * 2", "#1 = 1 / 0", "#1 = \"abc", "#1 = 1 +* 2" })
 			{
 				Assert.False(Calc(bad, out _), bad);
 				Assert.False(data.IsOK);
