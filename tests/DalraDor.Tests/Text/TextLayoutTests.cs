@@ -52,5 +52,14 @@ namespace DalraDor.Tests.Text
 			rect.Add("あいうえおかき");
 			Assert.Equal("あいうえ\nおかき\n", rect.ToString());
 		}
+
+		[Fact]
+		public void WrapAtATrailingSpaceDropsTheSpace()
+		{
+			// "cdefgh" fills the second row; the row breaks at the space after it, the last character.
+			var rect = NewRect(156);
+			rect.Add("ab cdefgh ");
+			Assert.StartsWith("ab \ncdefgh\n", rect.ToString());
+		}
 	}
 }
