@@ -197,7 +197,8 @@ namespace DalraDor.Module.FeScript
                 // T is created on first access and shared afterwards.
                 if (instance == null) {
                     lock (syncObj) {
-                        instance = new T();
+                        if (instance == null)
+                            instance = new T();
                     }
                 }
                 return instance;
