@@ -1,294 +1,442 @@
-using MoonSharp.Interpreter;
 using System;
-using DalraDor.Develop;
+using System.Collections.Generic;
+using System.IO;
+using MoonSharp.Interpreter;
+using MoonSharp.Interpreter.Loaders;
+using MoonSharp.Interpreter.Interop;
+
+using DalraDor;
+using DalraDor.File;
+using DalraDor.Input;
 
 namespace DalraDor.Script
 {
-    /// <summary>
-    /// LuaのAPIから参照する用の定数共有
-    /// </summary>
-    public class LuaConst
-    {
-        /// <summary> CSのAPIを静的に登録する際に用いるクラス名</summary>
-        public const string apiCS = "cs";
-        /// <summary> UIのAPIを静的に登録する際に用いるクラス名</summary>
-        public const string apiUI = "ui";
-        /// <summary> configのAPIを静的に登録する際に用いるクラス名</summary>
-        public const string apiConfig = "config";
-        /// <summary> シーン起動時に対象のLuaに通知する際使用する関数名 </summary>
-        public const string methodStart = "Start";
-        /// <summary> シーン起動後に対象のLuaに通知する際使用する関数名 </summary>
-        public const string methodMain = "Main";
-        /// <summary> シーン毎の更新で対象のLuaに通知する際使用する関数名 </summary>
-        public const string methodUpdate = "Update";
-        /// <summary> Lua内部で用いる名前</summary>
-        public const string varName = "name";
-        /// <summary> Lua</summary>
-        public const string varAPI = "api";
-        /// <summary> UIのひょっとするとまだ残っているかもしれない表示・非表示管理用の情報受渡</summary>
-        public const string varStatus = "status";
-        /// <summary> UIの表示・非表示に使用する関数名</summary>
-        public const string methodOnActive = "OnActive";
-        /// <summary> UIの読み込み時に使用する関数名</summary>
-        public const string methodOnLoaded = "onLoad";
-        /// <summary> UIのクリック時に使用する関数名</summary>
-        public const string methodOnClick = "onClick";
-        /// <summary> UIのフォーカスが当たった時に使用する関数名</summary>
-        public const string methodOnFocus = "onFocus";
-        /// <summary> UIのフォーカスが外れた時に使用する関数名</summary>
-        public const string methodOnUnfocus = "onUnfocus";
-        /// <summary> UIのフォーカス時にキャンセルボタンが押された時に使用する関数名</summary>
-        public const string eventOnCancel = "onCancel";
-        /// <summary> 入力補佐機能に使用する関数名</summary>
-        public const string eventOnButton = "onButton";
+	/// <summary>
+	/// Luaスクリプトで実行するスクリプト
+	/// 
+	/// Luaスクリプトの制御以外に、Luaスクリプトから制御可能な情報を登録する機能を持つ
+	/// </summary>
+	public class LuaInstance
+	{
+		public LuaTask ParentTask { get; private set; }
 
-    }
+		protected LuaScriptLoader ScriptLoader;
 
-    /// <summary>
-    /// Luaのコルーチン。
-    /// </summary>
-    public class LuaCoroutine
-    {
-        /// <summary>
-        /// 実行中のコルーチン。
-        /// </summary>
-        public static LuaCoroutine CurrentCoroutine { get; private set; }
-        /// <summary>
-        /// Luaのコルーチン。
-        /// </summary>
-        public MoonSharp.Interpreter.Coroutine Coroutine { get; private set; }
-        /// <summary>
-        /// 親となるLuaのタスク。
-        /// </summary>
-        public readonly LuaTask Parent;
-        /// <summary>
-        /// Luaのコルーチンの名前。
-        /// </summary>
-        public readonly string FunctionName;
-        /// <summary>
-        /// 戻ってきた値。
-        /// </summary>
-        public DynValue ResultValue { get; private set; }
-        /// <summary>
-        /// 実行中。
-        /// </summary>
-        public bool IsRunning { get => Coroutine?.State == CoroutineState.Suspended; }
-        private readonly Closure closure;
+		public Dictionary<string, ILuaAPI> APIs { get; private set; } = new Dictionary<string, ILuaAPI>();
 
-        private LuaInstance Lua { get => Parent.Lua; }
-        public LuaWait luaWait { get; private set; }
-        /// <summary>
-        /// 待っている状態。
-        /// </summary>
-        public bool IsWaiting { get => luaWait?.IsWaiting ?? false; }
-        /// <summary>
-        /// スキップの指定。
-        /// </summary>
-        public bool IsSkipWait { get; private set; }
-        /// <summary>
-        /// Effect指定。
-        /// </summary>
-        public bool IsEffect { get; private set; }
-        /// <summary>
-        /// エラー時の例外情報。
-        /// </summary>
-        public System.Exception ErrorException { get; private set; }
-        /// <summary>
-        /// エラー時のメッセージ。
-        /// </summary>
-        public string ErrorMessage { get; private set; }
+		public MoonSharp.Interpreter.Script Script { get; private set; }
+		public Table GlobalTable { get; private set; }
+		public LuaAPI api { get; private set; }
+		public LuaUI uiApi { get; private set; }
 
-        /// <summary>
-        /// 手動で使用しない。
-        /// </summary>
-        /// <param name="task">親となるLUaのタスク。</param>
-        /// <param name="name">Luaのコルーチン名。</param>
-        /// <param name="args">起動時のLuaの場合。</param>
-        /// <returns>Luaのコルーチンのインスタンス。処理に失敗した場合はnull。</returns>
-        public static LuaCoroutine Create(LuaTask task, string name, params object[] args)
-        {
-            LuaCoroutine coroutine = new LuaCoroutine(task, name);
-            if (!coroutine.Start(args)) return null;
-            return coroutine;
-        }
+		public string SourceFileName { get; private set; } = "";
 
-        /// <summary>
-        /// 手動で使用しない。
-        /// </summary>
-        /// <param name="parent">親となるLUaのタスク。</param>
-        /// <param name="functionName">Luaのコルーチン名。</param>
-        public LuaCoroutine(LuaTask parent, string functionName)
-        {
-            Parent = parent;
-            FunctionName = functionName;
-        }
+		public bool ExistsClosure { get; private set; }
 
-        /// <summary>
-        /// 手動で使用しない。
-        /// </summary>
-        /// <param name="parent">親となるLUaのタスク。</param>
-        /// <param name="func">Luaの関数。</param>
-        public LuaCoroutine(LuaTask parent, Closure func)
-        {
-            Parent = parent;
-            FunctionName = "";
-            closure = func;
-        }
+		public LuaInstance()
+		{
+			CreateInstance();
+		}
 
-        public void SetEffect() { IsEffect = true; }
-        /// <summary>
-        /// In effect mode every call turns skip on; skip is never cleared once set.
-        /// </summary>
-        public void SetSkip(bool flag = false) { flag |= IsEffect; IsSkipWait |= flag; }
-        public void SetWait(LuaWait wait) { luaWait = wait; }
+		public LuaInstance(LuaTask parentTask)
+		{
+			ParentTask = parentTask;
+			CreateInstance();
+		}
+
+		private void CreateInstance()
+		{
+			Script = new MoonSharp.Interpreter.Script();
+			GlobalTable = Script.Globals;
+
+			api = new LuaAPI(this);
+			uiApi = new LuaUI(this);
+
+			AddAPI("cs", api);
+			AddAPI("ui", uiApi);
+
+			SetOptions();
+		}
+
+		public void Dispose()
+		{
+			foreach (var api in APIs)
+				api.Value.Dispose();
+		}
+
+		/// <summary>
+		/// The name is lower-cased before registering, so scripts can reach the API both as the
+		/// lower-case and the upper-case global; adding the same name twice throws from the
+		/// dictionary.
+		/// </summary>
+		public void AddAPI(string name, ILuaAPI api)
+		{
+			name = name.ToLower();
+			APIs.Add(name, api);
+			Script.Globals[name] = api;
+			Script.Globals[name.ToUpper()] = api;
+		}
+
+		private void SetOptions()
+		{
+			ScriptLoader = new LuaScriptLoader();
+			Script.Options.ScriptLoader = ScriptLoader;
+			Script.Options.DebugPrint = DebugPrint;
+			// Kept false so that a script that carries on after an error does not flood the log
+			// with repeated error locations.
+			Script.Options.UseLuaErrorLocations = false; //trueにすると、エラーログは出るが、エラー回避でスクリプトを継続したとき、エラーが大量に発生してエラーログを圧迫する
+		}
+
+		public Table CreateTable(string tableName = null)
+		{
+			var table = new Table(Script);
+
+			if (!string.IsNullOrEmpty(tableName))
+				Script.Globals[tableName] = table;
+
+			return table;
+		}
+
+		public void AddGlobalVariable(string name, object variable)
+		{
+			Script.Globals[name] = variable;
+		}
+
+		public void AddVariable(Table table, string name, object variable)
+		{
+			table[name] = variable;
+		}
+
+		public void SetSourceBaseDir(string dirPath)
+		{
+			ScriptLoader.BaseDirPath = dirPath;
+		}
+
+		public void SetSourceFileName(string fileName)
+		{
+			SourceFileName = Path.ChangeExtension(fileName, ".lua");
+			api.SetName(fileName);
+		}
+
+		/// <summary>
+		/// Runs the source once in the given table, or in the globals when none is given; errors
+		/// are logged and reported as false rather than thrown.
+		/// </summary>
+		public bool LoadSource(string sourceCode, Table table = null)
+		{
+			table = (table == null) ? GlobalTable : table;
+			try
+			{
+				Script.DoString(sourceCode, table);
+				return true;
+			}
+			catch (Exception e)
+			{
+				SetError(e);
+			}
+			return false;
+		}
+
+		public void CallAction(string functionName, params object[] args)
+		{
+			var function = GetFunction(functionName, args);
+			CallAction(function?.Function, args);
+		}
+
+		public void CallAction(Table table, string functionName, params object[] args)
+		{
+			var function = GetFunction(table, functionName, args);
+			CallAction(function?.Function, args);
+		}
+
+		/// <summary>
+		/// ExistsClosure records whether the last call found a function, so callers can tell a
+		/// missing function apart from one that returned nothing.
+		/// </summary>
+		public void CallAction(Closure func, params object[] args)
+		{
+			ExistsClosure = (func == null) ? false : true;
+			if (func == null) return;
+
+			var argCount = args.Length;
+			var argList = new DynValue[argCount];
+			for (int i = 0; i < argCount; i++)
+			{
+				DynValue dynValue;
+				// If any argument cannot be converted, the whole call is abandoned without running
+				// the function.
+				if (!TryNewDynValue(args[i], out dynValue))
+					return;
+				argList[i] = dynValue;
+			}
+
+			try
+			{
+				Script.Call(func, argList);
+			}
+			catch (Exception e)
+			{
+				SetError(e);
+			}
+		}
+
+		public T CallFunction<T>(string functionName, params object[] args)
+		{
+			var function = GetFunction(functionName, args);
+			return CallFunction<T>(function?.Function, args);
+		}
+
+		public DynValue CallFunction(string functionName, params object[] args)
+		{
+			var function = GetFunction(functionName, args);
+			return CallFunction(function?.Function, args);
+		}
+
+		public T CallFunction<T>(Table table, string functionName, params object[] args)
+		{
+			var function = GetFunction(table, functionName, args);
+			return CallFunction<T>(function?.Function, args);
+		}
+
+		public DynValue CallFunction(Table table, string functionName, params object[] args)
+		{
+			var function = GetFunction(table, functionName, args);
+			return CallFunction(function?.Function, args);
+		}
+
+		/// <summary>
+		/// Returns default(T) when the function is missing, fails, or returns a value of another
+		/// type; Lua numbers arrive as double, so T must be double to receive them.
+		/// </summary>
+		public T CallFunction<T>(Closure func, params object[] args)
+		{
+			ExistsClosure = (func == null) ? false : true;
+			if (func == null) return default(T);
+
+			var value = _CallFunction(func, args);
+			var convert = ConvertDynValue(value);
+
+			T ret;
+			if (convert is T)
+			{
+				ret = (T)convert;
+				return ret;
+			}
+			return default(T);
+		}
+
+		public DynValue CallFunction(Closure func, params object[] args)
+		{
+			ExistsClosure = (func == null) ? false : true;
+			if (func == null) return null;
+
+			return _CallFunction(func, args);
+		}
 
 
-        /// <summary>
-        /// その時までをチェックした上でコルーチン内の待機フラグを更新する。
-        /// </summary>
-        /// <returns>待機中の判定を返す。</returns>
-        public bool UpdateWait()
-        {
-            if (luaWait != null)
-            {
-                luaWait.Update();
-                return luaWait.IsWaiting;
-            }
-            return false;
-        }
+		private DynValue _CallFunction(Closure func, params object[] args)
+		{
+			var argCount = args.Length;
+			var argList = new DynValue[argCount];
+			for (int i = 0; i < argCount; i++)
+			{
+				DynValue dynValue;
+				if (!TryNewDynValue(args[i], out dynValue))
+					return null;
+				argList[i] = dynValue;
+			}
 
-        /// <summary>
-        /// 手動で使用しない。
-        /// </summary>
-        /// <param name="args">起動時のLuaの場合。</param>
-        /// <returns>自身のコルーチンを実行する。</returns>
-        public bool Start(params object[] args)
-        {
-            ClearError();
-            // A suspended coroutine cannot be restarted; Resume must be used instead.
-            if (IsRunning)
-            {
-                SetError($"コルーチン {FunctionName} はすでに実行中です");
-                return false;
-            }
-            // A closure given to the constructor takes priority over a lookup by name.
-            var func = closure != null ? DynValue.NewClosure(closure) : Lua.GetFunction(FunctionName, args);
-            if (func == null)
-            {
-                SetError($"対応する関数 {FunctionName} がありません");
-                return false;
-            }
-            // Argument conversion happens before CurrentCoroutine is set, so a bad argument leaves
-            // no coroutine running.
-            if (!ConvertArgs(out var luaArgs, args)) return false;
-            try
-            {
-                // CurrentCoroutine is set only while Lua runs, so C# called from the script can
-                // find its coroutine; it is cleared on both success and failure.
-                CurrentCoroutine = this;
-                var coroutineDyn = Lua.Script.CreateCoroutine(func);
-                Coroutine = coroutineDyn.Coroutine;
-                // Forces a yield every 1000 instructions so a long script cannot block the frame.
-                Coroutine.AutoYieldCounter = 1000;
+			try
+			{
+				return Script.Call(func, argList);
+			}
+			catch (Exception e)
+			{
+				SetError(e);
+			}
+			return null;
+		}
 
-                ResultValue = Coroutine.Resume(luaArgs);
-                PostProcess();
-            }
-            catch (Exception e)
-            {
-                SetError(e);
-                CurrentCoroutine = null;
-                return false;
-            }
-            CurrentCoroutine = null;
-            return true;
-        }
+		/// <summary>
+		/// A null value becomes Lua nil and counts as a success; only a failed conversion returns
+		/// false.
+		/// </summary>
+		public bool TryNewDynValue(object value, out DynValue dynValue)
+		{
+			if (value == null)
+			{
+				dynValue = DynValue.NewNil();
+				return true;
+			}
 
-        /// <summary>
-        /// 手動で使用しない。
-        /// </summary>
-        /// <param name="args">起動時のLuaの場合。</param>
-        /// <returns>自身のコルーチンを再始動する。</returns>
-        public bool Resume(params object[] args)
-        {
-            ClearError();
-            // A finished or never started coroutine cannot be resumed.
-            if (!IsRunning)
-            {
-                SetError($"コルーチン {FunctionName} を resume 出来ません");
-                return false;
-            }
-            if (!ConvertArgs(out var luaArgs, args)) return false;
-            try
-            {
-                CurrentCoroutine = this;
-                ResultValue = Coroutine.Resume(luaArgs);
-                PostProcess();
-            }
-            catch (Exception e)
-            {
-                SetError(e);
-                CurrentCoroutine = null;
-                return false;
-            }
-            CurrentCoroutine = null;
-            return true;
-        }
+			dynValue = DynValue.FromObject(Script, value);
+			return (dynValue == null) ? false : true;
+		}
 
-        private bool ConvertArgs(out DynValue[] luaArgs, params object[] args)
-        {
-            int len = args.Length;
-            luaArgs = new DynValue[len];
-            for (int i = 0; i < len; ++i)
-            {
-                if (Lua.TryNewDynValue(args[i], out var dyn)) luaArgs[i] = dyn;
-                else
-                {
-                    // Argument positions are reported from 1, matching Lua.
-                    SetError($"{i + 1}番目の引数は無効です");
-                    return false;
-                }
-            }
-            return true;
-        }
+		public object ConvertDynValue(DynValue value)
+		{
+			if (value == null) return null;
 
-        private void PostProcess()
-        {
-            // A finished or dead coroutine is dropped, so IsRunning becomes false.
-            if (Coroutine.State != CoroutineState.Suspended)
-            {
-                Coroutine = null;
-                return;
-            }
-            DynValue value = ResultValue;
-            YieldRequest req = value.YieldRequest;
-            if (req != null)
-            {
-                // For a yield, the first yielded value is checked; a LuaWait there becomes the
-                // current wait.
-                var temp = req.ReturnValues;
-                if (temp.Length > 0) value = temp[0];
-            }
-            // Other yielded values keep the earlier wait.
-            if (value.UserData?.Object is LuaWait wait) luaWait = wait;
-        }
+			switch (value.Type)
+			{
+				case DataType.Nil: return null;
+				case DataType.Boolean: return value.Boolean;
+				case DataType.Number: return value.Number;
+				case DataType.String: return value.String;
+				case DataType.Function: return value.Function;
+				case DataType.Table: return value.Table;
+				case DataType.Tuple: return value.Tuple;
+				case DataType.UserData: return value.UserData;
+			}
 
-        private void ClearError()
-        {
-            ErrorException = null;
-            ErrorMessage = "";
-        }
-        private void SetError(string msg)
-        {
-            ErrorMessage = msg;
-        }
-        private void SetError(System.Exception e)
-        {
-            ErrorException = e;
-            if (e is InterpreterException ie)
-                ErrorMessage = ie.DecoratedMessage;
-            else
-                ErrorMessage = e.Message;
-        }
-    }
+			return null;
+		}
+
+		public DynValue GetFunction(string functionName, params object[] args)
+		{
+			return GetFunction(Script.Globals, functionName, args);
+		}
+
+		public DynValue GetFunction(Table table, string functionName, params object[] args)
+		{
+			var function = GetValue(table, functionName);
+			if (function != null && function.Type == DataType.Function)
+				return function;
+			return null;
+		}
+
+		/// <summary>
+		/// Dotted names walk nested tables, so "a.b.c" reads a["b"]["c"] with raw access and no
+		/// metatables; any missing or non-table step yields null.
+		/// </summary>
+		public DynValue GetValue(Table table, string name)
+		{
+			var index = name.IndexOf('.');
+			if (index < 0)
+				return table.RawGet(name);
+			var top = name.Substring(0, index);
+			name = name[(index + 1)..name.Length];
+
+			var chieldItem = table.RawGet(top);
+			var chieldTable = chieldItem?.Table;
+			if (chieldTable != null)
+				return GetValue(chieldTable, name);
+
+			return null;
+		}
+
+		/// <summary>
+		/// Calls a function in another group's script by file name; a missing group, task or result
+		/// is returned as nil instead of null.
+		/// </summary>
+		public DynValue OtherCall(string groupName, string fileName, string functionName, params DynValue[] args)
+		{
+			var managerInstance = global::SingletonClass<LuaManager>.Instance;
+			var group = managerInstance.Group(groupName);
+			if (group == null) return DynValue.NewNil();
+
+			var task = group[fileName];
+			if (task == null) return DynValue.NewNil();
+
+			var ret = task.Lua.CallFunctionFromOther(functionName, args);
+			if (ret == null || ret.Type == DataType.Void) return DynValue.NewNil();
+
+			return ret;
+		}
+
+		public DynValue CallFunctionFromOther(string functionName, params DynValue[] args)
+		{
+			var convertArgs = ConvertArgsFromDynValue(args);
+			if (convertArgs == null) return DynValue.NewNil();
+			return CallFunction(functionName, convertArgs);
+		}
+
+		/// <summary>
+		/// Only nil, boolean, number, string and userdata are passed on; any other type, such as a
+		/// table or function, makes the conversion fail.
+		/// </summary>
+		private bool TryConvertFromDynValue(DynValue value, out object obj)
+		{
+			switch (value.Type)
+			{
+				case DataType.Nil: obj = null; return true;
+				case DataType.Boolean: obj = value.Boolean; break;
+				case DataType.Number: obj = value.Number; break;
+				case DataType.String: obj = value.String; break;
+				case DataType.UserData: obj = value.UserData.Object; break;
+				default:
+					obj = null; break;
+			}
+
+			return (obj == null) ? false : true;
+		}
+
+		/// <summary>
+		/// Returns null if any argument cannot be converted, so the cross-script call is skipped
+		/// entirely.
+		/// </summary>
+		private object[] ConvertArgsFromDynValue(params DynValue[] args)
+		{
+			var objs = new object[args.Length];
+			var index = 0;
+			foreach (var arg in args)
+			{
+				object obj;
+				if (!TryConvertFromDynValue(arg, out obj))
+					return null;
+				objs[index++] = obj;
+			}
+
+			return objs;
+		}
+
+		public void SetError(Exception e)
+		{
+			DebugPrint(SourceFileName + " : " + CreateErrorMessage(e));
+		}
+
+		/// <summary>
+		/// Exceptions that are not interpreter errors yield only their message; interpreter errors
+		/// get a category label, the decorated message and the call stack when one exists.
+		/// </summary>
+		public string CreateErrorMessage(Exception e)
+		{
+			var msgEx = e as InterpreterException;
+			if (msgEx == null) return e.Message;
+
+			InterpreterException ex = null;
+
+			switch (e)
+			{
+				case DynamicExpressionException ex2: ex = ex2; break;
+				case ScriptRuntimeException ex2: ex = ex2; break;
+				case SyntaxErrorException ex2: ex = ex2; break;
+				case InternalErrorException ex2: ex = ex2; break;
+
+			}
+
+			var mode = (ex is DynamicExpressionException) ? "式評価"
+				: ex is ScriptRuntimeException ? "実行時"
+				: ex is SyntaxErrorException ? "構文"
+				: ex is InternalErrorException ? "内部"
+				: "";
+
+			var text = new System.Text.StringBuilder();
+
+			text.Append($"{mode}エラー : {msgEx.DecoratedMessage}");
+
+			if (msgEx.CallStack?.Count > 0)
+			{
+				text.AppendLine("\nCallStack :");
+				foreach (var v in msgEx.CallStack)
+					text.AppendLine(v.ToString());
+			}
+			return text.ToString();
+		}
+
+		private void DebugPrint(string message)
+		{
+			DalraDor.Log(message);
+		}
+	}
 }
