@@ -142,7 +142,7 @@ namespace DalraDor.Module.FeScript
 		static System.Reflection.FieldInfo ConfigField(CommandParam p, out object config)
 		{
 			var data = ConfigData.Instance;
-			config = p.GetString(1) switch { "Text" => data.Text, "Effect" => data.Effect, "Graphic" => (object)data.Graphic, _ => null };
+			config = p.GetString(1) switch { "Text" => data.Text, "Effect" => data.Effect, "Graphic" => data.Graphic, _ => null };
 			var field = config?.GetType().GetField(p.GetString(2) ?? "");
 			return field != null && field.FieldType.IsPrimitive ? field : null;
 		}

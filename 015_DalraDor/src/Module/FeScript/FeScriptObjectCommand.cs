@@ -204,7 +204,7 @@ namespace DalraDor.Module.FeScript
 			Add<FeScriptObjectNvString>("endpos", (x, p, f) => OutXY(p, 1, (Vector2)x.GetEndPosition()));
 			Add<FeScriptObjectString>("getpos", (x, p, f) => OutXY(p, 1, x.GetPosition()));
 			Add<FeScriptObjectNvString>("getpos", (x, p, f) => OutXY(p, 1, x.GetPosition()));
-			Add<FeScriptObjectString>("pri", (x, p, f) => x.SetPriority((float)p.GetInt(1)));
+			Add<FeScriptObjectString>("pri", (x, p, f) => x.SetPriority(p.GetInt(1)));
 			Add<FeScriptObjectNvString>("pri", (x, p, f) => x.SetPriority(p.GetInt(1)));
 			Add<FeScriptObjectString>("font", (x, p, f) => x.SetFont(p.GetString(1)));
 			Add<FeScriptObjectNvString>("font", (x, p, f) => x.SetFont(p.GetString(1)));
