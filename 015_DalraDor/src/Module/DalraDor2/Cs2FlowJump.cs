@@ -128,10 +128,7 @@ namespace DalraDor.Module.DalraDor2
 				this.fadeMesColor.a = this.fadePass / this.fadeTime;
 				// mesPlane is only created when the "jump" VRAM entry exists, so this call is
 				// skipped when that entry is absent.
-				if (this.mesPlane != null)
-				{
-					this.mesPlane.SetStatusColor(this.fadeMesColor);
-				}
+				this.mesPlane?.SetStatusColor(this.fadeMesColor);
 				if (this.fadePass >= fadeTime)
 				{
 					SetBoost();
@@ -179,10 +176,7 @@ namespace DalraDor.Module.DalraDor2
 				// The jump image fades out first while the mask stays black.
 				fadeColor.a = 1.0f - fadePass / fadeTime;
 				this.fadeMesColor.a = 1.0f - fadePass / fadeTime;
-				if (this.mesPlane != null)
-				{
-					this.mesPlane.SetStatusColor(this.fadeMesColor);
-				}
+				this.mesPlane?.SetStatusColor(this.fadeMesColor);
 				if (fadePass >= fadeTime)
 				{
 					fadePass = 0.0f;
