@@ -339,7 +339,7 @@ namespace DalraDor.Script
 				// '%'始まりの行はマクロ定義コマンド
 				if (IsMacroDefine(line))
 				{
-					Param = line.Split(spaceSeparator);
+					Param = line.Split(spaceSeparator, StringSplitOptions.RemoveEmptyEntries);
 					SetMacroDefine();
 				}
 				// 行頭から最初のブロックが'%'はマクロ参照コマンド

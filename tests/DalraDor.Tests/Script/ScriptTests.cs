@@ -26,7 +26,7 @@ namespace DalraDor.Tests.Script
 		public void Cs2SceneLoadsFromLabelWithMacroIncludeAndLabelCache()
 		{
 			using var d = new ScriptData(root, "stcs2");
-			d.Write("scene/&macro.txt", "%bg name pos\n\tbg %name %pos[center]\n\tfade 10\n");
+			d.Write("scene/&macro.txt", "%bg name  pos\t// name, position\n\tbg %name %pos[center]\n\tfade 10\n");
 			// The include is on the last line, with no line end after it.
 			d.Write("scene/s01.txt", "#s01\n太郎 こんにちは\n\t%bg(room,)\n\n\tそれから\n#s01.sub\n\t%bg(yard, left)\n次郎 やあ\\@\n\tまた\n#include \"common\"");
 			d.Write("scene/common.txt", "#common\n\tこちらは共通\n");
