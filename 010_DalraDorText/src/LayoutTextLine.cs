@@ -326,7 +326,7 @@ namespace DalraDor.Text
         divIndex++;
       }
 
-      if (divIndex >= LineText.Count)
+      if (divIndex >= LineText.Count && (divIndex <= 1 || GetCharEndPosition(LineText[divIndex - 1]) <= size))
       {
         return null;
       }

@@ -51,6 +51,11 @@ namespace DalraDor.Tests.Text
 			rect.Clear();
 			rect.Add("あいうえおかき");
 			Assert.Equal("あいうえ\nおかき\n", rect.ToString());
+
+			// The last character starts within the width but ends past it: it moves down too.
+			rect.Clear();
+			rect.Add("あいうえお");
+			Assert.Equal("あいうえ\nお\n", rect.ToString());
 		}
 
 		[Fact]
