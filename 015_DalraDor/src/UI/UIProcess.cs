@@ -105,8 +105,8 @@ namespace DalraDor.UI
 					if (rayHit.transform.gameObject.GetComponent<CollisionComponentUI>() is CollisionComponentUI collisionComp)
 					{
 						hit = collisionComp.ParentObject;
+						break;
 					}
-					break;
 				}
 
 				// カーソル下のUIを更新

@@ -72,6 +72,27 @@ namespace DalraDor.Tests.Runtime.UI
 			Assert.Empty(PlayerLoop.Errors);
 		}
 
+		// While a scene plays, its full-screen scene button lies under the menu too; the menu's button still takes the click.
+		[Fact]
+		public void ButtonOverTheSceneButtonTakesTheClick()
+		{
+			Write("config/BootScript.json", "{ \"main\": \"lua\" }");
+			Write("lua/main.lua", "function Start()\n ui.load('menu')\n while true do cs.waitFrame(1) end\nend\n");
+			System.IO.File.WriteAllBytes(System.IO.Path.Combine(game, "DalraDor/image/btn.atx"), DataRoot.Buttons("btn", 1, 1200, 180, 0));
+			Write("lua/UI/menu.jsonc", "{ \"file\": { \"win\": \"btn\" }, \"layerTree\": { \"base\": {} },\n"
+				+ " \"button\": { \"one\": { \"file\": \"win\", \"layer\": \"base\", \"disp\": true, \"id\": \"100-103\" } } }");
+			Write("lua/UI/menu.lua", "function one.onClick() cs.setFlag(100, 1) end\n");
+			GameHost.Build(game);
+			GameHost.Run(15);
+			Cs2InputManager.Instance.EnableSceneButton(true);
+
+			var input = new Dictionary<int, List<Action>>();
+			GameHost.QueueClick(input, 1, new Vector2(600, 700));
+			GameHost.Run(5, input);
+			Assert.Equal(1, VariableData.Instance.Data.IntVariable[100]);
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
 		// A menu with no "default" node loads; its onLoad defines a button from plain parameters and hides the other one.
 		[Fact]
 		public void UIWithoutDefaultLoadsAndHideHidesItsButton()
