@@ -114,8 +114,8 @@ namespace DalraDor.Particle.Cs2Particle
                 float dt = frame - before;
                 int i, a, age, j;
 
-                // All pool entries are updated each frame. There is no recycle case here, so
-                // specks that reach state 3 stay there until Init runs again.
+                // All pool entries are updated each frame. A speck past state 2 is recycled at a
+                // new point with a new path.
                 for (i = 0; i < m_numBase; i++)
                 {
 
@@ -172,6 +172,9 @@ namespace DalraDor.Particle.Cs2Particle
                                 param.age_temp = param.age;
                             }
                             break;
+                        default:
+                            ResetPos(i, p.width, p.height);
+                            break;
                     }
 
                     for (j = 0; j < m_pBase[i].numSub; j++)
@@ -180,8 +183,8 @@ namespace DalraDor.Particle.Cs2Particle
                         PARAM_T sparam = (PARAM_T)m_pBase[i].pSub[j].pParam;
 
                         // Only the first idle halo per speck is set up, at 1.2 times the speck's
-                        // scale and hidden. After that it stays busy, because nothing here resets
-                        // its state.
+                        // scale and hidden. After that it stays busy until ResetPos recycles the
+                        // speck.
                         if (sparam.state == 0)
                         {
                             m_pBase[i].pSub[j].pPtcl.pos.x = prt.pos.x;

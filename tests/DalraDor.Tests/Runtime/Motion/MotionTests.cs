@@ -3,6 +3,7 @@ using System.IO;
 using DalraDor.Config;
 using DalraDor.File;
 using DalraDor.Motion;
+using DalraDor.Particle.Cs2Particle;
 using DalraDor.Status;
 using Xunit;
 
@@ -81,6 +82,26 @@ namespace DalraDor.Tests.Runtime.Motion
 			Assert.IsType<Motion_imgpri>(MotionTable.Instance.CreateGraphicMotion(image, new[] { "pri", "100" }));
 			Assert.IsType<Motion_pri>(MotionTable.Instance.CreatePlaneMotion(plane, new[] { "pri", "60000" }));
 			Assert.Equal((400f, -50f), (image.Now.Anchor.z, plane.Now.Anchor.z));
+		}
+
+		// A particle effect on four particles, stepped one frame per Exec as Cs2Particle steps it.
+		static Cs2ParticleBase.PARTICLE[] Effect(Cs2ParticleBase effect, float[] param, int frames)
+		{
+			effect.lpParticle = new Cs2ParticleBase.PARTICLE[4];
+			for (int i = 0; i < 4; i++) effect.lpParticle[i] = new Cs2ParticleBase.PARTICLE { p = new Cs2ParticleBase.VERTEX[4] };
+			effect.Init(new Cs2ParticleBase.INITPARAM { count = 4, width = 16, height = 16, param = param });
+			var exec = new Cs2ParticleBase.EXECPARAM { count = 4, width = 16, height = 16, param = param };
+			for (int f = 0; f < frames; f++) effect.Exec(exec, f, f + 1);
+			return effect.lpParticle;
+		}
+
+		// Glowing specks (s_040101), all starting at once, fade in, hold and fade out over 10 frames each, then start again.
+		[Fact]
+		public void SpecksStartAgainAfterFadingOut()
+		{
+			var specks = Effect(new s_040101(), new float[] { 0, 100, 100, 100, 200, 100, 300, 300, 100, 300, 200, 300, 300, 100, 20, 10, 10, 10, 1, 0 }, 40);
+			// A cycle takes 35 frames: frame 40 is 5 frames into the second fade-in, at 5/10 of 128.
+			Assert.All(specks, s => Assert.Equal(64, s.p[0].col.a));
 		}
 
 		// A move half done is saved with its object and goes on after loading from the same point, bound to the new object by key.
