@@ -370,15 +370,12 @@ public class s_040102 : Cs2ParticleBaseEx
 
     mat.transform(vec, out newvec);
 
-    // The start point is added before normalizing, so the result is a direction from the origin,
-    // not from m_start.
-    newvec += m_start;
-    
     newvec.normalize();
 
-    // The path length is between 0.5 and 1 times the start-to-end distance.
+    // The path length is between 0.5 and 1 times the start-to-end distance, from m_start.
     float length = m_end.distance(m_start) / 2;
     newvec *= length + frand() * length;
+    newvec += m_start;
     
     param.spline.addSpline(newvec);
     param.spline.build(m_visibleframe + m_moveframe + m_outframe, 1);

@@ -104,6 +104,16 @@ namespace DalraDor.Tests.Runtime.Motion
 			Assert.All(specks, s => Assert.Equal(64, s.p[0].col.a));
 		}
 
+		// Haze (s_040102) with no spread drifts from its start point toward its end point, 0.5 to 1 times the distance.
+		[Fact]
+		public void HazeDriftsFromItsStartTowardItsEnd()
+		{
+			var haze = Effect(new s_040102(), new float[] { 500, 300, 700, 300, 500, 0, 10, 10, 10, 0 }, 31);
+			// Frame 30 ends the first particle's 30-frame path.
+			Assert.InRange(haze[0].pos.x, 600f, 700f);
+			Assert.Equal(300f, haze[0].pos.y, 3);
+		}
+
 		// A move half done is saved with its object and goes on after loading from the same point, bound to the new object by key.
 		[Fact]
 		public void RunningMotionIsSavedAndLoadedBack()
