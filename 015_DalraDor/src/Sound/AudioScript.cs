@@ -97,8 +97,8 @@ namespace DalraDor.Sound
             if (null == stmt) return null;
 
             // A While hands out statements from its own body script. LoopCount, set to prm1 - 1 by
-            // MoveNext (at statement 0 by ResetCursor), counts the extra passes, so "while 3" runs
-            // the body three times.
+            // MoveNext (at statement 0 by ResetCursor, after a While below), counts the extra passes,
+            // so "while 3" runs the body three times.
             if (stmt.command == Command.While)
             {
                 if (stmt.script != null)
@@ -124,6 +124,12 @@ namespace DalraDor.Sound
                         {
                             // ループ終了
                             Cursor++;
+                            // A While right after this one gets its count here, as MoveNext gives it
+                            if (!IsEnd() && StatementList[Cursor].command == Command.While)
+                            {
+                                LoopCount = StatementList[Cursor].prm1-1;
+                                StatementList[Cursor].script?.ResetCursor();
+                            }
                             return GetStatement();
                         }
                     }

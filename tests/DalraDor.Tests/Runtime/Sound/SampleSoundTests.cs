@@ -29,9 +29,9 @@ namespace DalraDor.Tests.Runtime.Sound
 			Assert.Empty(PlayerLoop.Errors);
 		}
 
-		// "while 3" runs its body three times at the start of a sound script as after a first line, and a while whose body
-		// ends with a while counts its own passes too. (A "%" name matches no prefix, so the script gets the catch-all pcm
-		// entry and its files come from the voice folder.)
+		// "while 3" runs its body three times at the start of a sound script as after a first line or another while, and a
+		// while whose body ends with a while counts its own passes too. (A "%" name matches no prefix, so the script gets the
+		// catch-all pcm entry and its files come from the voice folder.)
 		[Fact]
 		public void SoundScriptThatBeginsWithWhileLoopsItsBody()
 		{
@@ -40,11 +40,12 @@ namespace DalraDor.Tests.Runtime.Sound
 			Write("sound/script/atstart.txt", "while 3\n\tplay se01\n\twait\nend\n");
 			Write("sound/script/second.txt", "volume 100\nwhile 3\n\tplay se01\n\twait\nend\n");
 			Write("sound/script/nested.txt", "while 2\nwhile 2\n\tplay se01\n\twait f1\nend\nend\nend\n");
-			Write("scene/s01.txt", "#s01\n\tse 0 %atstart\n\tse 1 %second\n\tse 2 %nested\n\t一つ目。\n\n\ttitle\n");
+			Write("sound/script/twice.txt", "while 2\n\tplay se01\n\twait f1\nend\nwhile 3\n\tplay se01\n\twait f1\nend\n");
+			Write("scene/s01.txt", "#s01\n\tse 0 %atstart\n\tse 1 %second\n\tse 2 %nested\n\tse 3 %twice\n\t一つ目。\n\n\ttitle\n");
 			GameHost.Build(game);
 			GameHost.Run(180);
 
-			Assert.Equal(10, Regex.Matches(log.ToString(), "Sound Play").Count);
+			Assert.Equal(15, Regex.Matches(log.ToString(), "Sound Play").Count);
 			Assert.Empty(PlayerLoop.Errors);
 		}
 
