@@ -82,9 +82,9 @@ namespace DalraDor.Controller
 
 			if (sound != null)
 			{
-				// Only time is used. start and end are ignored, so this behaves the same as
-				// CommandEnd.
-				sound.SetEndFlag(time);
+				// The fade motion, as a script's fade: the time in frames (60 a second), the
+				// start and end volumes in percent.
+				sound.SetMotion(new[] { "fade", time.ToString(System.Globalization.CultureInfo.InvariantCulture), start.ToString(), end.ToString() });
 			}
 		}
 

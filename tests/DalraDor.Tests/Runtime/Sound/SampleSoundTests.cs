@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using DalraDor.Host;
+using DalraDor.Sound;
 using DalraDor.Tests.Runtime.Config;
 using UnityEngine;
 using Xunit;
@@ -46,6 +47,21 @@ namespace DalraDor.Tests.Runtime.Sound
 			GameHost.Run(180);
 
 			Assert.Equal(15, Regex.Matches(log.ToString(), "Sound Play").Count);
+			Assert.Empty(PlayerLoop.Errors);
+		}
+
+		// A fade from 20 to 80 percent (SoundController.CommandFade, in frames) leaves the sample's bgm at 80 percent, playing.
+		[Fact]
+		public void FadedAndPausedSoundsPlayOn()
+		{
+			GameHost.Build(game);
+			GameHost.Run(60);
+			var type = typeof(CsSound).Assembly.GetType("DalraDor.Controller.SoundController");
+			var controller = typeof(SingletonClass<>).MakeGenericType(type).GetProperty("Instance").GetValue(null);
+			type.GetMethod("CommandFade").Invoke(controller, new object[] { "bgm 0", 6f, 20, 80 });
+			GameHost.Run(30);
+			var bgm = (CsSound)type.GetMethod("GetSoundFromKey").Invoke(controller, new object[] { "bgm 0" });
+			Assert.Equal((0.8, true), (System.Math.Round(bgm.Status.Volume, 3), bgm.IsPlay()));
 			Assert.Empty(PlayerLoop.Errors);
 		}
 
