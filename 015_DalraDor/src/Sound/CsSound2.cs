@@ -73,9 +73,9 @@ namespace DalraDor.Sound
 				audioManager.ApplyStatus(soundID, Status);
 			}
 
-			// When playback has ended or autoClose is set, the channel is closed and the state is
-			// reset on the same update.
-			if ((IsPlay() == false)
+			// When playback has ended (a paused channel still plays) or autoClose is set, the
+			// channel is closed and the state is reset on the same update.
+			if ((audioManager.IsPlay(soundID) == false)
 				|| (Status.autoClose))
 			{
 				Stop();

@@ -50,12 +50,21 @@ namespace DalraDor.Tests.Runtime.Sound
 			Assert.Empty(PlayerLoop.Errors);
 		}
 
-		// A fade from 20 to 80 percent (SoundController.CommandFade, in frames) leaves the sample's bgm at 80 percent, playing.
+		// A fade from 20 to 80 percent (SoundController.CommandFade, in frames) leaves the sample's bgm at 80 percent, playing;
+		// a CsSound2 paused when its motion updates keeps its channel and plays again when replayed.
 		[Fact]
 		public void FadedAndPausedSoundsPlayOn()
 		{
 			GameHost.Build(game);
 			GameHost.Run(60);
+			var sound2 = new CsSound2();
+			sound2.Load("bgm01");
+			sound2.Play();
+			sound2.Pause();
+			sound2.UpdateMotion(0);
+			sound2.Replay();
+			Assert.True(sound2.IsPlay());
+
 			var type = typeof(CsSound).Assembly.GetType("DalraDor.Controller.SoundController");
 			var controller = typeof(SingletonClass<>).MakeGenericType(type).GetProperty("Instance").GetValue(null);
 			type.GetMethod("CommandFade").Invoke(controller, new object[] { "bgm 0", 6f, 20, 80 });
