@@ -41,7 +41,7 @@ namespace DalraDor.Motion
 					// Adding pi to the phase makes cos start at -1, so each axis begins at min.
 					srcScale[n] = Mathf.Lerp(0, 2 * Mathf.PI, tt / Param[n].time) + Mathf.PI;	// 必ず元いた地点から始まるように補正
 					srcScale[n] = (Mathf.Cos(srcScale[n]) + 1) / 2;								// 0 - 1 [ 上限-下限 / 2 ] + 下限
-					// Example: min 0.8, max 1.2 at the mid phase gives 0.4*0.5+0.8, which is 1.0.
+					// Example: 80% to 120% of scale 1 gives min -0.2, max 0.2; the mid phase adds 0.4*0.5-0.2, which is 0.
 					srcScale[n] = (Param[n].max - Param[n].min) * srcScale[n] + Param[n].min;
 					deltaScale[n] = srcScale[n];
 				}
@@ -96,7 +96,7 @@ namespace DalraDor.Motion
 			{
 				if (length > (i+3))
 				{
-					Param[i].min = CalculateParamPercentAt(oldScale[i], param[i+3]);
+					Param[i].min = CalculateParamPercentAt(oldScale[i], param[i+3]) - oldScale[i];
 				}
 			}
 
@@ -105,7 +105,7 @@ namespace DalraDor.Motion
 			{
 				if (length > (i+6))
 				{
-					Param[i].max = CalculateParamPercentAt(oldScale[i], param[i+6]);
+					Param[i].max = CalculateParamPercentAt(oldScale[i], param[i+6]) - oldScale[i];
 				}
 			}
 

@@ -114,6 +114,18 @@ namespace DalraDor.Tests.Runtime.Motion
 			Assert.Equal(300f, haze[0].pos.y, 3);
 		}
 
+		// A cosine scale pulse given in percent of the current scale swings between those scales, not on top of them.
+		[Fact]
+		public void CosineScalePulseSwingsBetweenItsPercentRange()
+		{
+			var plane = new CsPlaneBase();
+			Assert.True(plane.SetMotion("mcscalecos 60 60 0 80% 80% 100% 120% 120% 100%"));
+			Frames(plane, 1);
+			Assert.Equal(0.8f, plane.Status.Scale.x, 3);
+			Frames(plane, 30);
+			Assert.Equal(1.2f, plane.Status.Scale.y, 3);
+		}
+
 		// A move half done is saved with its object and goes on after loading from the same point, bound to the new object by key.
 		[Fact]
 		public void RunningMotionIsSavedAndLoadedBack()
