@@ -184,7 +184,8 @@ namespace DalraDor.Motion
 
         /// <summary>
         /// The write order is Start, End, Delta, which differs from the ProtoMember numbering; the
-        /// two read methods must follow this order. EndScale is not written here.
+        /// two read methods must follow this order. EndScale follows, so the running scale total
+        /// continues after a load.
         /// </summary>
         protected override void Serialize(File.SerializeBuffer buffer)
         {
@@ -193,6 +194,7 @@ namespace DalraDor.Motion
             buffer.Write(StartPosition.ToArray());
             buffer.Write(EndPosition.ToArray());
             buffer.Write(DeltaPosition.ToArray());
+            buffer.Write(EndScale);
         }
 
         protected override void Deserialize(File.SerializeBuffer buffer)
@@ -202,6 +204,7 @@ namespace DalraDor.Motion
             StartPosition = StartPosition.FromArray(buffer.Read<float[]>());
             EndPosition = EndPosition.FromArray(buffer.Read<float[]>());
             DeltaPosition = DeltaPosition.FromArray(buffer.Read<float[]>());
+            EndScale = buffer.Read<float>();
         }
 
         protected override void DebugDeserialize(File.SerializeBuffer buffer, File.SaveDebugText text)
@@ -214,6 +217,7 @@ namespace DalraDor.Motion
                 $"{strEndPosition} : {EndPosition.FromArray(buffer.Read<float[]>())}");
             text.Add(
                 $"{strDeltaPosition} : {DeltaPosition.FromArray(buffer.Read<float[]>())}");
+            text.Add($"{strEndScale} : {buffer.Read<float>()}");
         }
     }
 

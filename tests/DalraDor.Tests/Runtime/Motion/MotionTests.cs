@@ -126,6 +126,39 @@ namespace DalraDor.Tests.Runtime.Motion
 			Assert.Equal(1.2f, plane.Status.Scale.y, 3);
 		}
 
+		// A depth move on a 2D status goes on after a save and load as if never stopped.
+		[Theory]
+		[InlineData("amove1 60 0 0 500")]
+		public void SavedMotionOn2DStatusGoesOnAsUnsaved(string text)
+		{
+			ConfigData.Instance.SystemSetting ??= new SystemSetting();
+			var unsaved = new CsCamera();
+			var saved = new CsCamera();
+			CameraManager.Instance["cam 92"] = saved;
+			try
+			{
+				foreach (var cam in new[] { unsaved, saved })
+				{
+					cam.VisualStatusSet.IsPosition3D = false;
+					cam.Status.Anchor = new UnityEngine.Vector3(10, 20, 30);
+					Assert.True(cam.SetMotion(text));
+					Frames(cam, 11);
+				}
+				var buffer = new SaveBuffer();
+				saved.OnSaveData(buffer);
+				Assert.True(saved.OnLoadData(buffer) && saved.OnAfterLoad());
+				Frames(unsaved, 1);
+				Frames(saved, 1);
+				Assert.Equal((unsaved.Status.Scale, unsaved.Status.Anchor), (saved.Status.Scale, saved.Status.Anchor));
+			}
+			finally
+			{
+				CameraManager.Instance.Remove("cam 92");
+				unsaved.Dispose();
+				saved.Dispose();
+			}
+		}
+
 		// A move half done is saved with its object and goes on after loading from the same point, bound to the new object by key.
 		[Fact]
 		public void RunningMotionIsSavedAndLoadedBack()
