@@ -174,8 +174,8 @@ namespace DalraDor.Motion
 		}
 
 		/// <summary>
-		/// Field order here must match Deserialize and DebugDeserialize exactly; Anchor is not
-		/// written to this buffer.
+		/// Field order here must match Deserialize and DebugDeserialize exactly; Anchor comes last,
+		/// so the base anchor survives a load.
 		/// </summary>
 		protected override void Serialize(global::DalraDor.File.SerializeBuffer buffer)
 		{
@@ -188,6 +188,7 @@ namespace DalraDor.Motion
 			buffer.Write(StartAngle);
 			buffer.Write(EndAngle);
 			buffer.Write(EndScale);
+			buffer.Write(Anchor.ToArray());
 		}
 
 		protected override void Deserialize(global::DalraDor.File.SerializeBuffer buffer)
@@ -201,6 +202,7 @@ namespace DalraDor.Motion
 			StartAngle = buffer.Read<float>();
 			EndAngle = buffer.Read<float>();
 			EndScale = buffer.Read<float>();
+			Anchor = default(Vector3).FromArray(buffer.Read<float[]>());
 		}
 
 		protected override void DebugDeserialize(global::DalraDor.File.SerializeBuffer buffer, global::DalraDor.File.SaveDebugText text)
@@ -214,6 +216,7 @@ namespace DalraDor.Motion
 			text.Add(string.Format("{0} : {1}", strStartAngle, buffer.Read<float>()));
 			text.Add(string.Format("{0} : {1}", strEndAngle, buffer.Read<float>()));
 			text.Add(string.Format("{0} : {1}", strEndScale, buffer.Read<float>()));
+			text.Add(string.Format("{0} : {1}", "anchor", default(Vector3).FromArray(buffer.Read<float[]>())));
 		}
 	}
 }
