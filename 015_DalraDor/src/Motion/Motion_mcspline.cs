@@ -127,15 +127,16 @@ namespace DalraDor.Motion
 		// バイナリシリアイズ
 		protected override void Serialize(SerializeBuffer buffer)
 		{
-			// StartScale is not written here, so after a binary load it keeps its default value.
+			// StartScale is written last, so after a binary load the scale offset keeps its base.
 			base.Serialize(buffer);
 			buffer.Write(StartPosition.ToArray());
 			buffer.Write(EndPosition.ToArray());
 			buffer.Write(splineData);
+			buffer.Write(StartScale.ToArray());
 		}
 
 		/// <summary>
-		/// Reads must match Serialize in order and type: start, end, then the spline array.
+		/// Reads must match Serialize in order and type: start, end, spline array, start scale.
 		/// </summary>
 		protected override void Deserialize(SerializeBuffer buffer)
 		{
@@ -143,6 +144,7 @@ namespace DalraDor.Motion
 			StartPosition = new Vector3().FromArray(buffer.Read<float[]>());
 			EndPosition = new Vector3().FromArray(buffer.Read<float[]>());
 			splineData = buffer.Read<ParamSpline[]>();
+			StartScale = new Vector3().FromArray(buffer.Read<float[]>());
 		}
 
 		//デバッグ用デシリアライズ
@@ -155,6 +157,7 @@ namespace DalraDor.Motion
 			text.Add(string.Format("{0} : {1}", strEndPosition, new Vector3().FromArray(buffer.Read<float[]>())));
 			buffer.Read<ParamSpline[]>();
 			text.Add("spline params");
+			text.Add(string.Format("{0} : {1}", strStartScale, new Vector3().FromArray(buffer.Read<float[]>())));
 		}
 	}
 }

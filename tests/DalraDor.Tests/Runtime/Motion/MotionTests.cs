@@ -126,10 +126,11 @@ namespace DalraDor.Tests.Runtime.Motion
 			Assert.Equal(1.2f, plane.Status.Scale.y, 3);
 		}
 
-		// A depth move and an orbit on a 2D status go on after a save and load as if never stopped.
+		// A depth move, an orbit and a looping spline on a 2D status go on after a save and load as if never stopped.
 		[Theory]
 		[InlineData("amove1 60 0 0 500")]
 		[InlineData("archt 60 0 90 100 0 100")]
+		[InlineData("mcspline 20,0,0,0 20,0,0,500 20,0,0,0")]
 		public void SavedMotionOn2DStatusGoesOnAsUnsaved(string text)
 		{
 			ConfigData.Instance.SystemSetting ??= new SystemSetting();
