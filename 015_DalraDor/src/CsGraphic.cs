@@ -49,6 +49,7 @@ namespace DalraDor
 		private Dictionary<int, AttributeInfo> Attribute = null;
 		public bool stayUpdate = false;
 		public bool enableAutoTone = true;
+		protected readonly System.Threading.SynchronizationContext mainContext = System.Threading.SynchronizationContext.Current;
 
 		public CsGraphic()
 		{
@@ -68,12 +69,15 @@ namespace DalraDor
 		}
 
 		/// <summary>
-		/// The finalizer runs Dispose, which destroys Unity objects; the isDispose check keeps a
-		/// second call from destroying them again.
+		/// The finalizer hands Dispose, which destroys Unity objects, to the main thread that made
+		/// the graphic; the isDispose check keeps a second call from destroying them again.
 		/// </summary>
 		~CsGraphic()
 		{
-			Dispose();
+			if (isDispose == false && mainContext != null)
+			{
+				mainContext.Post(_ => Dispose(), null);
+			}
 		}
 
 		public void UpdateKeyName(string keyName)
@@ -908,17 +912,16 @@ namespace DalraDor
 				text.Add("filename : " + fileName);
 			}
 
-			// This reads the saved values back into the live fields, so showing debug data also
-			// overwrites the current state.
-			linkPlaneName = saveBuffer.GetString(strLinkPlane);
+			// The saved values go to locals, so showing debug data leaves the live fields as they are.
+			var linkPlaneName = saveBuffer.GetString(strLinkPlane);
 			text.Add("linkPlane : " + linkPlaneName);
-			orderPriority = saveBuffer.GetInt(strOrderPriority);
+			var orderPriority = saveBuffer.GetInt(strOrderPriority);
 			text.Add($"{strOrderPriority} : {orderPriority}");
-			colorMode = (ColorMode)saveBuffer.GetInt(strColorMode);
+			var colorMode = (ColorMode)saveBuffer.GetInt(strColorMode);
 			text.Add($"{strColorMode} : {colorMode}");
-			referenceId = saveBuffer.GetInt(strReferenceID);
+			var referenceId = saveBuffer.GetInt(strReferenceID);
 			text.Add($"{strReferenceID} : {referenceId}");
-			blurLevel = saveBuffer.GetFloat(strBlurLevel);
+			var blurLevel = saveBuffer.GetFloat(strBlurLevel);
 			text.Add($"{strBlurLevel} : {blurLevel}");
 		}
 

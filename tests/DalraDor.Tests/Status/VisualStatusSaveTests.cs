@@ -48,5 +48,20 @@ namespace DalraDor.Tests.Status
 				Directory.Delete(Path.GetDirectoryName(path), true);
 			}
 		}
+
+		// The debug text of a saved graphic shows the saved values and leaves the live graphic as it is.
+		[Fact]
+		public void GraphicDebugTextOfASaveLeavesTheLiveGraphicAlone()
+		{
+			var graphic = new global::DalraDor.CsGraphic { referenceId = 7 };
+			var saved = new SaveBuffer();
+			saved.OnSaveDataProcess(graphic, true);
+			graphic.referenceId = 9;
+			var text = new SaveDebugText();
+			SaveBuffer.FromByteArray(saved.ToByteArray()).OnDebugDataProcess(graphic, text);
+			Assert.Contains("\treferenceID : 7", text.Text);
+			Assert.Equal(9, graphic.referenceId);
+			graphic.Dispose();
+		}
 	}
 }

@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
 using DalraDor.File;
 using UnityEngine;
 using Xunit;
@@ -56,6 +60,46 @@ namespace DalraDor.Tests.Runtime.Core
 			Assert.False(loaded.IsApend());
 			loaded.Appear("Ume", 0);
 			Assert.False(loaded.IsApend());
+		}
+
+		// A graphic left to the collector is disposed on the main thread's turn (its context), not on the finalizer thread.
+		[Fact]
+		public void GraphicsLeftToTheCollectorAreDisposedOnTheMainThread()
+		{
+			var main = new PostQueue();
+			var before = SynchronizationContext.Current;
+			SynchronizationContext.SetSynchronizationContext(main);
+			try
+			{
+				var left = Leave(() => new CsGraphic());
+				GC.Collect();
+				GC.WaitForPendingFinalizers();
+				Assert.All(left, w => Assert.False(((CsGraphic)w.Target).IsDispose));
+				main.Run();
+				Assert.All(left, w => Assert.True(((CsGraphic)w.Target).IsDispose));
+			}
+			finally
+			{
+				SynchronizationContext.SetSynchronizationContext(before);
+			}
+		}
+
+		// Made, dropped from the layer registry and the scene, and held only weakly (through finalization).
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		static WeakReference[] Leave(params Func<CsGraphic>[] make) => make.Select(m =>
+		{
+			var graphic = m();
+			graphic.LayerId.Dispose();
+			UnityEngine.Object.DestroyImmediate(graphic.BaseGameObject);
+			return new WeakReference(graphic, true);
+		}).ToArray();
+
+		/// <summary>A main thread's context: what is posted to it runs when the thread takes its turn (Run).</summary>
+		internal sealed class PostQueue : SynchronizationContext
+		{
+			readonly ConcurrentQueue<Action> posts = new();
+			public override void Post(SendOrPostCallback d, object state) => posts.Enqueue(() => d(state));
+			public void Run() { while (posts.TryDequeue(out var post)) post(); }
 		}
 	}
 }
