@@ -32,7 +32,9 @@ namespace DalraDor
 		//デストラクタ
 		~CsGraphicSimpleTexture ()
 		{
-			Dispose ();
+			if (isDispose == false && mainContext != null) {
+				mainContext.Post (_ => Dispose (), null);
+			}
 		}
 
 		//初期化
