@@ -85,7 +85,9 @@ namespace DalraDor
 		//デストラクタ
 		~CsGraphicMeshContainer ()
 		{
-			Dispose ();
+			if (isDispose == false && mainContext != null) {
+				mainContext.Post (_ => Dispose (), null);
+			}
 		}
 
 		//初期化
