@@ -39,7 +39,9 @@ namespace DalraDor
 		//デストラクタ
 		~CsGraphicMeshPacking ()
 		{
-			Dispose ();
+			if (isDispose == false && mainContext != null) {
+				mainContext.Post (_ => Dispose (), null);
+			}
 		}
 
 		//初期化

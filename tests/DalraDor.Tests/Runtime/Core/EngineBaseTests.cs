@@ -71,7 +71,7 @@ namespace DalraDor.Tests.Runtime.Core
 			SynchronizationContext.SetSynchronizationContext(main);
 			try
 			{
-				var left = Leave(() => new CsGraphic(), () => new CsGraphicSimpleTexture(), () => new CsGraphicMeshContainer());
+				var left = Leave(() => new CsGraphic(), () => new CsGraphicSimpleTexture(), () => new CsGraphicMeshContainer(), () => new CsGraphicMeshPacking());
 				GC.Collect();
 				GC.WaitForPendingFinalizers();
 				Assert.All(left, w => Assert.False(((CsGraphic)w.Target).IsDispose));
