@@ -35,7 +35,9 @@ namespace DalraDor
 
 		~CsGraphicRenderTexture ()
 		{
-			Dispose ();
+			if (isDispose == false && mainContext != null) {
+				mainContext.Post (_ => Dispose (), null);
+			}
 		}
 
 		//初期化

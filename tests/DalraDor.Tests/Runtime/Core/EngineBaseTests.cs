@@ -71,7 +71,7 @@ namespace DalraDor.Tests.Runtime.Core
 			SynchronizationContext.SetSynchronizationContext(main);
 			try
 			{
-				var left = Leave(() => new CsGraphic(), () => new CsGraphicSimpleTexture(), () => new CsGraphicMeshContainer(), () => new CsGraphicMeshPacking());
+				var left = Leave(() => new CsGraphic(), () => new CsGraphicSimpleTexture(), () => new CsGraphicMeshContainer(), () => new CsGraphicMeshPacking(), () => new CsGraphicRenderTexture());
 				GC.Collect();
 				GC.WaitForPendingFinalizers();
 				Assert.All(left, w => Assert.False(((CsGraphic)w.Target).IsDispose));
