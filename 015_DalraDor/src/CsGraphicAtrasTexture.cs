@@ -120,7 +120,10 @@ namespace DalraDor
 		/// </summary>
 		~CsGraphicAtrasTexture()
 		{
-			this.Dispose();
+			if (this.isDispose == false && this.mainContext != null)
+			{
+				this.mainContext.Post(_ => this.Dispose(), null);
+			}
 		}
 
 		/// <summary>
@@ -1066,7 +1069,10 @@ namespace DalraDor
 		/// </summary>
 		~CsGraphicCaptureTexture()
 		{
-			this.Dispose();
+			if (this.isDispose == false && this.mainContext != null)
+			{
+				this.mainContext.Post(_ => this.Dispose(), null);
+			}
 		}
 
 		/// <summary>

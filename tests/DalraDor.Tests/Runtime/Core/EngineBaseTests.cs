@@ -71,7 +71,8 @@ namespace DalraDor.Tests.Runtime.Core
 			SynchronizationContext.SetSynchronizationContext(main);
 			try
 			{
-				var left = Leave(() => new CsGraphic(), () => new CsGraphicSimpleTexture(), () => new CsGraphicMeshContainer(), () => new CsGraphicMeshPacking(), () => new CsGraphicRenderTexture());
+				var left = Leave(() => new CsGraphic(), () => new CsGraphicSimpleTexture(), () => new CsGraphicMeshContainer(), () => new CsGraphicMeshPacking(),
+					() => new CsGraphicAtrasTexture(), () => new CsGraphicRenderTexture(), () => new CsGraphicCaptureTexture());
 				GC.Collect();
 				GC.WaitForPendingFinalizers();
 				Assert.All(left, w => Assert.False(((CsGraphic)w.Target).IsDispose));
