@@ -13,6 +13,7 @@ namespace DalraDor.File
 	public class PackageAssetBundle : Package
 	{
 		AssetBundle currentAssetBundle = null;
+		readonly System.Threading.SynchronizationContext mainContext = System.Threading.SynchronizationContext.Current;
 
 		Dictionary<string, HashSet<string>> fileList = new();
 
@@ -24,13 +25,14 @@ namespace DalraDor.File
 		}
 
 		/// <summary>
-		/// The finalizer unloads the bundle together with every object loaded from it.
+		/// The finalizer has the main thread that made the package unload the bundle together with
+		/// every object loaded from it.
 		/// </summary>
 		~PackageAssetBundle()
 		{
-			if ( currentAssetBundle != null )
+			if ( currentAssetBundle != null && mainContext != null )
 			{
-				currentAssetBundle.Unload( true );
+				mainContext.Post( _ => currentAssetBundle.Unload( true ), null );
 			}
 		}
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using DalraDor.File;
@@ -120,6 +121,40 @@ namespace DalraDor.Tests.FileSystem
 		public FileSystemTests(DataRoot data) { this.data = data; }
 
 		static FileManager Fm => FileManager.Instance;
+
+		// A bundle package left to the collector unloads its bundle on the main thread's turn (its context), not on the finalizer thread.
+		[Fact]
+		public void BundlePackageLeftToTheCollectorUnloadsOnTheMainThread()
+		{
+			var path = Path.Combine(data.Root, "bundle");
+			using (var zip = System.IO.Compression.ZipFile.Open(path, System.IO.Compression.ZipArchiveMode.Create))
+			using (var w = new StreamWriter(zip.CreateEntry("assets/data/ui/a.txt").Open()))
+				w.Write("in bundle");
+			var main = new Runtime.Core.EngineBaseTests.PostQueue();
+			var before = SynchronizationContext.Current;
+			SynchronizationContext.SetSynchronizationContext(main);
+			try
+			{
+				var file = Leave(path);
+				GC.Collect();
+				GC.WaitForPendingFinalizers();
+				Assert.Equal("in bundle", Encoding.UTF8.GetString(file.ReadBytes()));
+				main.Run();
+				Assert.Null(file.ReadBytes());
+			}
+			finally
+			{
+				SynchronizationContext.SetSynchronizationContext(before);
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		static global::DalraDor.File.File Leave(string bundle)
+		{
+			var package = new PackageAssetBundle();
+			Assert.True(package.OpenPackage(bundle));
+			return package.GetFile("ui/a.txt");
+		}
 
 		[Fact]
 		public void TaggedReadsFollowFolderJson()
