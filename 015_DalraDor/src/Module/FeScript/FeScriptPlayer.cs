@@ -364,9 +364,8 @@ namespace DalraDor.Module.FeScript
 			}
 			else if ((objList = FindObjects(command[0])) != null)
 			{
-				// command[1] is read without a length check, so a line holding only an object name
-				// reaches this index with nothing after the name.
-				if (FeScriptCommandTable<FeScriptObjectCommand>.Instance.TryGetCommand(command[1]))
+				// A line holding only an object name has no command to run.
+				if (command.Length > 1 && FeScriptCommandTable<FeScriptObjectCommand>.Instance.TryGetCommand(command[1]))
 				{
 					FeScriptCommandTable<FeScriptObjectCommand>.Instance.PlayCommand(this, objList, command.Skip(1).ToArray());
 				}
@@ -764,9 +763,8 @@ namespace DalraDor.Module.FeScript
 		private void InitializeObject()
 		{
 			int index = 0;
-			// index only advances inside the null checks. A block that is missing or has no
-			// AttributeFeScript keeps SetCurrentBlock returning true for the same name and never
-			// leaves the loop.
+			// A block that has no AttributeFeScript (as read back from the binary form, which keeps
+			// no attribute) is passed over.
 			while (LabelBlocks.SetCurrentBlock(string.Format("OBJECT.{0}", index)))
 			{
 				Script.LabelBlocks.Block block = LabelBlocks.CurrentBlock;
@@ -790,10 +788,9 @@ namespace DalraDor.Module.FeScript
 								this.ObjectManager.SetInitializeParam(param[0], param.Skip(1).ToArray());
 							}
 						} while (LabelBlocks.StepLine(1));
-
-						index++;
 					}
 				}
+				index++;
 			}
 
 			this.ObjectManager.InitializeObject();

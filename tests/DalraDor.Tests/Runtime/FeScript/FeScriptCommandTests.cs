@@ -60,13 +60,14 @@ namespace DalraDor.Tests.Runtime.FeScript
 		readonly FesEngine engine;
 		public FeScriptCommandTests(FesEngine engine) { this.engine = engine; }
 
-		// Objects are made and moved, the script waits for the motion and for time, sets a variable and jumps.
+		// Objects are made and moved, the script waits for the motion and for time, sets a variable and jumps. An unknown
+		// command, an unknown object command and a line of an object name alone are passed over.
 		[Fact]
 		public void ScriptCreatesMovesWaitsSetsAndJumps()
 		{
 			var player = engine.Start("cmd", "#START\n\tcreate IMAGE img\n\tcreate STRING txt[2]\n\timg pos 10 20\n\ttxt[1] text hello\n"
 				+ "\timg motion move 10 100 200\n\twaitmotion\n\timg getpos \\4 \\5\n\t\\1 = 1\n\twait 30\n\t\\0 = 5\n\tif \\0==5 goto NEXT\n\t\\0 = 6\n"
-				+ "#NEXT\n\tnosuch 1 2\n\timg nosuch 5\n\t\\2 = \\0 + 1\n\twait 600\n");
+				+ "#NEXT\n\tnosuch 1 2\n\timg nosuch 5\n\timg\n\t\\2 = \\0 + 1\n\twait 600\n");
 			var img = player.ObjectManager.GetObject("img") as FeScriptObjectImage;
 			Assert.NotNull(img);
 			Assert.Equal(2, player.ObjectManager.GetDimention("txt"));
@@ -133,6 +134,20 @@ namespace DalraDor.Tests.Runtime.FeScript
 				+ "\t\\3 = 1\n\tif \\0==5\n\twait 600\n");
 			Host.GameHost.Run(5);
 			Assert.Equal((1, 1, 0, 1), (player.GetPrivateVariable(0), player.GetPrivateVariable(1), player.GetPrivateVariable(2), player.GetPrivateVariable(3)));
+		}
+
+		// An OBJECT block read back from the binary form of the blocks (which keeps no attribute) is passed over: Initialize
+		// ends.
+		[Fact]
+		public void ObjectBlockWithoutAttributeEndsInitialize()
+		{
+			engine.Write("fes/noattr.fes", "#DEFINE\nIMAGE img\n#OBJECT POS\nimg 10,20\n#START\n\twait 600\n");
+			var loaded = (TaskFeScript)ModuleFeScript.FeScript.LoadScript("noattr");
+			var task = new TaskFeScript();
+			task.Initialize(loaded.ScriptModel, new global::DalraDor.Script.LabelBlocks(loaded.LabelBlocks.Save()));
+			var init = System.Threading.Tasks.Task.Run(() => task.fesPlayer.Initialize(SystemData.ReferenceVram.Game, 1000));
+			Assert.True(init.Wait(10000));
+			Assert.NotNull(task.fesPlayer.ObjectManager.GetObject("img"));
 		}
 
 		// A Lua UI run as the child script hands the code it exits with to _EXITCODE_. Closed by exitscript while open, or
