@@ -51,9 +51,8 @@ namespace DalraDor.Module.FeScript
 		{
 			if (chTable.Get(out var fileName, ids))
 			{
-				// The table name is run through the localized path conversion before loading;
-				// GetFilename returns it unconverted.
-				fileName = SingletonClass<LocalizePathManager>.Instance.ConvertFileName(fileName);
+				// The table name is passed unconverted, as GetFilename returns it: ChangeID converts
+				// it, and a language macro in it makes a language change reload the image.
 				LoadImage(fileName);
 			}
 		}

@@ -23,7 +23,9 @@ namespace DalraDor.Tests.Runtime.FeScript
 			Write("config/folder.json", "{\"dataTypes\":[{\"tag\":\"CONFIG\",\"ext\":\"\",\"sub\":[{\"prefix\":\"\",\"path\":\"config\"}]},"
 				+ "{\"tag\":\"SCENE\",\"ext\":\"txt\",\"sub\":[{\"prefix\":\"\",\"path\":\"scene\"}]},"
 				+ "{\"tag\":\"FESCRIPT\",\"ext\":\"fes\",\"sub\":[{\"prefix\":\"\",\"path\":\"fes\"}]},"
-				+ "{\"tag\":\"LUA\",\"ext\":\"lua\",\"sub\":[{\"prefix\":\"\",\"path\":\"lua\"}]}]}");
+				+ "{\"tag\":\"LUA\",\"ext\":\"lua\",\"sub\":[{\"prefix\":\"\",\"path\":\"lua\"}]},"
+				+ "{\"tag\":\"IMAGE\",\"ext\":\"atx\",\"sub\":[{\"prefix\":\"\",\"path\":\"image\"}]},"
+				+ "{\"tag\":\"TABLE\",\"ext\":\"\",\"sub\":[{\"prefix\":\"\",\"path\":\"table\"}]}]}");
 			Write("scene/none.txt", "");
 			EngineReset.Fresh();
 			Host.GameHost.Build(game);
@@ -36,6 +38,13 @@ namespace DalraDor.Tests.Runtime.FeScript
 			var path = Path.Combine(game, "DalraDor", name);
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
 			System.IO.File.WriteAllText(path, text);
+		}
+
+		public void Write(string name, byte[] data)
+		{
+			var path = Path.Combine(game, "DalraDor", name);
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			System.IO.File.WriteAllBytes(path, data);
 		}
 
 		/// <summary>Loads a script as ScriptFlow does: ModuleFeScript, then Initialize and Start of its player.</summary>
@@ -134,6 +143,27 @@ namespace DalraDor.Tests.Runtime.FeScript
 				+ "\t\\3 = 1\n\tif \\0==5\n\twait 600\n");
 			Host.GameHost.Run(5);
 			Assert.Equal((1, 1, 0, 1), (player.GetPrivateVariable(0), player.GetPrivateVariable(1), player.GetPrivateVariable(2), player.GetPrivateVariable(3)));
+		}
+
+		// A CHTABLE3 image whose table names it with the language macro shows the current language's picture and, after
+		// a change of language, the new one's.
+		[Fact]
+		public void TableImagesFollowTheLanguage()
+		{
+			engine.Write("config/Language.json", "{\"DefaultID\":1,\"languages\":[{\"id\":1,\"code\":22,\"text\":\"JP\",\"prefix\":\"jp\"},"
+				+ "{\"id\":2,\"code\":10,\"text\":\"EN\",\"prefix\":\"en\"}]}");
+			engine.Write("table/ch", "#_TOP_\nch_%LANG%\n");
+			engine.Write("image/ch_jp.atx", FileSystem.DataRoot.Buttons("ch_jp", 1, 100, 50, 0));
+			engine.Write("image/ch_en.atx", FileSystem.DataRoot.Buttons("ch_en", 1, 200, 50, 0));
+			var language = global::DalraDor.Config.ConfigData.Instance.Language;
+			language.LoadLanguageSetting("config/Language.json");
+			var player = engine.Start("tables", "#DEFINE\nCHTABLE3 ch\n#OBJECT TABLE IDN\nch ch 100\n#START\n\tch load 0\n\twait 600\n");
+			var images = new[] { "ch" }.Select(n => (FeScriptObjectCImage)player.ObjectManager.GetObject(n)).ToList();
+			Assert.All(images, i => Assert.Equal(100, i.Size.x));
+			Assert.True(language.ChangeLanguageFromID(2));
+			player.ChangeLanguage();
+			Assert.All(images, i => Assert.Equal(200, i.Size.x));
+			Assert.Empty(PlayerLoop.Errors);
 		}
 
 		// An OBJECT block read back from the binary form of the blocks (which keeps no attribute) is passed over: Initialize
