@@ -61,8 +61,8 @@ namespace DalraDor.Module.FeScript
 			string file = bgTable.GetFile(raw, col);
 			if (file != null)
 			{
-				file = LocalizePathManager.Instance.ConvertFileName(file);
 				LoadImage(file);
+				file = LocalizePathManager.Instance.ConvertFileName(file);
 			}
 			// Set even when no file exists, so a missing cell clears the current file and its tone
 			// lookup.

@@ -145,20 +145,22 @@ namespace DalraDor.Tests.Runtime.FeScript
 			Assert.Equal((1, 1, 0, 1), (player.GetPrivateVariable(0), player.GetPrivateVariable(1), player.GetPrivateVariable(2), player.GetPrivateVariable(3)));
 		}
 
-		// A CHTABLE3 image whose table names it with the language macro shows the current language's picture and, after
-		// a change of language, the new one's.
+		// CHTABLE3 and BGTABLE2 images whose tables name them with the language macro show the current language's
+		// picture and, after a change of language, the new one's.
 		[Fact]
 		public void TableImagesFollowTheLanguage()
 		{
 			engine.Write("config/Language.json", "{\"DefaultID\":1,\"languages\":[{\"id\":1,\"code\":22,\"text\":\"JP\",\"prefix\":\"jp\"},"
 				+ "{\"id\":2,\"code\":10,\"text\":\"EN\",\"prefix\":\"en\"}]}");
 			engine.Write("table/ch", "#_TOP_\nch_%LANG%\n");
+			engine.Write("table/bg", "○,place,ch_%LANG%\n");
 			engine.Write("image/ch_jp.atx", FileSystem.DataRoot.Buttons("ch_jp", 1, 100, 50, 0));
 			engine.Write("image/ch_en.atx", FileSystem.DataRoot.Buttons("ch_en", 1, 200, 50, 0));
 			var language = global::DalraDor.Config.ConfigData.Instance.Language;
 			language.LoadLanguageSetting("config/Language.json");
-			var player = engine.Start("tables", "#DEFINE\nCHTABLE3 ch\n#OBJECT TABLE IDN\nch ch 100\n#START\n\tch load 0\n\twait 600\n");
-			var images = new[] { "ch" }.Select(n => (FeScriptObjectCImage)player.ObjectManager.GetObject(n)).ToList();
+			var player = engine.Start("tables", "#DEFINE\nCHTABLE3 ch\nBGTABLE2 bg\n#OBJECT TABLE IDN\nch ch 100\nbg bg 100\n"
+				+ "#START\n\tch load 0\n\tbg load 0 0\n\twait 600\n");
+			var images = new[] { "ch", "bg" }.Select(n => (FeScriptObjectCImage)player.ObjectManager.GetObject(n)).ToList();
 			Assert.All(images, i => Assert.Equal(100, i.Size.x));
 			Assert.True(language.ChangeLanguageFromID(2));
 			player.ChangeLanguage();
