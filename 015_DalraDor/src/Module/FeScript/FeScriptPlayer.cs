@@ -607,9 +607,10 @@ namespace DalraDor.Module.FeScript
 			{
 				this.WaitStatus.Restore(backup);
 			}
+			// A handler that stopped on a wait left its frames; popping them returns to the
+			// script's position, and the next handler starts with an empty stack.
+			while (PopCurrent()) { }
 			IsInterruptHandler = false;
-			// Any handler frames left behind are thrown away, so the next handler always starts
-			// with an empty stack.
 			HandlerStack.Clear();
 		}
 

@@ -95,14 +95,15 @@ namespace DalraDor.Tests.Runtime.FeScript
 			Assert.Empty(PlayerLoop.Errors);
 		}
 
-		// A click on a button defined with its hit area on a plane runs its PUSH_L handler; any click, on the button or on the
-		// background button behind everything (reported as -1), ends the key wait (the START block then loops back to it).
+		// A click on a button defined with its hit area on a plane runs its PUSH_L handler up to its wait, and the script goes
+		// on where it was; any click, on the button or on the background button behind everything (reported as -1), ends
+		// the key wait (the START block then loops back to it).
 		// The pointer is where the host puts it, in window pixels from the bottom left: script y 100-140 is window y 580-620.
 		[Fact]
 		public void ClickedButtonRunsHandlerAndEndsKeyWait()
 		{
 			var player = engine.Start("btn", "#DEFINE\nPLANE pl\nBUTTON btn\n#OBJECT POS SIZE\npl 50,0 1280,720\n#OBJECT POS SIZE PRI PL\nbtn 50,100 200,40 10 pl\n"
-				+ "#START\n\twaitkey\n\t\\0 = \\0 + 1\n\t\\2 = _CLICK_L_\n#btn.PUSH_L\n\t\\1 = \\1 + 1\n");
+				+ "#START\n\twaitkey\n\t\\0 = \\0 + 1\n\t\\2 = _CLICK_L_\n#btn.PUSH_L\n\t\\1 = \\1 + 1\n\twait 1\n");
 			Host.GameHost.Run(3);
 			Assert.Equal((0, 0), (player.GetPrivateVariable(0), player.GetPrivateVariable(1)));
 			int id = player.ObjectManager.GetObject("btn").objectID;
