@@ -191,8 +191,6 @@ namespace DalraDor
 			{
 				if (IdToType(kvp.Key) == layerType)
 				{
-					// Keyed by number only, so with several types the same number overwrites and
-					// the later type in key order wins.
 					dic[IdToNumber(kvp.Key)] = kvp.Value;
 				}
 			}
@@ -206,7 +204,8 @@ namespace DalraDor
 			{
 				if (0 <= Array.IndexOf(layerTypes, IdToType(kvp.Key)))
 				{
-					dic[IdToNumber(kvp.Key)] = kvp.Value;
+					// Keyed by the whole ID, as the same number stands in several types.
+					dic[kvp.Key] = kvp.Value;
 				}
 			}
 			return dic;

@@ -62,6 +62,23 @@ namespace DalraDor.Tests.Runtime.Core
 			Assert.False(loaded.IsApend());
 		}
 
+		// A dictionary of several layer types holds each of their layers, also where two types give the same number.
+		[Fact]
+		public void LayerDictionaryOfSeveralTypesKeepsLayersOfTheSameNumber()
+		{
+			CsLayerId.ClearId();
+			var layer = new CsLayer();
+			var graphic = new CsGraphic();
+			Assert.Equal(layer.LayerId.IdNumber, graphic.LayerId.IdNumber);
+			var layers = CsLayerId.GetLayerDictionary(new[] { LayerType.Layer, LayerType.Graphic });
+			Assert.Equal(2, layers.Count);
+			Assert.Same(layer, layers[layer.LayerId.LayerId]);
+			Assert.Same(graphic, layers[graphic.LayerId.LayerId]);
+			graphic.Dispose();
+			layer.Dispose();
+			CsLayerId.ClearId();
+		}
+
 		// A graphic left to the collector is disposed on the main thread's turn (its context), not on the finalizer thread.
 		[Fact]
 		public void GraphicsLeftToTheCollectorAreDisposedOnTheMainThread()
