@@ -53,6 +53,10 @@ namespace DalraDor.Particle.Cs2Particle
 		public cs2ParticleSpline()
 		{
 			m_table = new spline[TABLE_SIZE];
+			for (int i = 0; i < TABLE_SIZE; ++i)
+			{
+				m_table[i] = new spline();
+			}
 			m_table_size = TABLE_SIZE;
 			m_use_size = 0;
 			m_distance = 0.0f;
