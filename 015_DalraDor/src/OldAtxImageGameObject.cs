@@ -326,7 +326,8 @@ namespace DalraDor
 			//オブジェクト作成＆登録
 			GameObject gameObject = new GameObject();
 
-			Rect rect = new Rect();
+			// The block's place in the texture, from its UV: (u0, v0) is the top-left corner, v1 the bottom.
+			Rect rect = new Rect(info.u0 * tex.width, info.v1 * tex.height, info.width, info.height);
 			Sprite sprite = Sprite.Create(tex, rect, anchor, 1.0f, 0);
 
 			//スプライトレンダラー
